@@ -1,0 +1,29 @@
+using System;
+using UnityEngine;
+
+namespace DarkTonic.MasterAudio
+{
+    // helper methods for formatting strings.
+    public static class UtilStrings
+    {
+        // Instructs the Trim() to remove white space
+        public static string TrimSpace(string untrimmed)
+        {
+            if (string.IsNullOrEmpty(untrimmed))
+            {
+                return string.Empty;
+            }
+
+            return untrimmed.Trim();
+        }
+
+        public static string ReplaceUnsafeChars(string source)
+        {
+            source = source.Replace("&", "&amp;");
+            source = source.Replace("'", "&apos;");
+            source = source.Replace("\"", "&quot;");
+
+            return source;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace LANDAREL
+{
+    public class SerialException : System.Exception
+    {
+        public SerialException(string msg) : base(msg)
+        {
+        }
+    }
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace RelationsInspector.Backend.AutoBackend {
+  [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
+  public class RelatedAttribute : Attribute {}
+}
