@@ -28,7 +28,7 @@ public class UIController
         this.ui_renderer = ui_renderer_;
     }
 
-    public void openDialog(string text, Pair<string, UICallback>[] options = null)
+    public void openDialog(string text, params Pair<string, UICallback>[] options)
     {
         ui_renderer.clearRect(0,0,56,45,0,16);
         active = true;
@@ -38,7 +38,7 @@ public class UIController
 
 
         active_options = options;
-        if(active_options == null)
+        if(active_options == null || active_options.Length == 0)
         {
             active_options = new Pair<string, UICallback>[1] { new Pair<string, UICallback>("Okay", null) };
         }
