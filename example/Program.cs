@@ -55,11 +55,25 @@ public static class Host
 
     public static void Start(string scene, string state)
     {
+        AppDomain.CurrentDomain.Load(typeof(Conductor).Assembly.GetName()); // the game's assembly, whose start methods Init runs
         Engine.Init();
         scene = scene ?? first_scene;
-        if (scene == null) { Console.WriteLine("no scene is registered"); return; }
-        Debug.Log("loading scene " + scene);
-        SceneManager.LoadScene(scene);
+        if (scene == null && state == null) { Console.WriteLine("no scene is registered"); return; }
+        if (scene != null)
+        {
+            Debug.Log("loading scene " + scene);
+            SceneManager.LoadScene(scene);
+        }
+        if (state != null) StartConductor(state);
+    }
+
+    // The scene's Conductor starts on the named state, as its inspector value would say; with no Conductor in the
+    // scene, one is made. Its Start pushes the state on the first frame.
+    static void StartConductor(string state)
+    {
+        var conductor = UnityEngine.Object.FindObjectOfType<Conductor>();
+        if (conductor == null) conductor = new GameObject("Conductor").AddComponent<Conductor>();
+        conductor.start_state = state;
     }
 
     // One script line. Keys and pad buttons stay held until released; 'frames N' lets time pass.
@@ -95,7 +109,34 @@ public static class Host
         return KeyCode.Joystick1Button0 + (pad - 1) * 20 + i;
     }
 
-    public static readonly List<Func<GameObject, IEnumerable<string>>> views = new List<Func<GameObject, IEnumerable<string>>>();
+    public static readonly List<Func<GameObject, IEnumerable<string>>> views = new List<Func<GameObject, IEnumerable<string>>> { GridView, TextView };
+
+    // A text grid as it was last rebuilt, glyphs in code page 437; an empty grid gets one line.
+    const string cp437 = " \u263A\u263B\u2665\u2666\u2663\u2660\u2022\u25D8\u25CB\u25D9\u2642\u2640\u266A\u266B\u263C\u25BA\u25C4\u2195\u203C\u00B6\u00A7\u25AC\u21A8\u2191\u2193\u2192\u2190\u221F\u2194\u25B2\u25BC"
+        + " !\"#$%&'()*+,-./0123456789:;<=>?@ABCDEFGHIJKLMNOPQRSTUVWXYZ[\\]^_`abcdefghijklmnopqrstuvwxyz{|}~\u2302"
+        + "ÇüéâäàåçêëèïîìÄÅÉæÆôöòûùÿÖÜ¢£¥₧ƒáíóúñÑªº¿⌐¬½¼¡«»░▒▓│┤╡╢╖╕╣║╗╝╜╛┐└┴┬├─┼╞╟╚╔╩╦╠═╬╧╨╤╥╙╘╒╓╫╪┘┌█▄▌▐▀αßΓπΣσµτΦΘΩδ∞φε∩≡±≥≤⌠⌡÷≈°∙·√ⁿ²■ ";
+    static IEnumerable<string> GridView(GameObject go)
+    {
+        var grid = go.GetComponent<GridRenderer>();
+        if (grid == null || !grid.enabled || grid.shown == null) yield break;
+        var rows = new List<string>();
+        for (int y = 0; y < grid.map_height; y++)
+        {
+            var row = new char[grid.map_width];
+            for (int x = 0; x < grid.map_width; x++) row[x] = cp437[((grid.shown[x, y, 0] + grid.printable_offset) % 256 + 256) % 256];
+            rows.Add(new string(row).TrimEnd());
+        }
+        while (rows.Count > 0 && rows[rows.Count - 1] == "") rows.RemoveAt(rows.Count - 1);
+        yield return "grid " + go.name + " (" + grid.map_width + "x" + grid.map_height + ")" + (rows.Count == 0 ? ": empty" : ":");
+        foreach (var row in rows) yield return "|" + row;
+    }
+
+    static IEnumerable<string> TextView(GameObject go)
+    {
+        var text = go.GetComponent<UnityEngine.UI.Text>();
+        if (text != null && text.enabled && !string.IsNullOrEmpty(text.text))
+            yield return "text \"" + text.text.Replace("\n", "\\n") + "\" at " + text.transform.localPosition;
+    }
 
     // What the game shows: each active object's view (grids, texts), then the visible sprites by name and place.
     public static void Show()
@@ -106,7 +147,7 @@ public static class Host
         foreach (var go in all)
             foreach (var view in views)
                 foreach (var line in view(go)) Console.WriteLine(line);
-        foreach (var go in all)
+        foreach (var go in all.OrderBy(g => g.name, StringComparer.Ordinal))
         {
             var sr = go.GetComponent<SpriteRenderer>();
             if (sr != null && sr.enabled && sr.sprite != null)

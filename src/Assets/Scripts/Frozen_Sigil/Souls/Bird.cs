@@ -52,7 +52,7 @@ namespace Souls {
 				
 			} else if(state == FAR) {
 				
-				if(snake_pos != -1 || InputHandler.rand(1) < 0.25f) {
+				if(snake_pos != -1 || InputHandler.rand(1f) < 0.25f) {
 					
 					state = CLOSE;
 					setTimeout(60,90);

@@ -53,7 +53,7 @@ namespace Souls {
 			
 			switch(state) {
 			case ATTACK_STANCE:
-				if(InputHandler.rand(1) < distract_chance) {
+				if(InputHandler.rand(1f) < distract_chance) {
 					distract_chance /= 2;
 					state = PRE_DISTRACTED;
 					

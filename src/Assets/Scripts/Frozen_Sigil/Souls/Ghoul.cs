@@ -46,7 +46,7 @@ namespace Souls {
 			
 			switch(state) {
 			case ENTERING:
-				if(InputHandler.rand(1) < 0.5f) {
+				if(InputHandler.rand(1f) < 0.5f) {
 					state = ATTACK_READY;
 					setTimeout(30,60);
 				} else {
@@ -68,7 +68,7 @@ namespace Souls {
 				setTimeout(30,60);
 				break;
 			case ATTACK_READY:
-				if(InputHandler.rand(1) < 0.75f) {
+				if(InputHandler.rand(1f) < 0.75f) {
 					state = BACKSWING;
 					Souls.souls.sounds.play("backswing",1,1,false);
 					setTimeout(30,45);
