@@ -95,9 +95,9 @@ namespace Geometry
 				if(l.normal.x == -1) bounds[2] = true;
 				if(l.normal.y == -1) bounds[3] = true;
 			}
-			if(!bounds[0]) lines.Add(new Line(min,min+new Vect2f(0,1)));
+			if(!bounds[0]) lines.Add(new Line(max,max+new Vect2f(0,1)));
 			if(!bounds[1]) lines.Add(new Line(max,max+new Vect2f(-1,0)));
-			if(!bounds[2]) lines.Add(new Line(max,max+new Vect2f(0,-1)));
+			if(!bounds[2]) lines.Add(new Line(min,min+new Vect2f(0,-1)));
 			if(!bounds[3]) lines.Add(new Line(min,min+new Vect2f(1,0)));
 			this.bounds = new Rect(min.x, min.y, max.x-min.x, max.y-min.y);
 		}
