@@ -104,6 +104,25 @@ namespace UnityEngine
                     if (o != null) found.Add(o);
                 }
             }
+            // A sprite sheet whose image is missing: Unity keeps the names of its sprites in the image's .meta file
+            // (TextureImporter, spriteSheet: sprites: - name: ...); each named sprite is a blank placeholder.
+            if (art.Contains(type) || type == typeof(Object))
+                foreach (var root in Roots())
+                {
+                    var dir = Path.Combine(root, Path.GetDirectoryName(path) ?? "");
+                    if (!Directory.Exists(dir)) continue;
+                    foreach (var meta in Directory.GetFiles(dir, Path.GetFileName(path) + ".*.meta"))
+                    {
+                        bool in_sprites = false;
+                        foreach (var line in File.ReadAllLines(meta))
+                        {
+                            var t = line.Trim().TrimStart('-').Trim();
+                            if (t == "sprites:") in_sprites = true;
+                            else if (in_sprites && t.StartsWith("name:") && names.Add(t.Substring(5).Trim()))
+                                found.Add(Placeholder(type == typeof(Object) ? typeof(Sprite) : type, t.Substring(5).Trim()));
+                        }
+                    }
+                }
             return found.ToArray();
         }
         public static void UnloadAsset(Object o) { }
