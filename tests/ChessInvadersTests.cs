@@ -68,12 +68,13 @@ public class ChessInvadersTests
         left.moved = false;
 
         // castling: the rook jumps over to the king's other side, in the same time
+        king.anim_time = 0.25f;
         king.moveTo(new Vect2i(1, 7));
         Assert.Equal(new Vect2i(1, 7), king.location);
         Assert.Equal(new Vect2i(2, 7), left.location);
         Assert.True(left.moved && left.castling_rook);
         Assert.Equal(new Vect2i(0, 7), left.anim_start);
-        Assert.Equal(king.anim_time, left.anim_time);
+        Assert.Equal(0.25f, left.anim_time);
         Assert.True(king.moved);
     }
 

@@ -31,12 +31,11 @@ namespace ChessInvaders {
 
 		public virtual void getPoints() {}
 
-		//slides from the old square to the new one; anim_time is the length of the slide in seconds
+		//slides from the old square to the new one
 		public virtual void moveTo(Vect2i new_loc) {
 			move_timeout = move_timeout_max;
 			moved = true;
 			anim_start = location;
-			anim_time = location.distance(new_loc) * 0.1f;
 			location = new_loc;
 			anim_end = location;
 			anim_pos = 0;
