@@ -10,11 +10,12 @@ using Xunit;
 [Collection("engine")]
 public class WIHICSTests
 {
-    static Conductor StartConductor(string state)
+    static Conductor StartConductor(string state, int seed = 1)
     {
         Engine.Reset();
         System.AppDomain.CurrentDomain.Load(typeof(Conductor).Assembly.GetName());
         Engine.Init();
+        Random.InitState(seed);
         var conductor = new GameObject("Conductor").AddComponent<Conductor>();
         conductor.start_state = state;
         Engine.Frame();
@@ -63,9 +64,9 @@ public class WIHICSTests
     }
 
     // follows the informants' and witnesses' clues to the hideout; with the case file filled in, a warrant
-    static string PlayCase(bool fill_case_file, out WIHICS.WIHICS w, out Conductor c)
+    static string PlayCase(bool fill_case_file, out WIHICS.WIHICS w, out Conductor c, int seed = 1)
     {
-        c = StartConductor("WIHICS.WIHICS");
+        c = StartConductor("WIHICS.WIHICS", seed);
         w = (WIHICS.WIHICS)c.top();
         string news = w.print_queue.Replace("\n", " ");
         Assert.Contains("been kidnapped from", news);
@@ -75,8 +76,8 @@ public class WIHICSTests
         {
             string heard = Choose(w, "Talk to witness") + Choose(w, "Talk to informant");
             Assert.Contains("Informant: ", heard);
-            hair = hair ?? Find(heard, @"(\w+) hair|hair was (\w+)");
-            eyes = eyes ?? Find(heard, @"(\w+) eyes|eyes were (\w+)");
+            hair = hair ?? Find(heard, @"had (\w+) hair|hair was (\w+)");
+            eyes = eyes ?? Find(heard, @"had (\w+) eyes|eyes were (\w+)");
             hobby = hobby ?? Find(heard, @"likes (\w+)|talked about (\w+)|gear for (\w+)");
             author = author ?? Find(heard, @"book by ([\w ]+)\.");
             string next = Find(heard, @"(?:way to|map of) (Place \w)");
@@ -114,7 +115,7 @@ public class WIHICSTests
     [Fact]
     public void Without_a_warrant_the_kidnapper_goes_free()
     {
-        string ending = PlayCase(false, out var w, out var c);
+        string ending = PlayCase(false, out var w, out var c, 2);
         Assert.Contains("you don't have a warrant", ending);
         Assert.Contains("Better luck next time!", ending);
     }
