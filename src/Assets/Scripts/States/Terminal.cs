@@ -1,12 +1,10 @@
 using UnityEngine;
 
-namespace States
-{
+namespace States {
 	//A typewriter terminal on a text grid. Text given to queuePrint is word-wrapped to the scroll window and
 	//typed out one char every queue_frames_per_char ticks; lines that run past the window's right edge wrap,
 	//and a new line below the window scrolls it up.
-	public class Terminal : State
-	{
+	public class Terminal : State {
 		public GridRenderer text;
 
 		public int fgc;
@@ -22,8 +20,7 @@ namespace States
 		public int queue_char_timeout;
 		public string print_queue = string.Empty;
 
-		public Terminal(string grid_prefab)
-		{
+		public Terminal(string grid_prefab) {
 			text = UnityEngine.Object.Instantiate(Resources.Load<GridRenderer>(grid_prefab));
 			text.transform.parent = state_object.transform;
 			text.transform.position = Tools.addPixelCenterOffset(text.transform.position);
@@ -32,35 +29,26 @@ namespace States
 			scroll_size = new Vect2i(text.map_width, text.map_height);
 		}
 
-		public void queuePrint(string s)
-		{
+		public void queuePrint(string s) {
 			print_queue += Tools.wrapText(s, scroll_size.x);
 		}
 
-		public virtual void printChar(char c, int fgc = -1, int bgc = -1)
-		{
-			if (fgc == -1)
-			{
+		public virtual void printChar(char c, int fgc = -1, int bgc = -1) {
+			if (fgc == -1) {
 				fgc = this.fgc;
 			}
-			if (bgc == -1)
-			{
+			if (bgc == -1) {
 				bgc = this.bgc;
 			}
 
-			if (c == '\n' || cursor_at.x >= scroll_tl.x + scroll_size.x)
-			{
+			if (c == '\n' || cursor_at.x >= scroll_tl.x + scroll_size.x) {
 				cursor_at.x = scroll_tl.x;
-				if (cursor_at.y < scroll_tl.y + scroll_size.y - 1)
-				{
+				if (cursor_at.y < scroll_tl.y + scroll_size.y - 1) {
 					cursor_at.y++;
-				}
-				else
-				{
+				} else {
 					scrollBy(1);
 				}
-				if (c == '\n')
-				{
+				if (c == '\n') {
 					return;
 				}
 			}
@@ -69,39 +57,27 @@ namespace States
 		}
 
 		//moves the window's text up, blanking the lines that come in at the bottom
-		public void scrollBy(int lines)
-		{
+		public void scrollBy(int lines) {
 			int bottom = scroll_tl.y + scroll_size.y;
-			for (int y = scroll_tl.y; y < bottom; y++)
-			{
-				for (int x = scroll_tl.x; x < scroll_tl.x + scroll_size.x; x++)
-				{
-					if (y + lines < bottom)
-					{
-						for (int i = 0; i < 3; i++)
-						{
+			for (int y = scroll_tl.y; y < bottom; y++) {
+				for (int x = scroll_tl.x; x < scroll_tl.x + scroll_size.x; x++) {
+					if (y + lines < bottom) {
+						for (int i = 0; i < 3; i++) {
 							text.framebuffer[x, y, i] = text.framebuffer[x, y + lines, i];
 						}
-					}
-					else
-					{
+					} else {
 						text.writeChar(new Vect2i(x, y), ' ', fgc, bgc);
 					}
 				}
 			}
 		}
 
-		public override void tick()
-		{
+		public override void tick() {
 			base.tick();
-			if (print_queue.Length > 0)
-			{
-				if (queue_char_timeout > 0)
-				{
+			if (print_queue.Length > 0) {
+				if (queue_char_timeout > 0) {
 					queue_char_timeout--;
-				}
-				else
-				{
+				} else {
 					queue_char_timeout = queue_frames_per_char - 1;
 					char c = print_queue[0];
 					print_queue = print_queue.Substring(1);
@@ -111,16 +87,16 @@ namespace States
 		}
 
 		//the cursor goes into the grid only while the mesh is built
-		public override void draw()
-		{
+		public override void draw() {
 			base.draw();
 			bool cursor = cursor_at.x < scroll_tl.x + scroll_size.x &&
 				(cursor_blink_length < 0 || (time / cursor_blink_length) % 2 == 0);
-			int under = text.framebuffer[cursor_at.x, cursor_at.y, 0];
-			if (cursor)
-			{
-				text.framebuffer[cursor_at.x, cursor_at.y, 0] = cursor_char;
+			if (!cursor) {
+				text.rebuildFramebufferMesh();
+				return;
 			}
+			int under = text.framebuffer[cursor_at.x, cursor_at.y, 0];
+			text.framebuffer[cursor_at.x, cursor_at.y, 0] = cursor_char;
 			text.rebuildFramebufferMesh();
 			text.framebuffer[cursor_at.x, cursor_at.y, 0] = under;
 		}
