@@ -176,7 +176,7 @@ namespace GetAge {
             this.drumroll = this.sounds.play("drumroll", 0.7f, 1f, true);
         }
       } else if (this.state == 2 && this.right < 5 && this.wrong < 2) {
-        int index = Tools.randOfExhausted<int>("age quiz questions", 1f, this.age_appropriate_questions);
+        int index = Tools.randOfExhausted<int>("age quiz questions", 0.9f, this.age_appropriate_questions);
         Question q = this.questions[index];
         Pair<string, UIController.UICallback>[] options = new Pair<string, UIController.UICallback>[4];
         for (int i = 0; i < 4; ++i)
