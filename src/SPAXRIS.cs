@@ -520,7 +520,7 @@ namespace SPAXRIS
 			
 			if(roommate){
 				if(options.Count==0)return;
-				int which = Random.Range(0,options.Count-1);
+				int which = Random.Range(0,options.Count);
 				int before = state["annoyance"];
 				options[which].runOutcomes();
 				options[which].done = true;
