@@ -15,7 +15,9 @@ static class Program
   --script FILE  input, one command a line (see README); '-' reads standard input
   --frames N     frames to run after the script (default 60)
   --seed N       seed of UnityEngine.Random
-  --data DIR     Application.persistentDataPath (saves go here)";
+  --data DIR     Application.persistentDataPath (saves go here)
+  --set T.F=V    set the public static field F of type T before the start, as the code that reaches a game does
+                 (e.g. SPAXRIS.SPAXRIS.dave_mode=true)";
 
     static int Main(string[] args)
     {
@@ -36,6 +38,7 @@ static class Program
         options.TryGetValue("script", out script);
         if (options.TryGetValue("seed", out var seed)) UnityEngine.Random.InitState(int.Parse(seed));
         Application.persistentDataPath = options.TryGetValue("data", out var data) ? Path.GetFullPath(data) : Path.Combine(Path.GetTempPath(), "program-saves");
+        if (options.TryGetValue("set", out var set)) Host.Set(set);
         Host.Start(scene, options.TryGetValue("state", out var state) ? state : null);
         if (script != null)
         {
@@ -52,6 +55,14 @@ static class Program
 public static class Host
 {
     public static string first_scene;
+
+    // A public static field of the game, set as its caller would set it before pushing it: "Ns.Type.field=value".
+    public static void Set(string assignment)
+    {
+        int eq = assignment.IndexOf('='), dot = assignment.LastIndexOf('.', eq);
+        var field = typeof(Conductor).Assembly.GetType(assignment.Substring(0, dot)).GetField(assignment.Substring(dot + 1, eq - dot - 1));
+        field.SetValue(null, Convert.ChangeType(assignment.Substring(eq + 1), field.FieldType));
+    }
 
     public static void Start(string scene, string state)
     {
