@@ -110,8 +110,8 @@ namespace Shaving {
         // The head: an ellipsoid, 140 wide, 170 high, 150 deep, inside the 400x200x200 shell Heightfield casts from.
         // u goes round from the back (0) over the face (0.5, facing +z) to the back (1); v from the bottom (0) to the top (1).
         static Mesh buildHead() {
-            const int rings = 32;
-            const int segments = 64;
+            const int rings = 24;
+            const int segments = 48;
             Vector3[] vertices = new Vector3[(rings + 1) * (segments + 1)];
             Vector2[] uv = new Vector2[vertices.Length];
             for(int i = 0; i <= rings; i++) {
