@@ -35,6 +35,8 @@ namespace UnityEngine
             initialised = true;
             foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
             {
+                // only the game's assemblies (they reference this one): others may hold attributes that do not load
+                if (!asm.GetReferencedAssemblies().Any(a => a.Name == "UnityEngine")) continue;
                 Type[] types;
                 try { types = asm.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
                 foreach (var t in types)

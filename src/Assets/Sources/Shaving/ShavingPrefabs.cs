@@ -1,6 +1,6 @@
 // What the Shaving prefabs and textures held, made in code: "Shaving/Shaving Scene.prefab" and
 // "Shaving/Bomb Scene.prefab" with the objects Shaving, Heightfield and Cutscene look up by name, the
-// 512x512 maps the game paints on, and the names of the art sheet and the sounds (blank placeholders).
+// 512x512 maps the game paints on, and the names in the art sheet (blank placeholders).
 using System;
 using UnityEngine;
 
@@ -27,10 +27,6 @@ namespace Shaving {
             foreach(string sprite in new string[] { "button", "button-2", "scissors", "brush", "razor", "water", "razor cursor", "water cursor", "scissors cursor", "mouse cursor" }) {
                 string name = sprite;
                 Resources.Register("Shaving/art/" + name, () => Resources.Placeholder(typeof(Sprite), name));
-            }
-            foreach(string sound in new string[] { "cream", "razor", "water", "click", "scissors" }) {
-                string name = sound;
-                Resources.Register("Shaving/sounds/" + name, () => Resources.Placeholder(typeof(AudioClip), name));
             }
         }
 
