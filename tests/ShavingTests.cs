@@ -27,26 +27,15 @@ public class ShavingTests
     public void scratch()
     {
         var c = Start("Shaving.Shaving");
-        for (int i = 0; i < 12 && c.top() is Shaving.Cutscene; i++) { Engine.Frames(150); Click(640, 360); }
-        Engine.Frames(200);
-        output.WriteLine("top " + c.top());
-        Show();
-        Host.Command("mouse 640 200"); Engine.Frames(5);
-        Host.Command("button 0 down"); Engine.Frames(40); Host.Command("button 0 up"); Engine.Frames(5);
-        Click(1200, 310); // razor
-        Host.Command("mouse 640 200"); Engine.Frames(5);
-        Host.Command("button 0 down"); Engine.Frames(30); Host.Command("button 0 up"); Engine.Frames(5);
-        output.WriteLine("razor on long hair"); Show();
-        Click(1200, 510); // scissors
-        foreach (var x in new[] { 600, 620, 640, 660, 680 }) foreach (var y in new[] { 180, 200, 220 }) { Click(x, y); Engine.Frames(16); }
-        Click(1200, 410); // brush
-        Host.Command("mouse 640 200"); Engine.Frames(5);
-        Host.Command("button 0 down"); Engine.Frames(60); Host.Command("button 0 up"); Engine.Frames(5);
-        output.WriteLine("scissors + cream"); Show();
-        Click(1200, 310); // razor
-        Host.Command("mouse 640 200"); Engine.Frames(5);
-        Host.Command("button 0 down"); Engine.Frames(30); Host.Command("button 0 up"); Engine.Frames(5);
-        output.WriteLine("razor"); 
-        Show();
+        var f = typeof(Shaving.Shaving).GetField("current_tool", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        var cf = typeof(Shaving.Shaving).GetField("cream", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        foreach (var line in System.IO.File.ReadAllLines("/tmp/s2.txt"))
+        {
+            if (line.StartsWith("screen")) continue;
+            Host.Command(line);
+            var g = Shaving.Shaving.instance;
+            if (c.top() == g) { var field = ((Shaving.Heightfield)cf.GetValue(g)).field; float m = 0; foreach (var v in field) m = System.Math.Max(m, v);
+              output.WriteLine(line + " | tool " + f.GetValue(g) + " cursor " + g.cursor + " cream max " + m + " mouse " + InputHandler.mouse + " btn " + InputHandler.mouse_buttons[0]); }
+        }
     }
 }
