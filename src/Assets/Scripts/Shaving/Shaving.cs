@@ -567,7 +567,7 @@ namespace Shaving {
             }
 
             int half_x = (right - left) / 2;
-            int half_y = (top + bottom) / 2;
+            int half_y = (top - bottom) / 2;
 
             float damage = 0;
             float total_hair = 0;
@@ -581,8 +581,8 @@ namespace Shaving {
                 for(int x = left; x < right; x++) {
                     if(x < 0 || x > 511 || y < 0 || y > 511) continue;
 
-                    int dist = Tools.min(right - 1 - x, Tools.min(x, half_y));
-                    int dist2 = Tools.min(top - 1 - y, Tools.min(y, half_x));
+                    int dist = Tools.min(right - 1 - x, Tools.min(x - left, half_x));
+                    int dist2 = Tools.min(top - 1 - y, Tools.min(y - bottom, half_y));
 
                     int actual_dist = Tools.min(dist, dist2);
 
@@ -643,7 +643,7 @@ namespace Shaving {
 
                     stubble_pixels[offset].a *= coeff;
 
-                    if(stubble_pixels[offset].a < 0.01f && InputHandler.rand(1) < 0.01f) {
+                    if(stubble_pixels[offset].a < 0.01f && InputHandler.rand(1f) < 0.01f) {
                         damage_at = offset;
                     }
                 }
