@@ -68,10 +68,8 @@ namespace Shaving {
             Camera camera = camera_object.AddComponent<Camera>();
             camera.orthographic = false;
             camera.fieldOfView = 40;
-            camera.farClipPlane = 2000;
 
-            GameObject light = child(scene, "Directional light", Vector3.zero);
-            light.transform.localRotation = Quaternion.Euler(50, 150, 0);
+            child(scene, "Directional light", Vector3.zero);
 
             GameObject obama = child(scene, bomb ? "bomb" : "obama", Vector3.zero);
 
