@@ -18,7 +18,7 @@ namespace UnityEngine
         internal static bool building_asset, in_frame;
         static float fixed_accumulator;
         static bool initialised;
-        internal static Action audio_frame;
+        internal static Action audio_frame = Speakers.Frame;
 
         class Invocation { public MonoBehaviour target; public string method; public float at, repeat; }
 
@@ -77,6 +77,7 @@ namespace UnityEngine
             Input.Reset();
             SceneManagement.SceneManager.Reset();
             Resources.Reset();
+            Speakers.Reset();
         }
 
         internal static void Added(Component c)

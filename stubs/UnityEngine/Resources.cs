@@ -30,14 +30,26 @@ namespace UnityEngine
         {
             foreach (var root in Roots())
             {
-                var dir = Path.Combine(root, Path.GetDirectoryName(path) ?? "");
-                if (!Directory.Exists(dir)) continue;
+                var dir = FindDirectory(root, Path.GetDirectoryName(path) ?? "");
+                if (dir == null) continue;
                 var name = Path.GetFileName(path);
                 var hit = Directory.GetFiles(dir).Where(f => !f.EndsWith(".cs") && !f.EndsWith(".meta"))
-                    .FirstOrDefault(f => Path.GetFileNameWithoutExtension(f) == name || Path.GetFileName(f) == name);
+                    .FirstOrDefault(f => string.Equals(Path.GetFileNameWithoutExtension(f), name, StringComparison.OrdinalIgnoreCase) || string.Equals(Path.GetFileName(f), name, StringComparison.OrdinalIgnoreCase));
                 if (hit != null) return hit;
             }
             return null;
+        }
+
+        // Unity's resource paths ignore case ("Synth/songs" and "synth/patches" share a folder).
+        static string FindDirectory(string root, string relative)
+        {
+            var dir = root;
+            foreach (var part in relative.Split(new[] { '/', '\\' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                dir = Directory.GetDirectories(dir).FirstOrDefault(d => string.Equals(Path.GetFileName(d), part, StringComparison.OrdinalIgnoreCase));
+                if (dir == null) return null;
+            }
+            return dir;
         }
 
         public static Object Load(string path) { return Load(path, typeof(Object)); }
@@ -55,6 +67,8 @@ namespace UnityEngine
             var file = FindFile(path);
             if (file != null && (type == typeof(Object) || type == typeof(TextAsset)) && !IsArt(file))
                 return loaded[key] = new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileNameWithoutExtension(file) };
+            if (file != null && file.EndsWith(".wav", StringComparison.OrdinalIgnoreCase) && (type == typeof(AudioClip) || type == typeof(Object)))
+                return loaded[key] = Wav.Read(File.ReadAllBytes(file), Path.GetFileNameWithoutExtension(file));
             if (art.Contains(type) || file != null && IsArt(file) && type == typeof(Object))
                 return loaded[key] = Placeholder(type == typeof(Object) ? typeof(Texture2D) : type, Path.GetFileName(path));
             return null;
