@@ -57,7 +57,7 @@ namespace SoundTest
                 buff[i] = 0;
                 if(Mathf.FloorToInt(m_last_beat) != Mathf.FloorToInt(beat))
                 {
-                    if (beat == trigger_beat[i])
+                    if (Mathf.FloorToInt(beat) == trigger_beat[i])
                     {
                         buff[i] = 1;
                     }

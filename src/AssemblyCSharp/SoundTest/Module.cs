@@ -40,7 +40,7 @@ namespace SoundTest {
 
 			if (cur_num_samples == 1) { // constant value
 				for (int i = 0; i < new_num_samples; ++i) {
-					outp[i] = m_output[i];
+					outp[i] = m_output[0];
 				}
 			} else if (new_num_samples < cur_num_samples) {
 				float ratio = (float)cur_num_samples/(float)new_num_samples;

@@ -32,7 +32,7 @@ namespace SoundTest {
 				float cos = Mathf.Cos(input_angle_buffer[i]);
 				float sin = Mathf.Sin(input_angle_buffer[i]);
 
-                output_buffer[i * 2] = left * cos + right * sin;
+                output_buffer[i * 2] = left * cos - right * sin;
                 output_buffer[i * 2 + 1] = left * sin + right * cos;
 			}
 		}

@@ -21,8 +21,8 @@ namespace SoundTest {
 
 			buffer = new float[length];
 
-			for (int pos = 0; pos < length; pos+=SoundTest.Module.max_buffer_size) {
-				int amt = Tools.min(SoundTest.Module.max_buffer_size, length-pos);
+			for (int pos = 0; pos < length; pos+=Module.max_buffer_size) {
+				int amt = Tools.min(Module.max_buffer_size, length-pos);
 
 				byte[] o = reader.ReadBytes(amt*2);
 				for (int i = 0; i < amt; i++) {
