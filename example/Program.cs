@@ -15,7 +15,8 @@ static class Program
   --script FILE  input, one command a line (see README); '-' reads standard input
   --frames N     frames to run after the script (default 60)
   --seed N       seed of UnityEngine.Random
-  --data DIR     Application.persistentDataPath (saves go here)";
+  --data DIR     Application.persistentDataPath (saves go here)
+  --wav FILE     write what is heard (44100 Hz stereo) to this WAV file at the end";
 
     static int Main(string[] args)
     {
@@ -36,6 +37,7 @@ static class Program
         options.TryGetValue("script", out script);
         if (options.TryGetValue("seed", out var seed)) UnityEngine.Random.InitState(int.Parse(seed));
         Application.persistentDataPath = options.TryGetValue("data", out var data) ? Path.GetFullPath(data) : Path.Combine(Path.GetTempPath(), "program-saves");
+        if (options.ContainsKey("wav")) Speakers.Record();
         Host.Start(scene, options.TryGetValue("state", out var state) ? state : null);
         if (script != null)
         {
@@ -44,6 +46,7 @@ static class Program
         }
         Engine.Frames(frames);
         Host.Show();
+        if (options.TryGetValue("wav", out var wav)) { Speakers.WriteWav(wav); Console.WriteLine("wrote what is heard to " + wav); }
         return 0;
     }
 }
