@@ -35,6 +35,7 @@ namespace UnityEngine
             initialised = true;
             foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
             {
+                if (!asm.GetReferencedAssemblies().Any(r => r.Name == "UnityEngine")) continue; // only the game's assemblies
                 Type[] types;
                 try { types = asm.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
                 foreach (var t in types)

@@ -18,7 +18,7 @@ namespace SoundTest {
 			int arrayPos = Mathf.FloorToInt((x+1)/2*octave_range * notes_per_octave);
 			int notePos = mid_octave*12 + key+1;
 			for (int i = 0; i < arrayPos; ++i) {
-				notePos += scales[scale,1][i%notes_per_octave] - 'a' + 1;
+				notePos += scales[scale,1][i%scales[scale,1].Length] - 'a' + 1;
 			}
 			return (float)(System.Math.Pow(2,notePos/12.0f)*note_0 * finetune);
 		}

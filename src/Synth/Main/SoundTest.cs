@@ -358,7 +358,7 @@ namespace SoundTest {
 			} else {
 				synth.y_input = Tools.clamp(screenmouse.y / 720, 0, 1);
 			}
-			if ((InputHandler.mouse.x - 904) / 360 < -1) {
+			if ((screenmouse.x - 904) / 360 < -1) {
 				synth.touch_input = 0;
 			} else {
 				synth.touch_input = (InputHandler.mouse_buttons[0] || pad_touch) ? 1 : 0;
