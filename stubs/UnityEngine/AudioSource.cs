@@ -1,33 +1,43 @@
-// Stand-in for UnityEngine.AudioSource: plays its clip on the stand-in's sound card (Speakers), which advances
-// time/timeSamples and calls OnAudioFilterRead on the components beside it. It keeps what it last played.
-using System;
+// Stand-in for UnityEngine.AudioSource: it keeps its clip and settings, and while it plays, time and timeSamples
+// advance with the frames: the stand-in's sound card (Speakers) plays it buffer by buffer and calls
+// OnAudioFilterRead on the components beside it. A clip that is not looped stops at its end.
 
 namespace UnityEngine
 {
     public class AudioSource : Behaviour
     {
-        public AudioClip clip;
-        public bool loop, mute;
-        public float volume = 1;
-        public Audio.AudioMixerGroup outputAudioMixerGroup;
-        public bool isPlaying { get; private set; }
-        public int timeSamples { get; set; }
+        bool playing, paused;
+        float position; // in samples
+        public AudioClip clip { get; set; }
+        public float volume { get; set; } = 1;
+        public float pitch { get; set; } = 1;
+        public bool loop { get; set; }
+        public bool mute { get; set; }
+        public bool playOnAwake { get; set; } = true;
+        public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
+        public bool isPlaying { get { return playing && !paused; } }
+        public int timeSamples { get { return (int)position; } set { position = value; } }
         public float time
         {
-            get { return clip == null || clip.frequency == 0 ? 0 : (float)timeSamples / clip.frequency; }
-            set { timeSamples = clip == null ? 0 : (int)(value * clip.frequency); }
+            get { return clip == null || clip.frequency == 0 ? 0 : position / clip.frequency; }
+            set { position = clip == null ? 0 : value * clip.frequency; }
         }
 
-        public void Play() { isPlaying = true; }
-        public void Stop() { isPlaying = false; timeSamples = 0; }
+        public void Play() { playing = true; paused = false; if (clip == null || position >= clip.samples) position = 0; }
+        public void Stop() { playing = false; paused = false; position = 0; }
+        public void Pause() { paused = true; }
+        public void UnPause() { paused = false; }
+        // A one-shot plays over whatever the source plays; with no sound card it leaves no trace but the call.
+        public void PlayOneShot(AudioClip c) { PlayOneShot(c, 1); }
+        public void PlayOneShot(AudioClip c, float volumeScale) { }
 
         // The clip moves on by n frames of the sound card (44100 Hz); it wraps when looping, else it stops.
         internal void Advance(int n)
         {
             if (clip == null || clip.samples == 0) return;
-            timeSamples += (int)((long)n * clip.frequency / Speakers.rate);
-            if (timeSamples < clip.samples) return;
-            if (loop) timeSamples %= clip.samples;
+            position += (float)n * clip.frequency / Speakers.rate * pitch;
+            if (position < clip.samples) return;
+            if (loop) position %= clip.samples;
             else Stop();
         }
     }
