@@ -16,7 +16,8 @@ static class Program
   --frames N     frames to run after the script (default 60)
   --seed N       seed of UnityEngine.Random
   --data DIR     Application.persistentDataPath (saves go here)
-  --wav FILE     write what is heard (44100 Hz stereo) to this WAV file at the end";
+  --wav FILE     write what is heard (44100 Hz stereo) to this WAV file at the end
+  --mic FILE     a microphone that hears this WAV file (once per device)";
 
     static int Main(string[] args)
     {
@@ -26,6 +27,7 @@ static class Program
         for (int i = 0; i < args.Length; i++)
         {
             if (args[i] == "--help" || args[i] == "-h") { Console.WriteLine(USAGE); return 0; }
+            if (args[i] == "--mic" && i + 1 < args.Length) { Microphone.Plug(args[++i]); continue; }
             if (args[i].StartsWith("--"))
             {
                 if (i + 1 >= args.Length) { Console.Error.WriteLine(USAGE); return 2; }

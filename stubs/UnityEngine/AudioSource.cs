@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.AudioSource: it keeps its clip and settings, and while it plays, time and timeSamples
 // advance with the frames: the stand-in's sound card (Speakers) plays it buffer by buffer and calls
 // OnAudioFilterRead on the components beside it. A clip that is not looped stops at its end.
+using System;
 
 namespace UnityEngine
 {
@@ -30,6 +31,24 @@ namespace UnityEngine
         // A one-shot plays over whatever the source plays; with no sound card it leaves no trace but the call.
         public void PlayOneShot(AudioClip c) { PlayOneShot(c, 1); }
         public void PlayOneShot(AudioClip c, float volumeScale) { }
+
+        // What it played last (interleaved stereo, after its filters), for GetOutputData and GetSpectrumData.
+        const int HISTORY = 16384;
+        readonly float[] played = new float[HISTORY * 2];
+        int played_at;
+        internal void Heard(float[] data)
+        {
+            for (int i = 0; i < data.Length; i++) played[(played_at * 2 + i) % played.Length] = data[i];
+            played_at = (played_at + data.Length / 2) % HISTORY;
+        }
+        float[] last(int n, int channel)
+        {
+            var x = new float[n];
+            for (int i = 0; i < n; i++) x[i] = played[((played_at - n + i + HISTORY) % HISTORY) * 2 + channel];
+            return x;
+        }
+        public void GetOutputData(float[] samples, int channel) { Array.Copy(last(samples.Length, channel), samples, samples.Length); }
+        public void GetSpectrumData(float[] samples, int channel, FFTWindow window) { Spectrum.Magnitudes(last(samples.Length * 2, channel), samples); }
 
         // The clip moves on by n frames of the sound card (44100 Hz); it wraps when looping, else it stops.
         internal void Advance(int n)

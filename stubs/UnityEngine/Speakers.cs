@@ -25,7 +25,7 @@ namespace UnityEngine
         public static float[] Heard() { var a = new float[heard_count]; Array.Copy(heard, a, heard_count); return a; }
         public static void WriteWav(string path) { Wav.Write(path, heard, heard_count); }
 
-        internal static void Reset() { pending = 0; recording = false; heard_count = 0; }
+        internal static void Reset() { pending = 0; recording = false; heard_count = 0; Microphone.Reset(); }
 
         internal static void Frame()
         {
@@ -33,6 +33,7 @@ namespace UnityEngine
             int frames = (int)pending;
             pending -= frames;
             if (frames <= 0) return;
+            Microphone.Record(frames);
             var mix = new float[frames * 2];
             foreach (var go in Engine.SceneObjects().Where(o => o.activeInHierarchy).ToList())
                 foreach (var source in go.GetComponents<AudioSource>())
@@ -71,6 +72,7 @@ namespace UnityEngine
                     try { filter.Invoke(mb, new object[] { data, 2 }); }
                     catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
                 }
+                source.Heard(data);
                 for (int i = 0; i < data.Length; i++) mix[done * 2 + i] += data[i];
                 source.Advance(n);
             }
