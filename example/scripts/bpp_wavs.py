@@ -7,8 +7,8 @@ import math, os, struct, sys
 
 RATE = 11025
 LENGTH = 75.0           # seconds
-SING_FROM = 12.0        # the script starts calibrating at about 1.4 s: quiet until 11.4 s, sing from 12.4 s
-RACE_NOTES_FROM = 26.8  # the script begins the race at about 21.8 s; the song starts 5 s later
+SING_FROM = 12.0        # the script starts calibrating at about 1.3 s: quiet sampled 4.3-9.3 s, singing 12.3-17.3 s
+RACE_NOTES_FROM = 26.5  # the script begins the race at about 21.5 s; the song starts 5 s later
 BEAT = 60 / 90.0
 
 def freq(semitone):     # A4 = 49

@@ -6,7 +6,7 @@ using System;
 namespace BarberPolePosition {
     public class MicStream {
         static float[] audio_samples = new float[735];
-        static float[] spectrum = new float[8192]; // power of two
+        float[] spectrum = new float[8192]; // power of two
 
         public static AudioMixer mixer;
 

@@ -310,7 +310,7 @@ namespace BarberPolePosition {
 					mics[i].calibrationSample(true);
 				}
 			}
-			if(calibrating > 16) {
+			if(calibrating > 20) {
 				for (int i = 0; i < mics.Count; i++) {
 					mics[i].calibrationEnd();
 				}
