@@ -101,6 +101,7 @@ public static class Host
             case "stick": Input.SetAxis("Joy" + w[1] + " X", float.Parse(w[2])); Input.SetAxis("Joy" + w[1] + " Y", float.Parse(w[3])); break;
             case "dpad": Input.SetAxis("Joy" + w[1] + " DPad X", float.Parse(w[2])); Input.SetAxis("Joy" + w[1] + " DPad Y", float.Parse(w[3])); break;
             case "screen": Show(); break;
+            case "where": var found = GameObject.Find(w[1]); Console.WriteLine(w[1] + (found == null ? " is not there" : " at " + found.transform.position)); break;
             case "say": Console.WriteLine(line.Substring(line.IndexOf("say") + 4)); break;
             default: Console.WriteLine("script: unknown command " + w[0]); break;
         }
