@@ -11,13 +11,13 @@ namespace UnityEngine
         public static AudioClip Read(byte[] bytes, string name)
         {
             var r = new BinaryReader(new MemoryStream(bytes));
-            if (new string(r.ReadChars(4)) != "RIFF") throw new InvalidDataException(name + ": not a WAV file");
+            if (System.Text.Encoding.ASCII.GetString(r.ReadBytes(4)) != "RIFF") throw new InvalidDataException(name + ": not a WAV file");
             r.ReadInt32();
-            if (new string(r.ReadChars(4)) != "WAVE") throw new InvalidDataException(name + ": not a WAV file");
+            if (System.Text.Encoding.ASCII.GetString(r.ReadBytes(4)) != "WAVE") throw new InvalidDataException(name + ": not a WAV file");
             int channels = 1, rate = 44100, bits = 16;
             while (r.BaseStream.Position + 8 <= bytes.Length)
             {
-                string id = new string(r.ReadChars(4));
+                string id = System.Text.Encoding.ASCII.GetString(r.ReadBytes(4));
                 int size = r.ReadInt32();
                 long next = r.BaseStream.Position + size + (size & 1);
                 if (id == "fmt ")
