@@ -2,8 +2,8 @@
 // every playing AudioSource advances by the frame's time at 44100 Hz, in buffers of AudioSettings'
 // dspBufferSize frames: the clip's samples (times the volume) go to OnAudioFilterRead(float[], 2) of the
 // components on its GameObject, as Unity's audio thread calls it, and the sum of all sources is what is heard.
-// Here the audio runs on the main thread, between frames. While recording, what is heard is kept (the
-// runner's --wav writes it to a file).
+// The microphones record first. Here the audio runs on the main thread, between frames. While recording, what
+// is heard is kept (the runner's --wav writes it to a file).
 using System;
 using System.Collections.Generic;
 using System.Linq;
