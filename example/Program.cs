@@ -17,7 +17,9 @@ static class Program
   --seed N       seed of UnityEngine.Random
   --data DIR     Application.persistentDataPath (saves go here)
   --set T.F=V    set the public static field F of type T before the start, as the code that reaches a game does
-                 (e.g. SPAXRIS.SPAXRIS.dave_mode=true)";
+                 (e.g. SPAXRIS.SPAXRIS.dave_mode=true)
+  --wav FILE     write what is heard (44100 Hz stereo) to this WAV file at the end
+  --mic FILE     a microphone that hears this WAV file (once per device)";
 
     static int Main(string[] args)
     {
@@ -27,6 +29,7 @@ static class Program
         for (int i = 0; i < args.Length; i++)
         {
             if (args[i] == "--help" || args[i] == "-h") { Console.WriteLine(USAGE); return 0; }
+            if (args[i] == "--mic" && i + 1 < args.Length) { Microphone.Plug(args[++i]); continue; }
             if (args[i].StartsWith("--"))
             {
                 if (i + 1 >= args.Length) { Console.Error.WriteLine(USAGE); return 2; }
@@ -39,6 +42,7 @@ static class Program
         if (options.TryGetValue("seed", out var seed)) UnityEngine.Random.InitState(int.Parse(seed));
         Application.persistentDataPath = options.TryGetValue("data", out var data) ? Path.GetFullPath(data) : Path.Combine(Path.GetTempPath(), "program-saves");
         if (options.TryGetValue("set", out var set)) Host.Set(set);
+        if (options.ContainsKey("wav")) Speakers.Record();
         Host.Start(scene, options.TryGetValue("state", out var state) ? state : null);
         if (script != null)
         {
@@ -47,6 +51,7 @@ static class Program
         }
         Engine.Frames(frames);
         Host.Show();
+        if (options.TryGetValue("wav", out var wav)) { Speakers.WriteWav(wav); Console.WriteLine("wrote what is heard to " + wav); }
         return 0;
     }
 }
@@ -107,6 +112,7 @@ public static class Host
             case "stick": Input.SetAxis("Joy" + w[1] + " X", float.Parse(w[2])); Input.SetAxis("Joy" + w[1] + " Y", float.Parse(w[3])); break;
             case "dpad": Input.SetAxis("Joy" + w[1] + " DPad X", float.Parse(w[2])); Input.SetAxis("Joy" + w[1] + " DPad Y", float.Parse(w[3])); break;
             case "screen": Show(); break;
+            case "where": var found = GameObject.Find(w[1]); Console.WriteLine(w[1] + (found == null ? " is not there" : " at " + found.transform.position)); break;
             case "say": Console.WriteLine(line.Substring(line.IndexOf("say") + 4)); break;
             default: Console.WriteLine("script: unknown command " + w[0]); break;
         }
