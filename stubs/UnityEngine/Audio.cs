@@ -19,15 +19,16 @@ namespace UnityEngine
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream, PCMReaderCallback pcmreadercallback) { return Create(name, lengthSamples, channels, frequency, stream, pcmreadercallback, null); }
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream, PCMReaderCallback pcmreadercallback, PCMSetPositionCallback pcmsetpositioncallback)
         {
-            return new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency, data = new float[lengthSamples * channels], reader = pcmreadercallback };
+            return new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency, reader = pcmreadercallback };
         }
         public bool GetData(float[] into, int offset)
         {
-            for (int i = 0; i < into.Length; i++) into[i] = data.Length == 0 ? 0 : data[(offset * channels + i) % data.Length];
+            for (int i = 0; i < into.Length; i++) into[i] = data == null || data.Length == 0 ? 0 : data[(offset * channels + i) % data.Length];
             return true;
         }
         public bool SetData(float[] from, int offset)
         {
+            if (data == null) data = new float[samples * channels];
             for (int i = 0; i < from.Length && data.Length > 0; i++) data[(offset * channels + i) % data.Length] = from[i];
             return true;
         }

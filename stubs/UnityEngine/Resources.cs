@@ -79,13 +79,13 @@ namespace UnityEngine
             return ext == ".png" || ext == ".jpg" || ext == ".wav" || ext == ".ogg" || ext == ".mp3" || ext == ".ttf";
         }
 
-        // A blank stand-in for missing art: an opaque white 32x32 texture or sprite, a silent one-second clip.
+        // A blank stand-in for missing art: an opaque white 32x32 texture or sprite, a silent four-second clip.
         public static Object Placeholder(Type type, string name)
         {
             Object o;
             if (type == typeof(Sprite)) { var t = new Texture2D(32, 32) { name = name }; t.Fill(Color.white); o = Sprite.Create(t, new Rect(0, 0, 32, 32), new Vector2(0.5f, 0.5f), 1); }
             else if (type == typeof(Texture2D) || type == typeof(Texture)) { var t = new Texture2D(32, 32); t.Fill(Color.white); o = t; }
-            else if (type == typeof(AudioClip)) o = AudioClip.Create(name, 44100, 1, 44100, false);
+            else if (type == typeof(AudioClip)) o = AudioClip.Create(name, 4 * 44100, 1, 44100, false);
             else if (type == typeof(Material)) o = new Material((Shader)null);
             else o = (Object)Activator.CreateInstance(type, true);
             o.name = name;
