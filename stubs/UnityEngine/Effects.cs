@@ -26,7 +26,7 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         public bool isPlaying { get; private set; }
-        public int emitted;
+        public int particleCount { get; private set; }
         public float startSpeed { get; set; } = 5;
         public float startSize { get; set; } = 1;
         public float startLifetime { get; set; } = 5;
@@ -34,9 +34,9 @@ namespace UnityEngine
         public float time { get; private set; }
         public void Play() { isPlaying = true; }
         public void Stop() { isPlaying = false; }
-        public void Clear() { emitted = 0; }
-        public void Emit(int count) { emitted += count; }
-        public void Emit(Vector3 position, Vector3 velocity, float size, float lifetime, Color32 color) { emitted++; }
+        public void Clear() { particleCount = 0; }
+        public void Emit(int count) { particleCount += count; }
+        public void Emit(Vector3 position, Vector3 velocity, float size, float lifetime, Color32 color) { particleCount++; }
         public void Simulate(float t, bool withChildren, bool restart) { time = restart ? t : time + t; }
     }
 
