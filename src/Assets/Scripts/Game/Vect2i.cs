@@ -30,6 +30,18 @@ public struct Vect2i {
 		return Mathf.Sqrt((x - other.x) * (x - other.x) + (y - other.y) * (y - other.y));
 	}
 
+	public float distanceSquared(Vect2i other) {
+		return (x - other.x) * (x - other.x) + (y - other.y) * (y - other.y);
+	}
+
+	public float length() {
+		return Mathf.Sqrt(x * x + y * y);
+	}
+
+	//quarter turns: ccw (x,y) -> (-y,x), cw (x,y) -> (y,-x); with y down, ccw turns north to east
+	public Vect2i ccw() { return new Vect2i(-y, x); }
+	public Vect2i cw() { return new Vect2i(y, -x); }
+
 	public static Vect2i operator +(Vect2i a, Vect2i b) { return new Vect2i(a.x + b.x, a.y + b.y); }
 	public static Vect2i operator -(Vect2i a, Vect2i b) { return new Vect2i(a.x - b.x, a.y - b.y); }
 	public static Vect2i operator -(Vect2i a) { return new Vect2i(-a.x, -a.y); }
