@@ -275,7 +275,7 @@ namespace TXTWorld
 
 			p.eat_bump = true;
 			room.definition[last_water.x, last_water.y, 0] = 32;
-			Gem g = new Gem(last_water, room, 4, InputHandler.rand(9, 14));
+			Gem g = new Gem(last_water, room, 4, InputHandler.rand(9, 14), 0);
 			g.fireproof = true;
 			room.addEntity(g);
 
@@ -366,7 +366,7 @@ namespace TXTWorld
 				{
 					return;
 				}
-				Gem g = new Gem(loc, this.room, 4, InputHandler.rand(9, 14));
+				Gem g = new Gem(loc, this.room, 4, InputHandler.rand(9, 14), 0);
 				this.room.addEntity(g);
 			}
 		}

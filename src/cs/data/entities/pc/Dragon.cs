@@ -146,7 +146,7 @@ public class Dragon : LightSource {
 	public bool clearTest(Vect2i at) {
 		int bottom = room.definition[at.x, at.y, 0];
 		if (bottom == ((char)0x38) || bottom == ((char)0xB0)) { //8, light shade
-			room.definition[at.x, at.y, 0] = ' ';
+			room.definition[at.x, at.y, 0] = (byte)' ';
 			return true;
 		}
 		return false;
