@@ -1063,6 +1063,7 @@ namespace TXTWorld
 
         public static Player player;
         public static Room room;
+        public static TXTWorld txt;
 
         public static List<int> nouns = new List<int> { CRATE, KEY, ME, YOU, WIFE, WATER, FISH, FRUIT, GORILLA };
         public static List<int> verbs = new List<int> { HAVE, WANT, GO, THANKS };
