@@ -26,6 +26,10 @@ public struct Vect2i {
 		}
 	}
 
+	//a quarter turn clockwise (y up) and back: on the y-down grid, cw of up is left
+	public Vect2i cw() { return new Vect2i(y, -x); }
+	public Vect2i ccw() { return new Vect2i(-y, x); }
+
 	public float distance(Vect2i other) {
 		return Mathf.Sqrt((x - other.x) * (x - other.x) + (y - other.y) * (y - other.y));
 	}
@@ -37,10 +41,6 @@ public struct Vect2i {
 	public float length() {
 		return Mathf.Sqrt(x * x + y * y);
 	}
-
-	//quarter turns: ccw (x,y) -> (-y,x), cw (x,y) -> (y,-x); with y down, ccw turns north to east
-	public Vect2i ccw() { return new Vect2i(-y, x); }
-	public Vect2i cw() { return new Vect2i(y, -x); }
 
 	public static Vect2i operator +(Vect2i a, Vect2i b) { return new Vect2i(a.x + b.x, a.y + b.y); }
 	public static Vect2i operator -(Vect2i a, Vect2i b) { return new Vect2i(a.x - b.x, a.y - b.y); }
