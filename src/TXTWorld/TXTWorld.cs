@@ -26,7 +26,6 @@ namespace TXTWorld {
 		public int restart_as = -1;
 		public int restart_color;
 		public int pause_state;
-		public int time;
 		public int punch_yourself;
 
 		public bool snake_mode, stealth_mode, bomb_mode, icy_mode, inverse_darkness, autosword_mode, dark_mode,
@@ -173,8 +172,8 @@ namespace TXTWorld {
 			}
 		}
 
-		// A tapped arrow moves the player one step even if it is let go before the step: the key is kept
-		// until a step has used it.
+		// Each step lets go of an arrow that is no longer held (its release may have come while a menu
+		// had the input).
 		public void releaseMovement() {
 			if (latest_key != KeyCode.None && !InputHandler.keys[(int)latest_key]) {
 				latest_key = KeyCode.None;
@@ -243,6 +242,9 @@ namespace TXTWorld {
 			foreach (KeyCode arrow in arrows) {
 				if (InputHandler.keys_down[(int)arrow]) {
 					latest_key = arrow;
+				}
+				if (InputHandler.keys_up[(int)arrow] && latest_key == arrow) {
+					latest_key = KeyCode.None;
 				}
 			}
 			if (latest_key == KeyCode.LeftArrow) {
@@ -371,7 +373,13 @@ namespace TXTWorld {
 			}
 			soapstoneInput(player);
 
-			room().tick();
+			// A death (the player sent back to where it came in, and paused) resets the room.
+			Room ticked = room();
+			bool running = pause_state == 0;
+			ticked.tick();
+			if (running && pause_state != 0 && ticked == room()) {
+				ticked.resetRoom();
+			}
 
 			if (ghost != null) {
 				ghost.tick();

@@ -52,7 +52,7 @@ rooms = {}
 # a grenade, shrubs, the clerk, a bowl, the dev, the gamepad and a portal.
 r = Room(14)
 r.put(10, 11, 2, 15, 1)            # ☻ the player (bg 1 = player_color 1)
-r.put(16, 11, 254, 6)              # ■ crate
+r.put(16, 8, 254, 6)               # ■ crate
 r.put(10, 5, 12, 9)                # ♀ blue key
 r.put(29, 0, 10, 15, 9)            # ◙ blue lock in the north door
 r.tile(29, 0, 32)
