@@ -1,14 +1,11 @@
-// Stand-in for the Video Glitches image effects (Asset Store): camera effects that are switched on and off.
-// Nothing is drawn; an effect keeps only whether it is enabled (its MonoBehaviour's `enabled`).
+// Stand-in for the Video Glitches image effects (namespace VideoGlitches): components on a camera that are
+// switched on and off and given a strength. Nothing is drawn.
 using UnityEngine;
 
 namespace VideoGlitches
 {
-    public class ImageEffectBase : MonoBehaviour
-    {
-    }
-
-    public class VideoGlitchBrokenScreen : ImageEffectBase
-    {
-    }
+    public class ImageEffectBase : MonoBehaviour { }
+    public class VideoGlitchBrokenScreen : ImageEffectBase { }
+    public class VideoGlitchSpectrumOffset : ImageEffectBase { public float strength; }
+    public class VideoGlitchDigitalNoise : ImageEffectBase { public float threshold; }
 }
