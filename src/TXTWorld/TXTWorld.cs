@@ -388,7 +388,7 @@ namespace TXTWorld {
 
 		public override void draw() {
 			text.clear(15, 1);
-			text.clearRect(0, Room.height, Room.width - 1, text.map_height - 1, 0, 0);
+			text.clearRect(0, Room.height, Room.width, text.map_height, 0, 0);
 			room().renderTo(text);
 			if (message != null) {
 				string[] lines = Tools.splitLines(Tools.wrapText(message, Room.width - 2));
