@@ -147,6 +147,7 @@ namespace UnityEngine
                     Time.fixedTime += Time.fixedDeltaTime;
                     StartPending();
                     Call("FixedUpdate");
+                    Physics2D.Step();
                     Time.in_fixed = false;
                     RunCoroutines(Coroutine.Wait.FixedUpdate);
                 }

@@ -26,6 +26,8 @@ namespace UnityEngine
         public bool isTrigger { get; set; }
         public Vector2 offset { get; set; }
         public Rigidbody2D attachedRigidbody { get { return GetComponentInParent<Rigidbody2D>(); } }
+        internal virtual Rect WorldRect() { var p = transform.position; return new Rect(p.x, p.y, 0, 0); }
+        public Bounds bounds { get { var r = WorldRect(); return new Bounds(r.center, r.size); } }
     }
 
     public class Rigidbody2D : Component
@@ -35,5 +37,11 @@ namespace UnityEngine
         public float mass { get; set; } = 1;
         public float gravityScale { get; set; } = 1;
         public bool isKinematic { get; set; }
+        public float drag { get; set; }
+        public float angularDrag { get; set; } = 0.05f;
+        public Vector2 position { get { return transform.position; } set { transform.position = new Vector3(value.x, value.y, transform.position.z); } }
+        public void MovePosition(Vector2 p) { position = p; }
+        public void AddForce(Vector2 force) { AddForce(force, ForceMode2D.Force); }
+        public void AddForce(Vector2 force, ForceMode2D mode) { if (mass > 0) velocity += force / mass * (mode == ForceMode2D.Impulse ? 1 : Time.fixedDeltaTime); }
     }
 }
