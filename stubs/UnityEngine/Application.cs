@@ -45,6 +45,7 @@ namespace UnityEngine
         public static event Action quitting;
         public static void Quit() { quit_requested = true; quitting?.Invoke(); Debug.Log("Application.Quit"); }
         public static void OpenURL(string url) { Debug.Log("OpenURL " + url); }
+        public static void CaptureScreenshot(string filename, int superSize = 0) { Debug.Log("CaptureScreenshot " + filename + " (nothing is drawn)"); }
         public static event Action<string, string, LogType> logMessageReceived { add { } remove { } }
     }
     public enum LogType { Error, Assert, Warning, Log, Exception }

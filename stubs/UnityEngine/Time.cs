@@ -17,6 +17,7 @@ namespace UnityEngine
         public static float maximumDeltaTime { get; set; } = 1f / 3f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
+        public static int renderedFrameCount { get { return frameCount; } }
         public static float deltaTime { get { return in_fixed ? fixedDeltaTime : delta; } }
         public static float unscaledDeltaTime { get { return in_fixed ? fixedDeltaTime : frameDeltaTime; } }
         public static float smoothDeltaTime { get { return deltaTime; } }

@@ -467,12 +467,12 @@ namespace LANDAREL
                 && !warned_shaded)
             {
                 InGame.Instance.AddNotification(
-                    icon:"tree_warning",
-                    info: string.Format("Your {1}{0}{2} is dying from lack of light.",
+                    style_name:"tree_warning",
+                    text: string.Format("Your {1}{0}{2} is dying from lack of light.",
                             model.species.ui_name,
                             NoteColor.GREEN,
                             NoteColor.END),
-                    spot_at: transform.position);
+                    cam_focus: transform.position);
                 warned_shaded = true;
             }
         }

@@ -275,7 +275,7 @@ namespace LANDAREL {
 
         private void AfterLevelGeneration() {
             this.MakeWorkers(this.start_population,
-                             new Vector2(0, SoilGrid.Instance.SurfaceAt(0) + 2));
+                             new Vector2(0, SoilGrid.Instance.SurfaceAt(0f) + 2));
 
             // Initialize with a shrub seed
             PlantSpecies def = PrefabRegistry.Instance.Get<PlantSpecies>("shrub.asset");

@@ -36,6 +36,7 @@ namespace LANDAREL
 
 		public static GridCoord operator +(GridCoord a, GridCoord b) { return new GridCoord(a.x+b.x, a.y+b.y); }
 		public static GridCoord operator -(GridCoord a, GridCoord b) { return new GridCoord(a.x-b.x, a.y-b.y); }
+		public static Vector2 operator *(GridCoord a, float s) { return new Vector2(a.x*s, a.y*s); }
 		public static bool operator ==(GridCoord a, GridCoord b) { return a.x == b.x && a.y == b.y; }
 		public static bool operator !=(GridCoord a, GridCoord b) { return !(a == b); }
 

@@ -45,7 +45,7 @@ namespace LANDAREL {
 				return -1;
 
 			byte celltype = grid.grid[coord];
-			if (grid.grid_cell_type[celltype].col == SoilGrid.CollisionType.BG && celltype != (byte)SoilGrid.CellDefType.PLAYER_ROOM_FOUNDATION) {	// hit bg also means hit wooden shell
+			if (grid.grid_cell_type[celltype].col == SoilGrid.CollisionType.BG && celltype != (byte)SoilGrid.GridCell.ROOM) {	// hit bg also means hit wooden shell
 				return 0;
 			}
 			// hit wall, we don't want to dig in places we can't dig
@@ -57,7 +57,7 @@ namespace LANDAREL {
 		// Returns how much digging required to make a spot a room interior or wall
 		public static int GetDigCountToWall(SoilGrid grid, GridCoord coord) {
 			byte celltype = grid.grid[coord];
-			if (celltype == (byte)SoilGrid.CellDefType.PLAYER_ROOM_EXTERIOR) {
+			if (celltype == (byte)SoilGrid.GridCell.WALL) {
 				return 0;
 			}
 			

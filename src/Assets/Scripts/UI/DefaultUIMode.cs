@@ -121,7 +121,7 @@ namespace LANDAREL {
 
 		public void SetSparkleGatheringEnabled(bool enabled)
 		{
-			InGame.Instance.human_player.can_gather_resource[(int)Stockpile.Resource.SPARKLE] = enabled;
+			InGame.Instance.human_player.can_gather_resource[(int)Stockpile.Resource.MAGIC] = enabled;
 			string text = enabled ? "Gathering Sparkles" : "Ignoring Sparkles";
 			popups.lbl_sparkles_gather.text = text;
 		}

@@ -81,11 +81,11 @@ namespace LANDAREL {
 		}
 		
 		public static PlantLocationRef AtMountPointOf(PlantPart part) {
-			return new PlantLocationRef(part, part.GetLocalMountPoint().ToVector2());
+			return new PlantLocationRef(part, part.GetLocalMountPoint().ToVec2());
 		}
 		
 		public static PlantLocationRef AtCenterOfGravityOf(PlantPart part) {
-			return new PlantLocationRef(part, part.GetLocalCenterOfGravity().ToVector2());
+			return new PlantLocationRef(part, part.GetLocalCenterOfGravity().ToVec2());
 		}
 	}	
 	

@@ -161,14 +161,14 @@ namespace LANDAREL
             Camera.main.orthographicSize = 12f;
             yield return new WaitForEndOfFrame();
             GoToCamera cam = Camera.main.GetComponent<GoToCamera>();
-            cam.transform.SetXY(new Vector3(0, SoilGrid.Instance.SurfaceAt(0)));
+            cam.transform.SetXY(new Vector3(0, SoilGrid.Instance.SurfaceAt(0f)));
             DraggableCamera dcam = Camera.main.GetComponent<DraggableCamera>();
             cam.GoTo(human_player.Wagon.transform.position + new Vector3(0f, 2f), dcam.zoom_default, 2.5f);
         }
         
         private IEnumerator CreditsAnim() {
             yield return null;
-            Camera.main.transform.SetXY(new Vector3(0, SoilGrid.Instance.SurfaceAt(0)));
+            Camera.main.transform.SetXY(new Vector3(0, SoilGrid.Instance.SurfaceAt(0f)));
         }
 
         void OnEnable() {

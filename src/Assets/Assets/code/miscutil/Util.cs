@@ -16,7 +16,7 @@ public static class Util {
 		return new Vector3(vec2.x, vec2.y, 0);
 	}
 
-	public static Vector2 ToVec2(Vector3 vec3) {
+	public static Vector2 ToVec2(this Vector3 vec3) {
 		return new Vector2(vec3.x, vec3.y);
 	}
 
@@ -45,7 +45,7 @@ public static class Util {
 	}
 
 	/// Set XY of a gameobject's transform while preserving Z.
-	public static void SetXY(Transform tf, Vector2 xy) {
+	public static void SetXY(this Transform tf, Vector2 xy) {
 		float z = tf.position.z;
 		tf.position = new Vector3(xy.x, xy.y, z);
 	}
