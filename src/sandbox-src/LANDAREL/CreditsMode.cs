@@ -380,7 +380,7 @@ namespace LANDAREL {
 			GameObject.Find("screen_ui").GetComponent<GraphicRaycaster>().enabled = true;
 			GameObject.Find("ingame_camera").GetComponent<LANDARELPhysics2DRaycaster>().enabled = true;
 			
-			InGame.Instance.AddNotification("tree_warning", "I have some bad news about your trees...", duration:9f);
+			InGame.Instance.AddNotification("tree_warning", "I have some bad news about your trees...");
 		}
 		
 		//unlike Thread.Sleep this hotloops the cpu so it can wait very little time

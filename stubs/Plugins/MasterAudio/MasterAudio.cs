@@ -35,12 +35,20 @@ namespace DarkTonic.MasterAudio
         }
     }
 
-    // A playlist player: it keeps the clip last triggered.
+    // A playlist player: the clip last triggered plays on its AudioSource.
     public class PlaylistController : MonoBehaviour
     {
         public bool isAutoAdvance = true;
         public bool loopPlaylist = true;
         public AudioClip CurrentPlaylistClip { get; private set; }
-        internal void Trigger(string clip_name) { CurrentPlaylistClip = Resources.Load<AudioClip>(clip_name); }
+        public AudioSource CurrentPlaylistSource { get { return GetComponent<AudioSource>() ?? gameObject.AddComponent<AudioSource>(); } }
+        internal void Trigger(string clip_name)
+        {
+            CurrentPlaylistClip = Resources.Load<AudioClip>(clip_name);
+            var src = CurrentPlaylistSource;
+            src.clip = CurrentPlaylistClip;
+            src.loop = loopPlaylist;
+            src.Play();
+        }
     }
 }
