@@ -29,6 +29,7 @@ public class Conductor : MonoBehaviour {
 	public static VideoGlitches.VideoGlitchDigitalNoise digitalnoise;
 	public static VideoGlitches.VideoGlitchSpectrumOffset spectrumoffset;
 	public static List<VideoGlitches.ImageEffectBase> glitches;
+	public static LANDAREL.ModalPopupStack pause_menu; //LANDAREL's popups, handed on when a game goes back to LANDAREL
 
 	//subtitles of the speech playing on subs_source
 	public static ArrayList subs;
@@ -52,6 +53,7 @@ public class Conductor : MonoBehaviour {
 	//the faerie's tips; each one is shown once
 	public class Tips {
 		public List<string> shown = new List<string>();
+		public NotificationGroup nf; //the notes the tips are shown in; OnNoteClosed fires when one is closed
 
 		public bool addTip(string tip, float delay, bool auto_show, string portrait) {
 			if (shown.Contains(tip)) return false;
@@ -77,6 +79,7 @@ public class Conductor : MonoBehaviour {
 		grid.rebuildFramebufferMesh();
 
 		tips = new Tips();
+		tips.nf = gameObject.AddComponent<NotificationGroup>();
 		new MusicHandler(gameObject);
 		screen_fade = new Fuses.Fade(Color.black, 0, 0, 0, 0);
 
