@@ -116,7 +116,7 @@ r = Room(8)
 r.put(1, 1, 168, 8)                # ¿ dark
 r.put(5, 5, 9, 1)                  # ○ light switch
 r.put(25, 15, 20, 7)               # ¶ altar
-r.wall(40, 2, 40, 9)
+r.wall(40, 1, 40, 9)
 r.wall(40, 9, 57, 9)
 r.put(48, 5, 142, 9)               # Ä police
 r.put(54, 3, 245, 7)               # ⌡ jail
