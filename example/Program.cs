@@ -9,13 +9,14 @@ using UnityEngine.SceneManagement;
 
 static class Program
 {
-    const string USAGE = @"usage: Program [SCENE] [--state NAME] [--script FILE] [--frames N] [--seed N] [--data DIR]
+    const string USAGE = @"usage: Program [SCENE] [--state NAME] [--script FILE] [--frames N] [--seed N] [--data DIR] [--choose FILE]
   SCENE          the scene to load (default: the scene the game starts with)
   --state NAME   start the scene's Conductor on this state (a type name such as Souls.Souls)
   --script FILE  input, one command a line (see README); '-' reads standard input
   --frames N     frames to run after the script (default 60)
   --seed N       seed of UnityEngine.Random
-  --data DIR     Application.persistentDataPath (saves go here)";
+  --data DIR     Application.persistentDataPath (saves go here)
+  --choose FILE  the file picked when the game opens a file browser";
 
     static int Main(string[] args)
     {
@@ -36,6 +37,7 @@ static class Program
         options.TryGetValue("script", out script);
         if (options.TryGetValue("seed", out var seed)) UnityEngine.Random.InitState(int.Parse(seed));
         Application.persistentDataPath = options.TryGetValue("data", out var data) ? Path.GetFullPath(data) : Path.Combine(Path.GetTempPath(), "program-saves");
+        if (options.TryGetValue("choose", out var chosen)) AdvancedFileBrowser.chosen_file = Path.GetFullPath(chosen);
         Host.Start(scene, options.TryGetValue("state", out var state) ? state : null);
         if (script != null)
         {
