@@ -51,7 +51,7 @@ static class Program
 // Feeds scripted input to the stand-in and prints the screen as text.
 public static class Host
 {
-    public static string first_scene;
+    public static string first_scene = "landarel_main_menu";   // LANDAREL starts at its main menu
 
     public static void Start(string scene, string state)
     {

@@ -33,6 +33,8 @@ namespace UnityEngine
         {
             if (initialised) return;
             initialised = true;
+            // the game's scripts, as Unity loads them, even if the host has not touched one of their types yet
+            try { Assembly.Load(new AssemblyName("Assembly-CSharp")); } catch (System.IO.IOException) { }
             foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
             {
                 Type[] types;

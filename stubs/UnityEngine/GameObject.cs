@@ -64,7 +64,11 @@ namespace UnityEngine
             var c = (Component)Activator.CreateInstance(t, true);
             c.game_object = this;
             c.name = name;
-            if (t == typeof(Transform) || t.IsSubclassOf(typeof(Transform))) transform = (Transform)c;
+            if (t == typeof(Transform) || t.IsSubclassOf(typeof(Transform)))
+            {
+                if (transform != null) { components.Remove(transform); transform.destroyed = true; }   // a RectTransform takes the Transform's place
+                transform = (Transform)c;
+            }
             components.Add(c);
             if (wake) Engine.Added(c);
             return c;
@@ -118,8 +122,10 @@ namespace UnityEngine
                 if (child.gameObject.active_self) child.gameObject.BroadcastMessage(method, value, SendMessageOptions.DontRequireReceiver);
         }
 
+        // "/a/b" starts at a root object; "a/b" (or "b") may start anywhere in the scene, as in Unity.
         public static GameObject Find(string path)
         {
+            bool rooted = path.StartsWith("/");
             path = path.TrimStart('/');
             var parts = path.Split('/');
             foreach (var go in Engine.Roots())
@@ -128,9 +134,13 @@ namespace UnityEngine
                 var t = parts.Length == 1 ? go.transform : go.transform.Find(string.Join("/", parts.Skip(1)));
                 if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
             }
-            if (parts.Length == 1)
+            if (!rooted)
                 foreach (var go in Engine.SceneObjects())
-                    if (go.name == path && go.activeInHierarchy) return go;
+                {
+                    if (go.name != parts[0] || !go.activeInHierarchy) continue;
+                    var t = parts.Length == 1 ? go.transform : go.transform.Find(string.Join("/", parts.Skip(1)));
+                    if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
+                }
             return null;
         }
         public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }

@@ -377,7 +377,7 @@ namespace LANDAREL
 			// ~= .7 * A
 
 			int x_vary = Mathf.RoundToInt( Mathf.Cos( 1.7453293f ) * avg_pt );
-			SceneDoor door = PlaceDoorAt( new GridCoord( width + x_vary, u ), new GridCoord( 3, 4 ) );
+			SceneDoor door = PlaceDoorAt( new GridCoord( width/2 + x_vary, u ), new GridCoord( 3, 4 ) );
 			door.door_type_idx = 1;
 		}
 

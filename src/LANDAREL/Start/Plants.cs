@@ -1,0 +1,48 @@
+using UnityEngine;
+
+namespace LANDAREL.Core {
+	// The plant species a new game starts with, and the parts it grows: a shrub whose trunk carries stems and
+	// leaves, each stem more leaves. The plant itself (Plant, its growth brain and its root sprite) and its seed.
+	public static class Plants {
+		public static PlantSpecies Shrub() {
+			var species = ScriptableObject.CreateInstance<PlantSpecies>();
+			species.name = "shrub";
+			species.ui_name = "Shrub";
+			species.trunk_node_name = "trunk";
+			species.detail_text = "A small bush. Quick to grow, with leaves low down.";
+			species.nodes = new PlantDefinitionNode[] {
+				Node("trunk", Part("stem", "landarel_stem", PhysicsConstants.CollisionMask.STEM, 1f, 0.1f, new PlantGrowCost { light_cost = 4, light_upkeep = 1, light_capacity_increase = 2 }),
+					Link("leaf", -60), Link("leaf", 60), Link("stem", -30), Link("stem", 30)),
+				Node("stem", Part("stem", "landarel_stem", PhysicsConstants.CollisionMask.STEM, 0.8f, 0.08f, new PlantGrowCost { light_cost = 6, light_per_ancestor = 1, light_upkeep = 1, light_capacity_increase = 2 }),
+					Link("leaf", -50), Link("leaf", 50)),
+				Node("leaf", Part("leaf", "landarel_leaf", PhysicsConstants.CollisionMask.FOLIAGE, 0.5f, 0.25f, new PlantGrowCost { light_cost = 3, light_upkeep = 1, light_capacity_increase = 3 })),
+			};
+			species.OnValidate();
+			return species;
+		}
+
+		static PlantDefinitionNode Node(string name, GameObject prefab, params PlantDefinitionLink[] children) {
+			return new PlantDefinitionNode { name = name, prefab = prefab, children = children };
+		}
+
+		static PlantDefinitionLink Link(string child, float degrees) {
+			return new PlantDefinitionLink { child_name = child, angle_degrees = degrees };
+		}
+
+		// A part: its box collider runs along the part's length (local +x), in the collision world.
+		static GameObject Part(string name, string tag, PhysicsConstants.CollisionMask mask, float length, float half_width, PlantGrowCost cost) {
+			var obj = Prefabs.Sprite(name, null, name);
+			obj.tag = tag;
+			var body = obj.AddComponent<Rigidbody2D>();
+			body.mass = length;
+			body.isKinematic = true;
+			var part = obj.AddComponent<PlantPart>();
+			part.cost = cost;
+			part.mask = mask;
+			part.collider_type = Line2D.Collider.ColliderType.BOX;
+			part.collider_v1 = new Vector2(0, -half_width);
+			part.collider_v2 = new Vector2(length, half_width);
+			return obj;
+		}
+	}
+}
