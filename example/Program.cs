@@ -108,6 +108,12 @@ public static class Host
                 foreach (var line in view(go)) Console.WriteLine(line);
         foreach (var go in all)
         {
+            var txt = go.GetComponent<UnityEngine.UI.Text>();
+            if (txt != null && txt.enabled && !string.IsNullOrEmpty(txt.text))
+                Console.WriteLine("text " + go.name + ": " + txt.text.Replace("\n", " / "));
+        }
+        foreach (var go in all)
+        {
             var sr = go.GetComponent<SpriteRenderer>();
             if (sr != null && sr.enabled && sr.sprite != null)
                 Console.WriteLine("sprite " + go.name + " [" + sr.sprite.name + "] at " + go.transform.position);

@@ -64,6 +64,11 @@ namespace LANDAREL.Core {
 		/// LEVEL
 		////////////////////////////////////////////////////////////
 		static void BuildLevel() {
+			var constants = new GameObject("project_constants").AddComponent<OverrideProjectConstants>();
+			constants.physics_framerate = InGame.FIXED_FRAME_RATE;
+			constants.target_framerate = 60;
+			constants.gravity = PhysicsConstants.gravity;
+			constants.layer_collision_matrix = new LayerCollidesWith[0];
 			var camera = IngameCamera();
 			var ui_cam = new GameObject("ui_camera").AddComponent<Camera>();
 			ui_cam.depth = 1;
