@@ -37,6 +37,8 @@ namespace UnityEngine
             try { Assembly.Load(new AssemblyName("Assembly-CSharp")); } catch (System.IO.IOException) { }
             foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
             {
+                // only scripts (assemblies built against this engine) carry the attribute
+                if (!asm.GetReferencedAssemblies().Any(r => r.Name == "UnityEngine")) continue;
                 Type[] types;
                 try { types = asm.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
                 foreach (var t in types)

@@ -1,0 +1,96 @@
+using System.Linq;
+using LANDAREL;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+// The LANDAREL start: the main menu, a new game, the level it generates.
+[Collection("engine")]
+public class LandarelTests
+{
+    static void Click(float x, float y)
+    {
+        Input.mousePosition = new Vector3(x, y, 0);
+        Input.SetMouseButton(0, true);
+        Engine.Frames(2);
+        Input.SetMouseButton(0, false);
+        Engine.Frames(2);
+    }
+
+    static void StartFresh()
+    {
+        Engine.Reset();
+        Engine.Init();
+        Debug.echo = false;
+        Debug.lines.Clear();
+        typeof(PrefabRegistry).GetField("instance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
+    }
+
+    static byte[] Soil()
+    {
+        var grid = SoilGrid.Instance.grid;
+        var bytes = new byte[grid.width * grid.height];
+        for (int y = 0; y < grid.height; y++)
+            for (int x = 0; x < grid.width; x++)
+                bytes[y * grid.width + x] = grid[x, y];
+        return bytes;
+    }
+
+    static Player NewGame(uint seed)
+    {
+        StartFresh();
+        SaveManager.Instance.StartNewGame("Testholm", seed);
+        Engine.Frames(2);
+        return SaveRoot.Instance.Tform.Find("player").GetComponent<Player>();
+    }
+
+    [Fact]
+    public void MainMenuNewGameMakesTheLevel()
+    {
+        StartFresh();
+        SceneManager.LoadScene(MainMenu.SCENE_NAME);
+        Engine.Frames(2);
+        Click(640, 400);            // New Game
+        var name_box = Object.FindObjectOfType<MainMenu>().village_name_box;
+        Assert.False(string.IsNullOrEmpty(name_box.text));
+        name_box.text = "Testholm";
+        Click(640, 300);            // Start
+        Engine.Frames(60);
+
+        Assert.Equal(SaveManager.LEVEL_SCENE, SceneManager.GetActiveScene().name);
+        Assert.Equal("Testholm", SaveManager.Instance.village_name);
+        var player = InGame.Instance.human_player;
+        Assert.Equal(3, player.workers.Count);
+        Assert.Equal(3, player.population);
+        var seeds = player.inventory_entries.Single();
+        Assert.Equal("shrub", seeds.definition.name);
+        Assert.Equal(2, seeds.count);
+        Assert.NotNull(AstarPath.active);
+        Assert.Equal("3", GameObject.Find("hud_pop").GetComponent<UnityEngine.UI.Text>().text);
+        Assert.DoesNotContain(Debug.lines, l => l.StartsWith("error") || l.StartsWith("exception"));
+    }
+
+    [Fact]
+    public void SameSeedSameSoil()
+    {
+        NewGame(1234);
+        var first = Soil();
+        NewGame(1234);
+        Assert.Equal(first, Soil());
+        NewGame(99);
+        Assert.NotEqual(first, Soil());
+        Assert.Equal(99u, SaveRoot.Instance.Tform.Find("player").GetComponent<Player>().rng_seed);
+    }
+
+    // The wagon falls onto the ground generated under it; the faeries start above the surface.
+    [Fact]
+    public void WagonLandsOnTheSurface()
+    {
+        var player = NewGame(7);
+        float surface = SoilGrid.Instance.SurfaceAt(0f);
+        Engine.Frames(120);
+        var wagon = player.Wagon.transform.position;
+        Assert.InRange(wagon.y, surface, surface + 1.5f);
+        Assert.All(player.workers, w => Assert.True(w.transform.position.y > surface));
+    }
+}
