@@ -53,7 +53,7 @@ static class Program
 // Feeds scripted input to the stand-in and prints the screen as text.
 public static class Host
 {
-    public static string first_scene;
+    public static string first_scene = "landarel_main_menu";   // LANDAREL starts at its main menu
 
     public static void Start(string scene, string state)
     {
@@ -150,6 +150,12 @@ public static class Host
             foreach (var view in views)
                 foreach (var line in view(go)) Console.WriteLine(line);
         foreach (var go in all.OrderBy(g => g.name, StringComparer.Ordinal))
+        {
+            var txt = go.GetComponent<UnityEngine.UI.Text>();
+            if (txt != null && txt.enabled && !string.IsNullOrEmpty(txt.text))
+                Console.WriteLine("text " + go.name + ": " + txt.text.Replace("\n", " / "));
+        }
+        foreach (var go in all)
         {
             var sr = go.GetComponent<SpriteRenderer>();
             if (sr != null && sr.enabled && sr.sprite != null)

@@ -33,9 +33,12 @@ namespace UnityEngine
         {
             if (initialised) return;
             initialised = true;
+            // the game's scripts, as Unity loads them, even if the host has not touched one of their types yet
+            try { Assembly.Load(new AssemblyName("Assembly-CSharp")); } catch (System.IO.IOException) { }
             foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
             {
-                if (!asm.GetReferencedAssemblies().Any(a => a.Name == "UnityEngine")) continue; // only these can hold the attribute
+                // only scripts (assemblies built against this engine) carry the attribute
+                if (!asm.GetReferencedAssemblies().Any(r => r.Name == "UnityEngine")) continue;
                 Type[] types;
                 try { types = asm.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
                 foreach (var t in types)
