@@ -16,6 +16,8 @@ static class Program
   --frames N     frames to run after the script (default 60)
   --seed N       seed of UnityEngine.Random
   --data DIR     Application.persistentDataPath (saves go here)
+  --set T.F=V    set the public static field F of type T before the start, as the code that reaches a game does
+                 (e.g. SPAXRIS.SPAXRIS.dave_mode=true)
   --choose FILE  the file picked when the game opens a file browser";
 
     static int Main(string[] args)
@@ -37,6 +39,7 @@ static class Program
         options.TryGetValue("script", out script);
         if (options.TryGetValue("seed", out var seed)) UnityEngine.Random.InitState(int.Parse(seed));
         Application.persistentDataPath = options.TryGetValue("data", out var data) ? Path.GetFullPath(data) : Path.Combine(Path.GetTempPath(), "program-saves");
+        if (options.TryGetValue("set", out var set)) Host.Set(set);
         if (options.TryGetValue("choose", out var chosen)) AdvancedFileBrowser.chosen_file = Path.GetFullPath(chosen);
         Host.Start(scene, options.TryGetValue("state", out var state) ? state : null);
         if (script != null)
@@ -53,7 +56,15 @@ static class Program
 // Feeds scripted input to the stand-in and prints the screen as text.
 public static class Host
 {
-    public static string first_scene = "landarel_main_menu";   // LANDAREL starts at its main menu
+    public static string first_scene;
+
+    // A public static field of the game, set as its caller would set it before pushing it: "Ns.Type.field=value".
+    public static void Set(string assignment)
+    {
+        int eq = assignment.IndexOf('='), dot = assignment.LastIndexOf('.', eq);
+        var field = typeof(Conductor).Assembly.GetType(assignment.Substring(0, dot)).GetField(assignment.Substring(dot + 1, eq - dot - 1));
+        field.SetValue(null, Convert.ChangeType(assignment.Substring(eq + 1), field.FieldType));
+    }
 
     public static void Start(string scene, string state)
     {
@@ -150,12 +161,6 @@ public static class Host
             foreach (var view in views)
                 foreach (var line in view(go)) Console.WriteLine(line);
         foreach (var go in all.OrderBy(g => g.name, StringComparer.Ordinal))
-        {
-            var txt = go.GetComponent<UnityEngine.UI.Text>();
-            if (txt != null && txt.enabled && !string.IsNullOrEmpty(txt.text))
-                Console.WriteLine("text " + go.name + ": " + txt.text.Replace("\n", " / "));
-        }
-        foreach (var go in all)
         {
             var sr = go.GetComponent<SpriteRenderer>();
             if (sr != null && sr.enabled && sr.sprite != null)
