@@ -141,6 +141,7 @@ r.wall(1, 12, 57, 14, 247, 9, 0)   # ≈ river
 r.put(20, 13, 66, 9)               # B bridge
 r.put(35, 13, 224, 7)              # α shark
 r.put(50, 19, 206, 4)              # ╬ laser
+r.put(10, 18, 2, 15, 2)            # ☻ where you start after Efti's mind-stone (player_color 2)
 rooms[(3, 1)] = r
 
 # (0,2) dungeon SW: turn-based (floor ░), cockroaches, their queen and an enemy-only wall.
@@ -167,6 +168,7 @@ rooms[(1, 2)] = r
 # spawner, a centipede and a torch.
 r = Room(9)
 r.put(10, 5, 12, 4)                # ♀ red key
+r.put(10, 12, 2, 15, 4)            # ☻ where you start after WIHICS (player_color 4)
 r.put(30, 3, 248, 2)               # ° keygen
 r.put(45, 3, 126, 14)              # ~ barber
 for i, fg in enumerate((13, 4, 3, 2)):
