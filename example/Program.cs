@@ -9,7 +9,7 @@ using UnityEngine.SceneManagement;
 
 static class Program
 {
-    const string USAGE = @"usage: Program [SCENE] [--state NAME] [--script FILE] [--frames N] [--seed N] [--data DIR]
+    const string USAGE = @"usage: Program [SCENE] [--state NAME] [--script FILE] [--frames N] [--seed N] [--data DIR] [--choose FILE]
   SCENE          the scene to load (default: the scene the game starts with)
   --state NAME   start the scene's Conductor on this state (a type name such as Souls.Souls)
   --script FILE  input, one command a line (see README); '-' reads standard input
@@ -19,7 +19,8 @@ static class Program
   --set T.F=V    set the public static field F of type T before the start, as the code that reaches a game does
                  (e.g. SPAXRIS.SPAXRIS.dave_mode=true)
   --wav FILE     write what is heard (44100 Hz stereo) to this WAV file at the end
-  --mic FILE     a microphone that hears this WAV file (once per device)";
+  --mic FILE     a microphone that hears this WAV file (once per device)
+  --choose FILE  the file picked when the game opens a file browser";
 
     static int Main(string[] args)
     {
@@ -43,6 +44,7 @@ static class Program
         Application.persistentDataPath = options.TryGetValue("data", out var data) ? Path.GetFullPath(data) : Path.Combine(Path.GetTempPath(), "program-saves");
         if (options.TryGetValue("set", out var set)) Host.Set(set);
         if (options.ContainsKey("wav")) Speakers.Record();
+        if (options.TryGetValue("choose", out var chosen)) AdvancedFileBrowser.chosen_file = Path.GetFullPath(chosen);
         Host.Start(scene, options.TryGetValue("state", out var state) ? state : null);
         if (script != null)
         {
