@@ -16,7 +16,7 @@ namespace UnityEngine
         static readonly HashSet<Type> art = new HashSet<Type> { typeof(Texture), typeof(Texture2D), typeof(Sprite), typeof(AudioClip), typeof(Font), typeof(Material), typeof(Shader) };
 
         public static void Register(string path, Func<Object> build) { builders[path] = build; loaded.Remove(path); }
-        internal static void Reset() { loaded.Clear(); roots = null; }
+        internal static void Reset() { loaded.Clear(); roots = null; sheets.Clear(); }
 
         static IEnumerable<string> Roots()
         {
@@ -104,7 +104,40 @@ namespace UnityEngine
                     if (o != null) found.Add(o);
                 }
             }
+            if (found.Count == 0 && (type == typeof(Sprite) || type == typeof(Object))) found.AddRange(SpriteSheet(path));
             return found.ToArray();
+        }
+
+        // A sliced sprite sheet whose picture is missing: its import settings (<name>.png.meta, the lines
+        // "- name: X" under "sprites:") name the sprites; each is a blank placeholder on one shared texture.
+        static readonly Dictionary<string, Sprite[]> sheets = new Dictionary<string, Sprite[]>();
+        static Sprite[] SpriteSheet(string path)
+        {
+            if (sheets.TryGetValue(path, out var done)) return done;
+            var sprites = new List<Sprite>();
+            foreach (var root in Roots())
+            {
+                var dir = Path.Combine(root, Path.GetDirectoryName(path) ?? "");
+                if (!Directory.Exists(dir)) continue;
+                var meta = Directory.GetFiles(dir, Path.GetFileName(path) + ".*.meta").FirstOrDefault();
+                if (meta == null) continue;
+                var texture = new Texture2D(32, 32) { name = Path.GetFileName(path) };
+                texture.Fill(Color.white);
+                bool in_sprites = false;
+                foreach (var line in File.ReadAllLines(meta))
+                {
+                    var t = line.Trim();
+                    if (t == "sprites:") { in_sprites = true; continue; }
+                    if (in_sprites && t.StartsWith("- name:"))
+                    {
+                        var sprite = Sprite.Create(texture, new Rect(0, 0, 32, 32), new Vector2(0.5f, 0.5f), 1);
+                        sprite.name = t.Substring(7).Trim();
+                        sprites.Add(sprite);
+                    }
+                }
+                break;
+            }
+            return sheets[path] = sprites.ToArray();
         }
         public static void UnloadAsset(Object o) { }
         public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { isDone = true, progress = 1 }; }

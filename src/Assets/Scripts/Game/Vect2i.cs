@@ -26,6 +26,10 @@ public struct Vect2i {
 		}
 	}
 
+	//a quarter turn clockwise (y up) and back: on the y-down grid, cw of up is left
+	public Vect2i cw() { return new Vect2i(y, -x); }
+	public Vect2i ccw() { return new Vect2i(-y, x); }
+
 	public float distance(Vect2i other) {
 		return Mathf.Sqrt((x - other.x) * (x - other.x) + (y - other.y) * (y - other.y));
 	}
