@@ -418,7 +418,9 @@ namespace BikerChicks {
     public override void special() {
       for ( int i = 1; i < 4; i++ ) {
         Vect2i next = location + direction * i;
-        grid.eggs[next.x,next.y] = 0;
+        if ( grid.eggAt(next) ) {
+          grid.eggs[next.x,next.y] = 0;
+        }
       }
     }
   }
@@ -706,6 +708,7 @@ namespace BikerChicks {
           if (c.location.y <= 0) {
             c.location.y = prev_y;
             c.die();
+            break;
           }
         }
       }

@@ -517,6 +517,7 @@ namespace BikerChicks {
 					b.randy = true;
 					b.location = chicks[i].location;
 					b.direction = chicks[i].direction;
+					b.color = chicks[i].color;
 
 					chicks[i] = b;
 				} else {
@@ -755,6 +756,10 @@ namespace BikerChicks {
 				}
 			}
 
+			if(time % 60 == 0) {
+				move_timeout--;
+			}
+
 			int num_done = 0;
 			for(int i = 0; i < 4; i++) {
 				if(chicks[i] == null || chicks[i].dead || !chicks[i].movesLeft()) {
@@ -872,6 +877,9 @@ namespace BikerChicks {
 			return wallAt(location, out not_used);
 		}
 		public bool eggAt(Vect2i location) {
+			if(location.x < 0 || location.x >= map_size.x || location.y < 0 || location.y >= map_size.y) {
+				return false;
+			}
 			return(eggs[location.x, location.y] > 0);
 		}
 
