@@ -151,7 +151,7 @@ public static class Host
         {
             var sr = go.GetComponent<SpriteRenderer>();
             if (sr != null && sr.enabled && sr.sprite != null)
-                Console.WriteLine("sprite " + go.name + " [" + sr.sprite.name + "] at " + go.transform.position);
+                Console.WriteLine("sprite " + go.name + " [" + sr.sprite.name + "] at " + go.transform.position + (Mathf.Round(go.transform.eulerAngles.z) % 360 != 0 ? " turned " + Mathf.Round(go.transform.eulerAngles.z) : ""));
         }
     }
     static void Walk(GameObject go, List<GameObject> into)

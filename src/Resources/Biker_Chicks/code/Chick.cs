@@ -71,6 +71,7 @@ namespace BikerChicks {
 				return;
 			}
 			dead = true;
+			Tools.trace(GetType().Name + " (" + color_name[color] + ") dies at " + location);
 			onDeath(color);
 			grid.explosionAt(location, false);
 		}
