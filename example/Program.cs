@@ -116,6 +116,7 @@ public static class Host
             case "screen": Show(); break;
             case "where": var found = GameObject.Find(w[1]); Console.WriteLine(w[1] + (found == null ? " is not there" : " at " + found.transform.position)); break;
             case "say": Console.WriteLine(line.Substring(line.IndexOf("say") + 4)); break;
+            case "push": Conductor.instance.pushTransition(w[1]); break; // a state no code in the game pushes (the Sigil Maze), over the running one
             default: Console.WriteLine("script: unknown command " + w[0]); break;
         }
     }

@@ -67,6 +67,9 @@ r.put(54, 18, 3, 12)               # ♥ dev
 r.put(45, 18, 246, 15)             # ÷ gamepad
 r.put(5, 19, 240, 13, 5)           # ≡ portal (twin in the wizard's hut)
 r.text(18, 2, "GIFT SHOP", 14, 1)
+# the mind-stones along the bottom row, one for each game (the bg picks the game) and the gauntlet's end (bg 15)
+for i, stone in enumerate((2, 3, 4, 6, 7, 8, 9, 12, 13, 15)):
+    r.put(14 + 3 * i, 20, 239, 7, stone)  # ∩
 rooms[(0, 0)] = r
 
 # (1,0) gorilla grove: a gorilla, the hint-fish well by its pond, a plant and shrubs.
@@ -228,6 +231,20 @@ for y, line in enumerate(rows):
     line = (line + " " * 21)[:21]
     for x, c in enumerate(line):
         r.tile(x, 18 + y, c.encode("cp437")[0], 7, 0)
+# the sigil the Sigil Maze draws (entity █, which spawns nothing)
+sigil = [
+    "    ###    ",
+    "  ##   ##  ",
+    " #   #   # ",
+    "#   ###   #",
+    " #   #   # ",
+    "  ##   ##  ",
+    "    ###    ",
+]
+for y, line in enumerate(sigil):
+    for x, c in enumerate(line):
+        if c == "#":
+            r.put(24 + x, 7 + y, 219, 15)
 rooms[(3, 2)] = r
 
 

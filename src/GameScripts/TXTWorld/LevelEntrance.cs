@@ -9,7 +9,7 @@ namespace TXTWorld
 
     public LevelEntrance (Vect2i location, Room room, int chr, int fgc, int bgc) : base(location, room, chr, fgc, bgc) {
       if (!room.txt.stealth_mode && !room.txt.bomb_mode && !room.txt.snake_mode) {
-        if (this.bgc == 2 && PermaState.found_compass) {
+        if (this.bgc == 2 && PermaState.found_snake) {
           bricked_off = true;
         }
         if (this.bgc == 3 && PermaState.found_bridge) {
@@ -18,7 +18,7 @@ namespace TXTWorld
         if (this.bgc == 4 && PermaState.found_bombs) {
           bricked_off = true;
         }
-        if (this.bgc == 6 && PermaState.found_bridge) {
+        if (this.bgc == 6 && PermaState.found_demons) {
           bricked_off = true;
         }
         if (this.bgc == 7 && PermaState.found_sword) {

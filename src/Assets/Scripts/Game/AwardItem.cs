@@ -1,7 +1,8 @@
 using UnityEngine;
 
 //an item the player has won: it slides in from offscreen, stays a while, and slides back out.
-//kind 0 is an item of Items, kind 1 a word (item is its glyph)
+//kind 0 is an item of Items, kind 1 a word (item is its glyph): the game that awards a word gives its second half,
+//which TXT World's mind-stones look for when the game returns
 public class AwardItem : States.Entity {
 	public enum Items { Compass = 4, Demons = 5, Snake = 6, Watch = 7 }
 
@@ -22,6 +23,10 @@ public class AwardItem : States.Entity {
 		this.item = item;
 		this.kind = kind;
 		sprite = Assets.load<Sprite>((kind == 1 ? "Common/Awards/word " : "Common/Awards/item ") + item);
+		if (kind == 1 && !PermaState.word_bs.Contains(item)) {
+			PermaState.word_bs.Add(item);
+			PermaState.save(true);
+		}
 	}
 
 	public override void activate() {

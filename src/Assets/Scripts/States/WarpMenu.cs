@@ -28,6 +28,7 @@ namespace States {
 				conductor.popState();
 				return;
 			}
+			SPAXRIS.SPAXRIS.dave_mode = option == "SPAXRIS.SPAXRIS"; //as the mind-stones set it: GetAge leads to Todd's SPAXRIS, the stone of SPAXRIS to Dave's
 			conductor.replaceTransition(option);
 		}
 
