@@ -272,4 +272,35 @@ public class TXTStonesTests
         Assert.Same(txt, conductor.top());           // Assets.init unlocks nothing: a bump and back
         Assert.Single(conductor.states);
     }
+
+    [Fact]
+    public void the_villages_door_leads_into_txt_world_and_the_gauntlets_end_goes_back_to_the_village()
+    {
+        fresh();
+        typeof(LANDAREL.PrefabRegistry).GetField("instance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
+        LANDAREL.SaveManager.Instance.StartNewGame("Testholm", 7);
+        Engine.Frames(2);
+        var door = UnityEngine.Object.FindObjectsOfType<LANDAREL.SceneDoor>().First(d => d.door_type_idx == 0);
+        door.OnPointerClick(new UnityEngine.EventSystems.PointerEventData { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left });
+        Engine.Frames(120);
+        Assert.Equal("TXT World", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        conductor = Conductor.instance;
+        Assert.IsType<TXTWorld.TXTWorld>(conductor.top());
+        var save = LANDAREL.SaveManager.Instance.ListDirectory().Single();
+        Assert.True(save.is_autosave);
+        Assert.Equal("TXT World", save.level_scene_name);
+        Assert.Equal("Testholm?", save.VillageName);   // away from the village
+
+        touchStone(9);
+        Assert.True(PermaState.won_gauntlet);
+        Assert.Equal("TXT World", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        // The door's autosave is loaded into the village's level scene. Its objects are not in the save yet (issue
+        // #14 writes and reads them), so the level starts with no soil and its first frame fails on the empty grid.
+        Record.Exception(() => Engine.Frames(200));
+        Assert.Equal(LANDAREL.SaveManager.LEVEL_SCENE, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.Equal("Testholm", LANDAREL.SaveManager.Instance.village_name);
+        Assert.Equal(save.save_name, LANDAREL.SaveManager.Instance.FindMostRecentSave());
+        Assert.Equal("loading", Conductor.pause_menu.GetState());
+        Assert.Equal(save.save_count, LANDAREL.SaveManager.Instance.last_load.save_count);
+    }
 }

@@ -155,14 +155,17 @@ namespace UnityEngine
             return go;
         }
 
-        internal override void DoDestroy()
+        internal override void DoDestroy() { DoDestroy(false); }
+        // As in Unity, the whole hierarchy gets OnDisable (parents first) before anything in it is destroyed.
+        void DoDestroy(bool disabled)
         {
             if (destroyed) return;
-            foreach (var child in transform.children.ToArray()) child.gameObject.DoDestroy();
-            bool was_active = activeInHierarchy;
+            if (!disabled && activeInHierarchy)
+                foreach (var mb in Engine.ActiveBehaviours(this))
+                    if (mb.enabled && mb.awoken) Messages.Send(mb, "OnDisable", null, false);
+            foreach (var child in transform.children.ToArray()) child.gameObject.DoDestroy(true);
             foreach (var c in components.ToArray())
             {
-                if (c is MonoBehaviour mb && was_active && mb.enabled && mb.awoken) Messages.Send(mb, "OnDisable", null, false);
                 if (c is MonoBehaviour mb2 && mb2.awoken) Messages.Send(mb2, "OnDestroy", null, false);
                 c.destroyed = true;
             }

@@ -31,6 +31,7 @@ namespace LANDAREL {
 		public bool was_credits_load;
 
 		uint? pending_seed;
+		bool to_door; // the load goes back to the village through the door it left by
 
 		static string SaveDir {
 			get {
@@ -177,12 +178,16 @@ namespace LANDAREL {
 			village_name = header.village_name;
 			was_credits_load = false;
 			pending_seed = null;
-			SceneManager.LoadScene(header.level_scene_name);
+			SceneManager.LoadScene(to_door ? LEVEL_SCENE : header.level_scene_name);
+			to_door = false;
 		}
 
-		// Back from a door's scene: the autosave made on the way out.
+		// Back from a door's scene: the autosave made on the way out, whose header names the door's scene
+		// (the one to come back through), loaded into the village's level scene instead.
 		public void LoadToPreviousSceneDoor(ModalPopupStack popups) {
+			to_door = true;
 			MainMenu.LoadLastSave(popups, FindMostRecentSave());
+			to_door = false;
 		}
 	}
 }
