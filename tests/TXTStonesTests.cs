@@ -208,6 +208,41 @@ public class TXTStonesTests
         Assert.True(player().has_sword);
         Assert.Equal("You wrench the sword out of Zanthar's mind-stone!", txt.message);
         Assert.Equal('\u00B0', shown(26, 20));
+
+        touchStone(1);                               // Efti's: ChessInvaders, which would give the bridge
+        Engine.Frames(20);
+        Assert.Equal("You emerge from Efti's mind-stone empty-handed.", txt.message);
+        Assert.False(player().arrested);
+        touchStone(2);                               // LOMA, which would give the bombs
+        Engine.Frames(20);
+        Assert.False(player().arrested);
+        Assert.Single(conductor.states);
+        Assert.Same(txt.gift_shop, txt.room());
+    }
+
+    // WIHICS and Shaving leave by popping (WIHICS.cs:767, Shaving.cs:200); their fuses start the world over
+    [Fact]
+    public void after_wihics_the_world_starts_over_in_the_wizards_hut_and_after_shaving_with_the_alarm_key()
+    {
+        start();
+        touchStone(5);
+        Assert.IsType<WIHICS.WIHICS>(conductor.top());
+        conductor.popTransition();
+        Engine.Frames(60);
+        Assert.Single(conductor.states);
+        Assert.Same(txt.wizards_hut, txt.room());
+        Assert.Equal(new Vect2i(10, 12), player().location);
+
+        start();
+        touchStone(7);
+        Assert.IsType<Shaving.Shaving>(conductor.states[1]); // under its first cutscene
+        conductor.popState();
+        conductor.popState();
+        Engine.Frames(20);
+        Assert.Single(conductor.states);
+        Assert.Contains(11, PermaState.found_keys);
+        Assert.False(PermaState.alarm_off);
+        Assert.Contains(Conductor.tips.shown, s => s.Contains("President Obama, dreaming I am a faerie"));
     }
 
     [Fact]
