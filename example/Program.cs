@@ -61,7 +61,7 @@ static class Program
 // Feeds scripted input to the stand-in and prints the screen as text.
 public static class Host
 {
-    public static string first_scene;
+    public static string first_scene = "landarel_main_menu";   // LANDAREL starts at its main menu
 
     // A public static field of the game, set as its caller would set it before pushing it: "Ns.Type.field=value".
     public static void Set(string assignment)
