@@ -26,6 +26,7 @@ public class TXTStonesTests
         PermaState.words_owned.Clear();
         PermaState.found_keys.Clear();
         PermaState.found_snake = PermaState.found_demons = PermaState.found_compass = PermaState.found_bridge = false;
+        PermaState.found_sword = PermaState.found_bombs = PermaState.won_gauntlet = false;
         PermaState.found_time_mushyn = PermaState.chicks_initialized = PermaState.legendary_permalocked = false;
         PermaState.chicks_locked = new bool[52];
         AppDomain.CurrentDomain.Load(typeof(Conductor).Assembly.GetName());
