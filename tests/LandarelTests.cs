@@ -93,4 +93,29 @@ public class LandarelTests
         Assert.InRange(wagon.y, surface, surface + 1.5f);
         Assert.All(player.workers, w => Assert.True(w.transform.position.y > surface));
     }
+
+    // A plant order: a faerie flies to the dirt cell and plants the shrub; in daylight its leaves are lit and it grows.
+    [Fact]
+    public void PlantedShrubGrows()
+    {
+        var player = NewGame(5);
+        Engine.Frames(60);
+        var grid = SoilGrid.Instance;
+        var cell = grid.SurfaceAt(grid.WorldToGrid(new Vector3(3, 0, 0)).x);
+        SeedPicker.current = PrefabRegistry.Instance.Get<PlantSpecies>("shrub.asset");
+        var order = PrefabRegistry.Instance.Get<GameObject>("plant_command.prefab");
+        Assert.Null(InGame.Instance.StartCommand(order, new GridLocationRef(grid, cell, SoilGrid.CollisionTypeMask.FG), null));
+        Assert.Equal(1, player.inventory_entries.Single().count);
+        Engine.Frames(1200);
+        var plant = Object.FindObjectOfType<Plant>();
+        Assert.NotNull(plant.trunk);
+        Assert.Null(Object.FindObjectOfType<PlantCommand>());
+        int parts = plant.GetComponentsInChildren<PlantPart>().Length;
+        Engine.Frames(1200);
+        var leaves = plant.GetComponentsInChildren<PlantPart>().Where(p => p.CompareTag("landarel_leaf")).ToList();
+        Assert.True(plant.GetComponentsInChildren<PlantPart>().Length > parts);
+        Assert.Contains(leaves, l => l.IsLit);
+        Assert.False(plant.dead);
+        Assert.DoesNotContain(Debug.lines, l => l.StartsWith("error") || l.StartsWith("exception"));
+    }
 }

@@ -9,16 +9,52 @@ namespace LANDAREL.Core {
 			species.name = "shrub";
 			species.ui_name = "Shrub";
 			species.trunk_node_name = "trunk";
+			species.force_traversal_order = 1;
+			species.start_light = 20;
+			species.start_light_capacity = 20;
 			species.detail_text = "A small bush. Quick to grow, with leaves low down.";
 			species.nodes = new PlantDefinitionNode[] {
 				Node("trunk", Part("stem", "landarel_stem", PhysicsConstants.CollisionMask.STEM, 1f, 0.1f, new PlantGrowCost { light_cost = 4, light_upkeep = 1, light_capacity_increase = 2 }),
-					Link("leaf", -60), Link("leaf", 60), Link("stem", -30), Link("stem", 30)),
+					Link("leaf", -35), Link("leaf", 35), Link("stem", 0)),
 				Node("stem", Part("stem", "landarel_stem", PhysicsConstants.CollisionMask.STEM, 0.8f, 0.08f, new PlantGrowCost { light_cost = 6, light_per_ancestor = 1, light_upkeep = 1, light_capacity_increase = 2 }),
-					Link("leaf", -50), Link("leaf", 50)),
+					Link("leaf", -40), Link("leaf", 40), Link("stem", 10)),
 				Node("leaf", Part("leaf", "landarel_leaf", PhysicsConstants.CollisionMask.FOLIAGE, 0.5f, 0.25f, new PlantGrowCost { light_cost = 3, light_upkeep = 1, light_capacity_increase = 3 })),
 			};
 			species.OnValidate();
 			return species;
+		}
+
+		// A plant: the part tree grows under it; its root shows as a sprite; dying, it lets a seed go.
+		public static GameObject Plant(PlantSpecies species) {
+			var obj = new GameObject("plant");
+			obj.AddComponent<MeshFilter>();
+			obj.AddComponent<MeshRenderer>();
+			var plant = obj.AddComponent<Plant>();
+			plant.species = species;
+			obj.AddComponent<AutoGrowController>().update_every_nth_frame = DaylightSim.UPDATE_PERIOD_FRAMES;
+			Prefabs.Sprite("scaled_root", obj.transform, "root");
+			var seed = Prefabs.Sprite("seed", null, "seed");
+			seed.AddComponent<Rigidbody2D>();
+			var fall = seed.AddComponent<FallingBody>();
+			fall.dims = new Vector2(0.3f, 0.3f);
+			fall.self_mask = PhysicsConstants.CollisionMask.FALLING;
+			fall.listen_mask = PhysicsConstants.CollisionMask.GROUND;
+			seed.AddComponent<Seed>().plant_prefab = obj;
+			plant.seed_prefab = seed;
+			return obj;
+		}
+
+		// The work order to plant the seed picked (SeedPicker.current) in a dirt cell: one faerie, three seconds.
+		public static GameObject PlantCommandPrefab(GameObject plant) {
+			var obj = new GameObject("plant_command");
+			var cmd = obj.AddComponent<PlantCommand>();
+			cmd.prefab = plant;
+			cmd.task_class = "PlantTask";
+			cmd.duration_seconds = 3;
+			cmd.command_icon = Prefabs.Blank("plant_icon");
+			cmd.work_anim = Prefabs.Flipbook("faerie_plant", 2);
+			obj.AddComponent<SavePrefab>().prefab_key = "plant_command.prefab";
+			return obj;
 		}
 
 		static PlantDefinitionNode Node(string name, GameObject prefab, params PlantDefinitionLink[] children) {

@@ -46,7 +46,9 @@ namespace LANDAREL.Core {
 			reg.basename_to_asset["dropped_inventory_item.prefab"] = DroppedPile("dropped_inventory_item", Stockpile.Resource.WOOD, 1);
 			reg.basename_to_asset["buried_treasure.prefab"] = BuriedTreasure(dropped_crystal);
 			reg.basename_to_asset["zdoor.prefab"] = Door();
-			reg.basename_to_asset["shrub.asset"] = Plants.Shrub();
+			var shrub = Plants.Shrub();
+			reg.basename_to_asset["shrub.asset"] = shrub;
+			reg.basename_to_asset["plant_command.prefab"] = Plants.PlantCommandPrefab(Plants.Plant(shrub));
 			return reg;
 		}
 
@@ -67,6 +69,8 @@ namespace LANDAREL.Core {
 			flight.idle = Flipbook("faerie_idle", 2);
 			var worker = obj.AddComponent<Worker>();
 			worker.hp_max = 10;
+			worker.idle_anim = flight.idle;
+			worker.carry_by_resource = new SpriteFlipbook[] { Flipbook("faerie_carry_wood", 4), Flipbook("faerie_carry_food", 4), Flipbook("faerie_carry_magic", 4), Flipbook("faerie_carry_crystal", 4) };
 			worker.first_colors = ColorSets("first_faerie_colors", 0);
 			worker.all_colors = ColorSets("faerie_colors", 3);
 			var inventory = obj.AddComponent<Stockpile>();
@@ -93,7 +97,7 @@ namespace LANDAREL.Core {
 			return sets;
 		}
 
-		static SpriteFlipbook Flipbook(string name, int frames) {
+		public static SpriteFlipbook Flipbook(string name, int frames) {
 			var book = ScriptableObject.CreateInstance<SpriteFlipbook>();
 			book.name = name;
 			book.frames = new Sprite[frames];
@@ -146,6 +150,20 @@ namespace LANDAREL.Core {
 			obj.AddComponent<BoxCollider2D>().size = new Vector2(2, 3);
 			obj.AddComponent<SceneDoor>();
 			return obj;
+		}
+
+		// The progress meter over a work order, with its cancel button.
+		public static GameObject CommandWidgetPrefab() {
+			var rt = UIBuild.Rect("command_widget", null, 0, 0, 1, 1);
+			var widget = rt.gameObject.AddComponent<CommandWidget>();
+			widget.offset = new Vector3(0, 1, 0);
+			widget.fill = UIBuild.Img("fill", rt, 0, 0, 1, 1);
+			widget.fill.type = Image.Type.Filled;
+			widget.command_image = UIBuild.Img("icon", rt, 0, 0, 1, 1);
+			widget.button = UIBuild.Btn<Button>("cancel", rt, null, null, 0.5f, 0.5f, 0.3f, 0.3f);
+			widget.labour_progress_color = Color.white;
+			rt.gameObject.SetActive(false);
+			return rt.gameObject;
 		}
 
 		// The autosave indicator: a corner image whose animation plays once.

@@ -87,6 +87,7 @@ namespace LANDAREL.Core {
 
 			var game_states = new GameObject("game_states");
 			var game = game_states.AddComponent<InGame>();
+			game.work_order_widget_proto = Engine.BuildAsset(Prefabs.CommandWidgetPrefab);
 			game_states.AddComponent<DaylightSim>();
 			var weather = new GameObject("weather");
 			weather.AddComponent<WeatherManager>();

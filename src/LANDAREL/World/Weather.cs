@@ -94,33 +94,26 @@ namespace LANDAREL {
 		}
 	}
 
-	// Sunlight: every UPDATE_PERIOD_FRAMES in daylight, a ray from the sky toward each leaf; a leaf that the ray
-	// reaches before anything else is lit, and its plant gets light_per_leaf points.
+	// Sunlight: every UPDATE_PERIOD_FRAMES in daylight, a ray straight down from the top of the level toward each
+	// leaf; a leaf that the ray reaches before anything else (leaves, ground, buildings) is lit, and its plant gets
+	// light_per_leaf points.
 	[AddComponentMenu("LandaRel/Daylight Sim")]
 	public class DaylightSim : MonoBehaviour {
 		public const int UPDATE_PERIOD_FRAMES = 20;
 		public int light_per_leaf = 120;
-		public float max_sun_angle = 60f;
 
 		void FixedUpdate() {
 			var game = InGame.Instance;
 			if (game == null || game.human_player == null || WeatherManager.Instance == null || SoilGrid.Instance == null) {
 				return;
 			}
-			if (game.PhysicsFrameCount % UPDATE_PERIOD_FRAMES != 0) {
+			if (game.PhysicsFrameCount % UPDATE_PERIOD_FRAMES != 0 || !WeatherManager.Instance.Now.IsDaylight) {
 				return;
 			}
-			var now = WeatherManager.Instance.Now;
-			if (!now.IsDaylight) {
-				return;
-			}
-			float day_part = now.TimeOfDay / 0.75f;
-			float angle = Mathf.Lerp(-max_sun_angle, max_sun_angle, day_part) * Mathf.Deg2Rad;
-			Vector2 sun_dir = new Vector2(Mathf.Sin(angle), -Mathf.Cos(angle));
-			Shine(sun_dir, game.PhysicsFrameCount);
+			Shine(game.PhysicsFrameCount);
 		}
 
-		void Shine(Vector2 sun_dir, int frame) {
+		void Shine(int frame) {
 			SoilGrid grid = SoilGrid.Instance;
 			float sky_top = grid.bounds.max.y - 0.01f;
 			int mask = (int)(PhysicsConstants.CollisionMask.FOLIAGE | PhysicsConstants.CollisionMask.GROUND | PhysicsConstants.CollisionMask.BUILDING);
@@ -130,14 +123,14 @@ namespace LANDAREL {
 					continue;
 				}
 				Vector2 target = leaf.GetCenterOfGravity();
-				float dist = (sky_top - target.y) / -sun_dir.y;
+				float dist = sky_top - target.y;
 				if (dist < 0) {
 					continue;
 				}
-				Vector2 origin = target - sun_dir * dist;
+				Vector2 origin = new Vector2(target.x, sky_top);
 				Vector2 hit_pt;
 				Line2D.Collider hit;
-				bool blocked = grid.col_world.Raycast(origin, sun_dir, mask, dist + 1f, out hit_pt, out hit)
+				bool blocked = grid.col_world.Raycast(origin, Vector2.down, mask, dist + 1f, out hit_pt, out hit)
 					&& (object)hit.user_data != leaf
 					&& (hit_pt - origin).magnitude < dist;
 				if (!blocked) {
