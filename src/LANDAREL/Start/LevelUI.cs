@@ -66,10 +66,49 @@ namespace LANDAREL.UI {
 			popups.placing_ghost_radius.enabled = false;
 			new GameObject("fertilise_particles").AddComponent<ParticleSystem>();
 
+			ghost.AddComponent<SpriteRenderer>();
 			ui_modes.AddComponent<UIStateMachine>();
 			var default_mode = ui_modes.AddComponent<DefaultUIMode>();
 			default_mode.mode_name = "default";
 			default_mode.enabled = false;
+			PlantModes(canvas, ui_modes, events);
+		}
+
+		// Planting: the toolbar's plant button opens the seed picker; its OK goes on to picking a dirt cell in
+		// sight, where a click orders the planting. Screen pixels: plant button (200, 100), seed picker OK
+		// (1000, 250).
+		static void PlantModes(Transform canvas, GameObject ui_modes, UIEventManager events) {
+			var toolbar = canvas.Find("pnl_toolbar");
+			var plant_button = UIBuild.Btn<Button>("toolbar_plant", toolbar, "Plant", null, 0, 60, 100, 40);
+			var tool = plant_button.gameObject.AddComponent<ToolbarButton>();
+			tool.mode_name = "pick_seed";
+			tool.hover_title = "Plant";
+			tool.hover_text = "Plant a seed in the dirt.";
+
+			var picker_panel = UIBuild.Rect("pnl_seed_picker", canvas, 1000, 400, 400, 400);
+			var picker = picker_panel.gameObject.AddComponent<SeedPicker>();
+			picker.list_view = UIBuild.Rect("ListView", picker_panel, 0, 80, 380, 200).gameObject.AddComponent<UIWidgets.ListView>();
+			picker.seed_detail = UIBuild.Label("seed_detail", picker_panel, "", 0, -60, 380, 80);
+			picker.ok_button = UIBuild.Btn<AnimatedButton>("btn_ok", picker_panel, "OK", events.OnOK, 0, -150);
+			picker_panel.gameObject.SetActive(false);
+
+			var pick_seed = ui_modes.AddComponent<WaitForOKMode>();
+			pick_seed.mode_name = "pick_seed";
+			pick_seed.objects_shown = new GameObject[] { picker_panel.gameObject };
+			pick_seed.on_ok_mode = "plant";
+			pick_seed.on_cancel_mode = "default";
+			pick_seed.enabled = false;
+
+			var registry = PrefabRegistry.Instance;
+			var plant = ui_modes.AddComponent<PickGridCellMode>();
+			plant.mode_name = "plant";
+			plant.requires_growable = true;
+			plant.snap_upward = true;
+			plant.col_required = SoilGrid.CollisionTypeMask.FG;
+			plant.col_above_required = SoilGrid.CollisionTypeMask.EMPTY_OR_BG;
+			plant.worksite_prefab = registry.Get<GameObject>("plant_command.prefab");
+			plant.selected_prefab = plant.worksite_prefab.GetComponent<PlantCommand>().prefab.GetComponent<Plant>().seed_prefab;
+			plant.enabled = false;
 		}
 
 		static RectTransform Stats(Transform canvas) {
