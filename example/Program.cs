@@ -9,13 +9,18 @@ using UnityEngine.SceneManagement;
 
 static class Program
 {
-    const string USAGE = @"usage: Program [SCENE] [--state NAME] [--script FILE] [--frames N] [--seed N] [--data DIR]
+    const string USAGE = @"usage: Program [SCENE] [--state NAME] [--script FILE] [--frames N] [--seed N] [--data DIR] [--choose FILE]
   SCENE          the scene to load (default: the scene the game starts with)
   --state NAME   start the scene's Conductor on this state (a type name such as Souls.Souls)
   --script FILE  input, one command a line (see README); '-' reads standard input
   --frames N     frames to run after the script (default 60)
   --seed N       seed of UnityEngine.Random
-  --data DIR     Application.persistentDataPath (saves go here)";
+  --data DIR     Application.persistentDataPath (saves go here)
+  --set T.F=V    set the public static field F of type T before the start, as the code that reaches a game does
+                 (e.g. SPAXRIS.SPAXRIS.dave_mode=true)
+  --wav FILE     write what is heard (44100 Hz stereo) to this WAV file at the end
+  --mic FILE     a microphone that hears this WAV file (once per device)
+  --choose FILE  the file picked when the game opens a file browser";
 
     static int Main(string[] args)
     {
@@ -25,6 +30,7 @@ static class Program
         for (int i = 0; i < args.Length; i++)
         {
             if (args[i] == "--help" || args[i] == "-h") { Console.WriteLine(USAGE); return 0; }
+            if (args[i] == "--mic" && i + 1 < args.Length) { Microphone.Plug(args[++i]); continue; }
             if (args[i].StartsWith("--"))
             {
                 if (i + 1 >= args.Length) { Console.Error.WriteLine(USAGE); return 2; }
@@ -36,6 +42,9 @@ static class Program
         options.TryGetValue("script", out script);
         if (options.TryGetValue("seed", out var seed)) UnityEngine.Random.InitState(int.Parse(seed));
         Application.persistentDataPath = options.TryGetValue("data", out var data) ? Path.GetFullPath(data) : Path.Combine(Path.GetTempPath(), "program-saves");
+        if (options.TryGetValue("set", out var set)) Host.Set(set);
+        if (options.ContainsKey("wav")) Speakers.Record();
+        if (options.TryGetValue("choose", out var chosen)) AdvancedFileBrowser.chosen_file = Path.GetFullPath(chosen);
         Host.Start(scene, options.TryGetValue("state", out var state) ? state : null);
         if (script != null)
         {
@@ -44,6 +53,7 @@ static class Program
         }
         Engine.Frames(frames);
         Host.Show();
+        if (options.TryGetValue("wav", out var wav)) { Speakers.WriteWav(wav); Console.WriteLine("wrote what is heard to " + wav); }
         return 0;
     }
 }
@@ -53,13 +63,35 @@ public static class Host
 {
     public static string first_scene = "landarel_main_menu";   // LANDAREL starts at its main menu
 
+    // A public static field of the game, set as its caller would set it before pushing it: "Ns.Type.field=value".
+    public static void Set(string assignment)
+    {
+        int eq = assignment.IndexOf('='), dot = assignment.LastIndexOf('.', eq);
+        var field = typeof(Conductor).Assembly.GetType(assignment.Substring(0, dot)).GetField(assignment.Substring(dot + 1, eq - dot - 1));
+        field.SetValue(null, Convert.ChangeType(assignment.Substring(eq + 1), field.FieldType));
+    }
+
     public static void Start(string scene, string state)
     {
+        AppDomain.CurrentDomain.Load(typeof(Conductor).Assembly.GetName()); // the game's assembly, whose start methods Init runs
         Engine.Init();
         scene = scene ?? first_scene;
-        if (scene == null) { Console.WriteLine("no scene is registered"); return; }
-        Debug.Log("loading scene " + scene);
-        SceneManager.LoadScene(scene);
+        if (scene == null && state == null) { Console.WriteLine("no scene is registered"); return; }
+        if (scene != null)
+        {
+            Debug.Log("loading scene " + scene);
+            SceneManager.LoadScene(scene);
+        }
+        if (state != null) StartConductor(state);
+    }
+
+    // The scene's Conductor starts on the named state, as its inspector value would say; with no Conductor in the
+    // scene, one is made. Its Start pushes the state on the first frame.
+    static void StartConductor(string state)
+    {
+        var conductor = UnityEngine.Object.FindObjectOfType<Conductor>();
+        if (conductor == null) conductor = new GameObject("Conductor").AddComponent<Conductor>();
+        conductor.start_state = state;
     }
 
     // One script line. Keys and pad buttons stay held until released; 'frames N' lets time pass.
@@ -82,6 +114,7 @@ public static class Host
             case "stick": Input.SetAxis("Joy" + w[1] + " X", float.Parse(w[2])); Input.SetAxis("Joy" + w[1] + " Y", float.Parse(w[3])); break;
             case "dpad": Input.SetAxis("Joy" + w[1] + " DPad X", float.Parse(w[2])); Input.SetAxis("Joy" + w[1] + " DPad Y", float.Parse(w[3])); break;
             case "screen": Show(); break;
+            case "where": var found = GameObject.Find(w[1]); Console.WriteLine(w[1] + (found == null ? " is not there" : " at " + found.transform.position)); break;
             case "say": Console.WriteLine(line.Substring(line.IndexOf("say") + 4)); break;
             default: Console.WriteLine("script: unknown command " + w[0]); break;
         }
@@ -95,7 +128,34 @@ public static class Host
         return KeyCode.Joystick1Button0 + (pad - 1) * 20 + i;
     }
 
-    public static readonly List<Func<GameObject, IEnumerable<string>>> views = new List<Func<GameObject, IEnumerable<string>>>();
+    public static readonly List<Func<GameObject, IEnumerable<string>>> views = new List<Func<GameObject, IEnumerable<string>>> { GridView, TextView };
+
+    // A text grid as it was last rebuilt, glyphs in code page 437; an empty grid gets one line.
+    const string cp437 = " \u263A\u263B\u2665\u2666\u2663\u2660\u2022\u25D8\u25CB\u25D9\u2642\u2640\u266A\u266B\u263C\u25BA\u25C4\u2195\u203C\u00B6\u00A7\u25AC\u21A8\u2191\u2193\u2192\u2190\u221F\u2194\u25B2\u25BC"
+        + " !\"#$%&'()*+,-./0123456789:;<=>?@ABCDEFGHIJKLMNOPQRSTUVWXYZ[\\]^_`abcdefghijklmnopqrstuvwxyz{|}~\u2302"
+        + "ÇüéâäàåçêëèïîìÄÅÉæÆôöòûùÿÖÜ¢£¥₧ƒáíóúñÑªº¿⌐¬½¼¡«»░▒▓│┤╡╢╖╕╣║╗╝╜╛┐└┴┬├─┼╞╟╚╔╩╦╠═╬╧╨╤╥╙╘╒╓╫╪┘┌█▄▌▐▀αßΓπΣσµτΦΘΩδ∞φε∩≡±≥≤⌠⌡÷≈°∙·√ⁿ²■ ";
+    static IEnumerable<string> GridView(GameObject go)
+    {
+        var grid = go.GetComponent<GridRenderer>();
+        if (grid == null || !grid.enabled || grid.shown == null) yield break;
+        var rows = new List<string>();
+        for (int y = 0; y < grid.map_height; y++)
+        {
+            var row = new char[grid.map_width];
+            for (int x = 0; x < grid.map_width; x++) row[x] = cp437[((grid.shown[x, y, 0] + grid.printable_offset) % 256 + 256) % 256];
+            rows.Add(new string(row).TrimEnd());
+        }
+        while (rows.Count > 0 && rows[rows.Count - 1] == "") rows.RemoveAt(rows.Count - 1);
+        yield return "grid " + go.name + " (" + grid.map_width + "x" + grid.map_height + ")" + (rows.Count == 0 ? ": empty" : ":");
+        foreach (var row in rows) yield return "|" + row;
+    }
+
+    static IEnumerable<string> TextView(GameObject go)
+    {
+        var text = go.GetComponent<UnityEngine.UI.Text>();
+        if (text != null && text.enabled && !string.IsNullOrEmpty(text.text))
+            yield return "text \"" + text.text.Replace("\n", "\\n") + "\" at " + text.transform.localPosition;
+    }
 
     // What the game shows: each active object's view (grids, texts), then the visible sprites by name and place.
     public static void Show()
@@ -106,13 +166,7 @@ public static class Host
         foreach (var go in all)
             foreach (var view in views)
                 foreach (var line in view(go)) Console.WriteLine(line);
-        foreach (var go in all)
-        {
-            var txt = go.GetComponent<UnityEngine.UI.Text>();
-            if (txt != null && txt.enabled && !string.IsNullOrEmpty(txt.text))
-                Console.WriteLine("text " + go.name + ": " + txt.text.Replace("\n", " / "));
-        }
-        foreach (var go in all)
+        foreach (var go in all.OrderBy(g => g.name, StringComparer.Ordinal))
         {
             var sr = go.GetComponent<SpriteRenderer>();
             if (sr != null && sr.enabled && sr.sprite != null)

@@ -30,14 +30,26 @@ namespace UnityEngine
         {
             foreach (var root in Roots())
             {
-                var dir = Path.Combine(root, Path.GetDirectoryName(path) ?? "");
-                if (!Directory.Exists(dir)) continue;
+                var dir = FindDirectory(root, Path.GetDirectoryName(path) ?? "");
+                if (dir == null) continue;
                 var name = Path.GetFileName(path);
                 var hit = Directory.GetFiles(dir).Where(f => !f.EndsWith(".cs") && !f.EndsWith(".meta"))
-                    .FirstOrDefault(f => Path.GetFileNameWithoutExtension(f) == name || Path.GetFileName(f) == name);
+                    .FirstOrDefault(f => string.Equals(Path.GetFileNameWithoutExtension(f), name, StringComparison.OrdinalIgnoreCase) || string.Equals(Path.GetFileName(f), name, StringComparison.OrdinalIgnoreCase));
                 if (hit != null) return hit;
             }
             return null;
+        }
+
+        // Unity's resource paths ignore case ("Synth/songs" and "synth/patches" share a folder).
+        static string FindDirectory(string root, string relative)
+        {
+            var dir = root;
+            foreach (var part in relative.Split(new[] { '/', '\\' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                dir = Directory.GetDirectories(dir).FirstOrDefault(d => string.Equals(Path.GetFileName(d), part, StringComparison.OrdinalIgnoreCase));
+                if (dir == null) return null;
+            }
+            return dir;
         }
 
         public static Object Load(string path) { return Load(path, typeof(Object)); }
@@ -55,6 +67,8 @@ namespace UnityEngine
             var file = FindFile(path);
             if (file != null && (type == typeof(Object) || type == typeof(TextAsset)) && !IsArt(file))
                 return loaded[key] = new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileNameWithoutExtension(file) };
+            if (file != null && file.EndsWith(".wav", StringComparison.OrdinalIgnoreCase) && (type == typeof(AudioClip) || type == typeof(Object)))
+                return loaded[key] = Wav.Read(File.ReadAllBytes(file), Path.GetFileNameWithoutExtension(file));
             if (art.Contains(type) || file != null && IsArt(file) && type == typeof(Object))
                 return loaded[key] = Placeholder(type == typeof(Object) ? typeof(Texture2D) : type, Path.GetFileName(path));
             return null;
@@ -65,13 +79,13 @@ namespace UnityEngine
             return ext == ".png" || ext == ".jpg" || ext == ".wav" || ext == ".ogg" || ext == ".mp3" || ext == ".ttf";
         }
 
-        // A blank stand-in for missing art: an opaque white 32x32 texture or sprite, a silent one-second clip.
+        // A blank stand-in for missing art: an opaque white 32x32 texture or sprite, a silent four-second clip.
         public static Object Placeholder(Type type, string name)
         {
             Object o;
             if (type == typeof(Sprite)) { var t = new Texture2D(32, 32) { name = name }; t.Fill(Color.white); o = Sprite.Create(t, new Rect(0, 0, 32, 32), new Vector2(0.5f, 0.5f), 1); }
             else if (type == typeof(Texture2D) || type == typeof(Texture)) { var t = new Texture2D(32, 32); t.Fill(Color.white); o = t; }
-            else if (type == typeof(AudioClip)) o = AudioClip.Create(name, 44100, 1, 44100, false);
+            else if (type == typeof(AudioClip)) o = AudioClip.Create(name, 4 * 44100, 1, 44100, false);
             else if (type == typeof(Material)) o = new Material((Shader)null);
             else o = (Object)Activator.CreateInstance(type, true);
             o.name = name;
@@ -104,6 +118,25 @@ namespace UnityEngine
                     if (o != null) found.Add(o);
                 }
             }
+            // A sprite sheet whose image is missing: Unity keeps the names of its sprites in the image's .meta file
+            // (TextureImporter, spriteSheet: sprites: - name: ...); each named sprite is a blank placeholder.
+            if (art.Contains(type) || type == typeof(Object))
+                foreach (var root in Roots())
+                {
+                    var dir = Path.Combine(root, Path.GetDirectoryName(path) ?? "");
+                    if (!Directory.Exists(dir)) continue;
+                    foreach (var meta in Directory.GetFiles(dir, Path.GetFileName(path) + ".*.meta"))
+                    {
+                        bool in_sprites = false;
+                        foreach (var line in File.ReadAllLines(meta))
+                        {
+                            var t = line.Trim().TrimStart('-').Trim();
+                            if (t == "sprites:") in_sprites = true;
+                            else if (in_sprites && t.StartsWith("name:") && names.Add(t.Substring(5).Trim()))
+                                found.Add(Placeholder(type == typeof(Object) ? typeof(Sprite) : type, t.Substring(5).Trim()));
+                        }
+                    }
+                }
             return found.ToArray();
         }
         public static void UnloadAsset(Object o) { }
