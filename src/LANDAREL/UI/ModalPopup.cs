@@ -13,7 +13,6 @@ namespace LANDAREL {
 
 		protected virtual void OnEnable() {
 			popup_stack = GetComponentInParent<ModalPopupStack>();
-			SetHierarchyOrderToTabOrder(transform);
 		}
 
 		public virtual void OnCancel(BaseEventData eventData) {

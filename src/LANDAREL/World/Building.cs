@@ -56,12 +56,6 @@ namespace LANDAREL {
 			}
 		}
 
-		void Start() {
-			if (player == null && InGame.Instance != null && InGame.Instance.human_player != null && transform.IsChildOf(SaveRoot.Instance.Tform)) {
-				player = InGame.Instance.human_player;
-			}
-		}
-
 		// Building a prefab is under way: nothing is held back until it is finished.
 		public void OnStartBuilding(Player owner) {
 		}
