@@ -118,4 +118,21 @@ public class LandarelTests
         Assert.False(plant.dead);
         Assert.DoesNotContain(Debug.lines, l => l.StartsWith("error") || l.StartsWith("exception"));
     }
+
+    // The calendar the plants and the tutorials read: 2400 physics frames a day, two days a season, night in the
+    // last quarter of a day.
+    [Fact]
+    public void CalendarDaysSeasonsAndNights()
+    {
+        const int DAY = 2400;
+        Assert.Equal("Early Spring, Year 1", new GameCalendar(0).DateText);
+        Assert.Equal("Late Spring, Year 1", new GameCalendar(DAY).DateText);
+        Assert.Equal(GameCalendar.Season.Summer, new GameCalendar(2 * DAY).CurrentSeason);
+        Assert.True(new GameCalendar(6 * DAY).IsWinter);
+        Assert.False(new GameCalendar(8 * DAY).IsWinter);
+        Assert.Equal(1, new GameCalendar(8 * DAY).YearNo);
+        Assert.True(new GameCalendar(DAY * 3 / 4 - 1).IsDaylight);
+        Assert.False(new GameCalendar(DAY * 3 / 4).IsDaylight);
+        Assert.Equal(3, new GameCalendar(DAY - 1).QuarterOfDay);
+    }
 }
