@@ -87,7 +87,7 @@ namespace BikerChicks {
 			setCharacter(seat);
 		}
 
-		public bool available(int c) {
+		bool available(int c) {
 			return !PermaState.chicks_locked[c] || (characters[c * 3 + 1] == "Nukey" && nukey_allowed);
 		}
 
