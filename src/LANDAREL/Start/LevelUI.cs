@@ -70,6 +70,7 @@ namespace LANDAREL.UI {
 			var default_mode = ui_modes.AddComponent<DefaultUIMode>();
 			default_mode.mode_name = "default";
 			default_mode.enabled = false;
+			LANDAREL.Core.Commands.Toolbar(canvas, ui_modes, popups);
 		}
 
 		static RectTransform Stats(Transform canvas) {

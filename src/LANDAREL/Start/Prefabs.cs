@@ -49,6 +49,7 @@ namespace LANDAREL.Core {
 			var shrub = Plants.Shrub();
 			reg.basename_to_asset["shrub.asset"] = shrub;
 			reg.basename_to_asset["plant_command.prefab"] = Plants.PlantCommandPrefab(Plants.Plant(shrub));
+			Commands.Register(reg);
 			return reg;
 		}
 

@@ -142,13 +142,14 @@ namespace LANDAREL.Core {
 			fall.self_mask = PhysicsConstants.CollisionMask.BUILDING;
 			fall.listen_mask = PhysicsConstants.CollisionMask.GROUND;
 			var capacities = new int[] { 10, 10, 10, 5 };
+			var counts = new int[] { 4, 10, 0, 0 };
 			for (int i = 0; i < (int)Stockpile.Resource.NUM_RESOURCES; i++) {
 				var pile = wagon.AddComponent<Stockpile>();
 				pile.stockpile_no = i;
 				pile.resource_type = (Stockpile.Resource)i;
 				pile.pile_type = Stockpile.PileType.PLAYER_STORE;
 				pile.capacity = capacities[i];
-				pile.count = pile.uncommitted_count = i == (int)Stockpile.Resource.FOOD ? 10 : 0;
+				pile.count = pile.uncommitted_count = counts[i];
 			}
 			var building = wagon.AddComponent<Building>();
 			building.UIName = "Wagon";

@@ -1,0 +1,103 @@
+using UnityEngine;
+using UnityEngine.UI;
+using LANDAREL.UI;
+
+namespace LANDAREL.Core {
+	// The work orders the player places (the worksite prefabs the UI modes and the details sidebar start), and
+	// the house they build: only the components and values the commands read. The level's toolbar gets the
+	// house and seed buttons with the modes that pick a cell for them.
+	public static class Commands {
+		public static void Register(PrefabRegistry reg) {
+			reg.basename_to_asset["house.prefab"] = House();
+			reg.basename_to_asset["build_command.prefab"] = Order<BuildCommand>("build_command", "BuildTask", 1, 3);
+			reg.basename_to_asset["demolish_command.prefab"] = Order<DemolishCommand>("demolish_command", "DemolishTask", 4, 1);
+			reg.basename_to_asset["upgrade_command.prefab"] = Order<UpgradeCommand>("upgrade_command", "UpgradeTask", 1, 2);
+			reg.basename_to_asset["prune_command.prefab"] = Order<PruneCommand>("prune_command", "PruneTask", 1, 2);
+			reg.basename_to_asset["fertilise_command.prefab"] = Order<FertiliseCommand>("fertilise_command", "FertiliseTask", 0.5f, 1);
+		}
+
+		// A work order: its task class (which faeries' CommandTask takes it), its time and seats, and a
+		// Stockpile left disabled for each resource it may wait on (AddResourcePrerequisite enables one).
+		static GameObject Order<T>(string name, string task_class, float seconds, int max_workers) where T : PlayerCommand {
+			var obj = new GameObject(name);
+			obj.AddComponent<SavePrefab>().prefab_key = name + ".prefab";
+			var pile = obj.AddComponent<Stockpile>();
+			pile.pile_type = Stockpile.PileType.WORK_SITE;
+			pile.enabled = false;
+			var cmd = obj.AddComponent<T>();
+			cmd.task_class = task_class;
+			cmd.duration_seconds = seconds;
+			cmd.max_workers = max_workers;
+			cmd.command_icon = Prefabs.Blank(name + "_icon");
+			cmd.work_anim = Prefabs.Flipbook("faerie_" + task_class.ToLower(), 2);
+			return obj;
+		}
+
+		// A house: two faeries sleep in it. Each one more costs more wood; one upgrade adds a bed.
+		static GameObject House() {
+			var obj = Prefabs.Sprite("house", null, "house");
+			obj.AddComponent<SavePrefab>().prefab_key = "house.prefab";
+			obj.AddComponent<BoxCollider2D>().size = new Vector2(1.5f, 1.5f);
+			var building = obj.AddComponent<Building>();
+			building.UIName = "House";
+			building.build_seconds = 8;
+			building.pop_cap_bonus = 2;
+			building.cost_track.costs.Add(new ResourceCost(Stockpile.Resource.WOOD, 2));
+			building.cost_track.costs.Add(new ResourceCost(Stockpile.Resource.WOOD, 4));
+			building.upgrade_track.Add(new BuildingUpgrade { upgrade_id = 1, cost = new ResourceCost(Stockpile.Resource.WOOD, 1), pop_cap_bonus = 1 });
+			obj.AddComponent<WorldSelectable>();
+			return obj;
+		}
+
+		// Toolbar buttons (screen pixels): House (460, 40) picks a dirt cell for a house; Seeds (560, 40) opens
+		// the seed picker (its OK at (640, 200)), whose OK picks the cell to plant in.
+		public static void Toolbar(Transform canvas, GameObject ui_modes, UIPopups popups) {
+			var reg = PrefabRegistry.Instance;
+			ui_modes.SetActive(false);	// the modes wake disabled, as in the scene
+			var house = PickCell(ui_modes, "toolbar_house", reg.Get<GameObject>("build_command.prefab"), reg.Get<GameObject>("house.prefab"));
+			house.col_required = SoilGrid.CollisionTypeMask.FG;
+			house.col_above_required = SoilGrid.CollisionTypeMask.EMPTY;
+			var plant = PickCell(ui_modes, "toolbar_plant", reg.Get<GameObject>("plant_command.prefab"), reg.Get<GameObject>("plant_command.prefab").GetComponent<PlantCommand>().prefab);
+			plant.col_required = SoilGrid.CollisionTypeMask.FG;
+			plant.col_above_required = SoilGrid.CollisionTypeMask.EMPTY;
+			plant.snap_upward = true;
+			plant.show_ghost = false;
+
+			var picker_panel = UIBuild.Rect("pnl_seed_picker", canvas, Screen.width / 2, Screen.height / 2, 500, 400);
+			var picker = picker_panel.gameObject.AddComponent<SeedPicker>();
+			picker.list_view = UIBuild.Rect("ListView", picker_panel, 0, 80, 400, 200).gameObject.AddComponent<UIWidgets.ListView>();
+			picker.seed_detail = UIBuild.Label("txt_seed_detail", picker_panel, "", 0, -60, 400, 80);
+			picker.ok_button = UIBuild.Btn<AnimatedButton>("btn_ok", picker_panel, "OK", ui_modes.GetComponent<UIEventManager>().OnOK, 0, -160);
+			picker_panel.gameObject.SetActive(false);
+			var seeds = ui_modes.AddComponent<WaitForOKMode>();
+			seeds.mode_name = "toolbar_seeds";
+			seeds.objects_shown = new GameObject[] { picker_panel.gameObject };
+			seeds.on_ok_mode = "toolbar_plant";
+			seeds.on_cancel_mode = "default";
+			seeds.enabled = false;
+			ui_modes.SetActive(true);
+
+			var bar = canvas.Find("pnl_toolbar");
+			Button(bar, "toolbar_house", "House", "Build a house: two faeries sleep in it.", 260, house.selected_prefab);
+			Button(bar, "toolbar_seeds", "Seeds", "Plant a seed in the dirt.", 360, null);
+		}
+
+		static PickGridCellMode PickCell(GameObject ui_modes, string mode_name, GameObject worksite, GameObject selected) {
+			var mode = ui_modes.AddComponent<PickGridCellMode>();
+			mode.mode_name = mode_name;
+			mode.worksite_prefab = worksite;
+			mode.selected_prefab = selected;
+			mode.enabled = false;
+			return mode;
+		}
+
+		static void Button(Transform bar, string mode_name, string title, string text, float x, GameObject prefab) {
+			var button = UIBuild.Btn<Button>(mode_name, bar, title, null, x, 0, 90, 60);
+			var tool = button.gameObject.AddComponent<ToolbarButton>();
+			tool.mode_name = mode_name;
+			tool.hover_title = title;
+			tool.hover_text = text;
+			tool.prefab = prefab;
+		}
+	}
+}
