@@ -2,15 +2,12 @@ using System.Linq;
 using LANDAREL;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
-// The LANDAREL colony: faeries' tasks, the player's work orders, migration and game over.
+// The LANDAREL colony: the faeries' tasks, the player's work orders, migration and game over, in a game
+// started as the main menu starts it, on fast forward (the time panel's speed-up).
 [Collection("engine")]
 public class LandarelColonyTests
 {
-    readonly ITestOutputHelper output;
-    public LandarelColonyTests(ITestOutputHelper output) { this.output = output; }
-
     static Player NewGame(uint seed)
     {
         Engine.Reset();
@@ -18,8 +15,11 @@ public class LandarelColonyTests
         Debug.echo = false;
         Debug.lines.Clear();
         typeof(PrefabRegistry).GetField("instance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
+        // the piles of earlier tests' levels (Engine.Reset sends no OnDestroy to take them out)
+        ((System.Collections.IDictionary)typeof(StockpileDB).GetField("key_to_list", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null)).Clear();
         SaveManager.Instance.StartNewGame("Testholm", seed);
         Engine.Frames(60);
+        InGame.Instance.SetTimescaleIdx(4);
         return InGame.Instance.human_player;
     }
 
@@ -31,19 +31,203 @@ public class LandarelColonyTests
 
     static GameObject Prefab(string key) { return PrefabRegistry.Instance.Get<GameObject>(key); }
 
+    static bool RunUntil(System.Func<bool> done, int max_frames)
+    {
+        for (int i = 0; i < max_frames; i += 10) {
+            if (done()) return true;
+            Engine.Frames(10);
+        }
+        return done();
+    }
+
+    static Stockpile DropWood(Vector3 at, int count)
+    {
+        var pile = Object.Instantiate(Prefab("dropped_inventory_item.prefab"), at, Quaternion.identity).GetComponent<Stockpile>();
+        SaveRoot.Instance.AddSaveable(pile.gameObject, "dropinv");
+        pile.resource_type = Stockpile.Resource.WOOD;
+        pile.capacity = pile.count = count;
+        return pile;
+    }
+
+    static void AssertNoErrors()
+    {
+        Assert.DoesNotContain(Debug.lines, l => l.StartsWith("error") || l.StartsWith("exception"));
+    }
+
+    // A hungry faerie flies to the wagon and eats a unit of its food.
+    [Fact]
+    public void HungryFaerieEats()
+    {
+        var player = NewGame(5);
+        var faerie = player.workers[0];
+        faerie.hunger_seconds = 80;
+        int food = player.food;
+        Assert.True(RunUntil(() => faerie.current is EatTask, 300));
+        Assert.True(RunUntil(() => faerie.hunger_seconds < 60, 1200));
+        Assert.True(player.food < food);
+        AssertNoErrors();
+    }
+
+    // A house ordered on a dirt cell: the wood is carried from the wagon to the site (the widget fills with it),
+    // two faeries build, the house stands and counts as a house; a faerie then sleeps in one.
     [Fact]
     public void BuildOrderStandsAHouse()
     {
         var player = NewGame(5);
         Assert.Equal(4, player.wood);
         Assert.Null(InGame.Instance.StartCommand(Prefab("build_command.prefab"), SurfaceCell(3), Prefab("house.prefab")));
-        for (int i = 0; i < 40; i++) {
-            Engine.Frames(60);
-            var cmd = Object.FindObjectOfType<BuildCommand>();
-            output.WriteLine("{0}: wood {1} cmd {2} {3} | {4}", i, player.wood, cmd ? cmd.completion : -1, cmd ? cmd.GetComponent<Stockpile>().Description : "",
-                string.Join("; ", player.workers.Select(w => w.name + "@" + w.transform.position + ":" + (w.current != null ? w.current.description : "-"))));
+        Engine.Frames(1);
+        var cmd = Object.FindObjectOfType<BuildCommand>();
+        var site = cmd.GetComponent<Stockpile>();
+        var widget = Object.FindObjectOfType<CommandWidget>();
+        Assert.Same(cmd, widget.wo);
+        Assert.True(cmd.Paused);
+        Assert.True(RunUntil(() => site.count == 2, 1500));
+        Assert.Equal(2, player.wood);
+        Assert.True(RunUntil(() => cmd.completion > 0.3f, 600));
+        Assert.InRange(widget.fill.fillAmount, 0.3f, 1f);
+        Assert.True(RunUntil(() => player.houses.Count == 2, 900));
+        var house = player.houses[1];
+        Assert.StartsWith("House", house.name);
+        Assert.Equal(1, player.GetInstanceCountFor("house.prefab"));
+        Assert.False(cmd);
+        Assert.False(widget.IsSet());
+        Assert.Equal("2", GameObject.Find("hud_houses").GetComponent<UnityEngine.UI.Text>().text.Replace("<color=#FFFFFFFF>", "").Replace("</color>", ""));
+        var sleeper = player.workers[2];
+        sleeper.wake_seconds = 330;
+        Assert.True(RunUntil(() => sleeper.CurrentBuilding != null, 1200));
+        AssertNoErrors();
+    }
+
+    // Wood lying on the ground is gathered into the wagon's store.
+    [Fact]
+    public void HaulGathersWoodIntoTheWagon()
+    {
+        var player = NewGame(5);
+        var cell = SurfaceCell(-4);
+        var pile = DropWood(cell.world_pos + Vector2.up, 2);
+        Assert.True(RunUntil(() => player.wood == 6, 2400));
+        Assert.Equal(0, pile.count);
+        AssertNoErrors();
+    }
+
+    // Wood buried in the soil has no path: it is marked unreachable, tried again after 200 physics frames, and
+    // fetched once a shaft is dug down to it.
+    [Fact]
+    public void FailedPathIsRetried()
+    {
+        var player = NewGame(5);
+        var grid = SoilGrid.Instance;
+        var top = grid.SurfaceAt(grid.WorldToGrid(new Vector3(-5, 0, 0)).x);
+        var buried = new GridCoord(top.x, top.y - 6);
+        var pile = DropWood(grid.GridCenterToWorld(buried), 1);
+        Assert.True(RunUntil(() => pile.LastPathFailFrame > 0, 1200));
+        int first = pile.LastPathFailFrame;
+        Assert.True(RunUntil(() => pile.LastPathFailFrame > first, 1500));
+        Assert.True(pile.LastPathFailFrame >= first + 200);
+        Assert.Equal(4, player.wood);
+        for (int y = buried.y; y <= top.y; y++) {
+            grid.Damage(new GridCoord(buried.x, y));
         }
-        foreach (var l in Debug.lines.Take(50)) output.WriteLine(l);
-        Assert.Equal(2, player.houses.Count);
+        Assert.True(RunUntil(() => player.wood == 5, 3000));
+        AssertNoErrors();
+    }
+
+    // Costs: an order the stores can't pay is refused (the second house costs 5 wood); a cancelled build drops the wood carried to it, and the
+    // faeries carry it back. The next house costs more.
+    [Fact]
+    public void CostsAreRefusedPaidAndRefunded()
+    {
+        var player = NewGame(5);
+        Assert.Equal(2, Prefab("house.prefab").GetComponent<Building>().GetCost(player).count);
+        player.ChangePrefabInstanceCount(Prefab("house.prefab"), 1);
+        Assert.Equal("Not enough Wood", InGame.Instance.StartCommand(Prefab("build_command.prefab"), SurfaceCell(3), Prefab("house.prefab")));
+        Assert.Null(Object.FindObjectOfType<BuildCommand>());
+        player.ChangePrefabInstanceCount(Prefab("house.prefab"), -1);
+
+        Assert.Null(InGame.Instance.StartCommand(Prefab("build_command.prefab"), SurfaceCell(3), Prefab("house.prefab")));
+        var cmd = Object.FindObjectOfType<BuildCommand>();
+        Assert.True(RunUntil(() => cmd.GetComponent<Stockpile>().count == 2, 1500));
+        Assert.Equal(2, player.wood);
+        Object.FindObjectOfType<CommandWidget>().button.onClick.Invoke();   // the widget's cancel button
+        Engine.Frames(10);
+        Assert.False(cmd);
+        Assert.Single(player.houses);
+        Assert.True(RunUntil(() => player.wood == 4, 2400));
+        AssertNoErrors();
+    }
+
+    // Reservations: a pile hands out no more than it holds, and a destination takes no more than its room.
+    [Fact]
+    public void StockpileReservations()
+    {
+        var player = NewGame(5);
+        var pile = DropWood(Vector3.zero, 1);
+        Engine.Frames(1);
+        Assert.Equal(-1, pile.Reserve(-2, null));
+        Assert.Equal(0, pile.Reserve(-1, null));
+        pile.ClearReserve(-1, null);
+        Assert.Equal(1, pile.uncommitted_count);
+        var wood = player.Wagon.GetComponents<Stockpile>().First(s => s.resource_type == Stockpile.Resource.WOOD);
+        Assert.Equal(6, wood.Reserve(8, null));
+        Assert.Equal(0, wood.UnreservedSpace);
+    }
+
+    // Task choice: a hungry faerie eats before it carries wood to a site; a sleepy one goes to bed.
+    [Fact]
+    public void NeedsComeBeforeWork()
+    {
+        var player = NewGame(5);
+        Assert.Null(InGame.Instance.StartCommand(Prefab("build_command.prefab"), SurfaceCell(3), Prefab("house.prefab")));
+        foreach (var w in player.workers) { w.hunger_seconds = 0; w.wake_seconds = 0; }
+        player.workers[0].hunger_seconds = 70;
+        player.workers[1].wake_seconds = 300;
+        Assert.True(RunUntil(() => player.workers[2].current is HaulTask, 300));
+        Assert.IsType<EatTask>(player.workers[0].current);
+        Assert.True(RunUntil(() => player.workers[1].current is SleepTask, 300));
+    }
+
+    // Migration: when the timer runs out in spring with food in store, new faeries arrive; when a population
+    // goal is reached it is unlocked with an award note.
+    [Fact]
+    public void MigrationAndPopulationGoals()
+    {
+        var player = NewGame(5);
+        player.seconds_between_migration_slow = 5;
+        // the first comes alone with crystal while the colony has neither crystal nor sparkles; then 2 or 3 at a time
+        Assert.True(RunUntil(() => player.population > 3, 600));
+        Assert.Equal(4, player.population);
+        Assert.Equal(3, player.crystal);
+        Assert.True(RunUntil(() => player.population > 4, 600));
+        Assert.InRange(player.population, 6, 7);
+        Assert.False(player.IsUnlocked("popgoal.1"));
+        player.MakeWorkers(10 - player.population);
+        Engine.Frames(10);
+        Assert.True(player.IsUnlocked("popgoal.1"));
+        Assert.False(player.IsUnlocked("popgoal.2"));
+        AssertNoErrors();
+    }
+
+    // Game over: when the last faerie leaves, the game stops and shows the game over popup.
+    [Fact]
+    public void GameOverWhenNoneAreLeft()
+    {
+        var player = NewGame(5);
+        foreach (var w in player.workers) { w.hunger_seconds = w.hunger_max + 1; }
+        Engine.Frames(10);
+        Assert.Equal(0, player.population);
+        Assert.Equal("gameover", InGame.Instance.popup_stack.GetState());
+        Assert.Equal(0f, Time.timeScale);
+    }
+
+    // The closest free house within the distance asked for, and none beyond it.
+    [Fact]
+    public void ClosestHouseWithinDistance()
+    {
+        var player = NewGame(5);
+        var wagon = player.Wagon.transform.position;
+        player.Wagon.GetComponent<Building>().occupants = 0;
+        Assert.Same(player.Wagon.GetComponent<Building>(), player.GetClosestHouse(wagon + new Vector3(3, 0), 5));
+        Assert.Null(player.GetClosestHouse(wagon + new Vector3(20, 0), 5));
     }
 }

@@ -43,7 +43,7 @@ namespace LANDAREL.Core {
 			building.build_seconds = 8;
 			building.pop_cap_bonus = 2;
 			building.cost_track.costs.Add(new ResourceCost(Stockpile.Resource.WOOD, 2));
-			building.cost_track.costs.Add(new ResourceCost(Stockpile.Resource.WOOD, 4));
+			building.cost_track.costs.Add(new ResourceCost(Stockpile.Resource.WOOD, 5));
 			building.upgrade_track.Add(new BuildingUpgrade { upgrade_id = 1, cost = new ResourceCost(Stockpile.Resource.WOOD, 1), pop_cap_bonus = 1 });
 			obj.AddComponent<WorldSelectable>();
 			return obj;
@@ -59,7 +59,7 @@ namespace LANDAREL.Core {
 			house.col_above_required = SoilGrid.CollisionTypeMask.EMPTY;
 			var plant = PickCell(ui_modes, "toolbar_plant", reg.Get<GameObject>("plant_command.prefab"), reg.Get<GameObject>("plant_command.prefab").GetComponent<PlantCommand>().prefab);
 			plant.col_required = SoilGrid.CollisionTypeMask.FG;
-			plant.col_above_required = SoilGrid.CollisionTypeMask.EMPTY;
+			plant.col_above_required = SoilGrid.CollisionTypeMask.EMPTY_OR_BG;
 			plant.snap_upward = true;
 			plant.show_ghost = false;
 

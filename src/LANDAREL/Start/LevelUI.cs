@@ -59,6 +59,7 @@ namespace LANDAREL.UI {
 			popups.titlecard_root = titlecard.gameObject;
 
 			var ghost = new GameObject("placing_ghost");
+			ghost.AddComponent<SpriteRenderer>();
 			var outline = new GameObject("outline");
 			outline.transform.SetParent(ghost.transform, false);
 			popups.placing_ghost = ghost;
