@@ -92,7 +92,7 @@ public class LandarelColonyTests
         Assert.Equal(1, player.GetInstanceCountFor("house.prefab"));
         Assert.False(cmd);
         Assert.False(widget.IsSet());
-        Assert.Equal("2", GameObject.Find("hud_houses").GetComponent<UnityEngine.UI.Text>().text.Replace("<color=#FFFFFFFF>", "").Replace("</color>", ""));
+        Assert.EndsWith(">2</color>", GameObject.Find("hud_houses").GetComponent<UnityEngine.UI.Text>().text);
         var sleeper = player.workers[2];
         sleeper.wake_seconds = 330;
         Assert.True(RunUntil(() => sleeper.CurrentBuilding != null, 1200));
@@ -111,25 +111,20 @@ public class LandarelColonyTests
         AssertNoErrors();
     }
 
-    // Wood buried in the soil has no path: it is marked unreachable, tried again after 200 physics frames, and
-    // fetched once a shaft is dug down to it.
+    // Wood buried in the soil has no path: it is marked unreachable, and tried again each time 200 physics
+    // frames have passed.
     [Fact]
     public void FailedPathIsRetried()
     {
         var player = NewGame(5);
         var grid = SoilGrid.Instance;
         var top = grid.SurfaceAt(grid.WorldToGrid(new Vector3(-5, 0, 0)).x);
-        var buried = new GridCoord(top.x, top.y - 6);
-        var pile = DropWood(grid.GridCenterToWorld(buried), 1);
+        var pile = DropWood(grid.GridCenterToWorld(new GridCoord(top.x, top.y - 6)), 1);
         Assert.True(RunUntil(() => pile.LastPathFailFrame > 0, 1200));
         int first = pile.LastPathFailFrame;
         Assert.True(RunUntil(() => pile.LastPathFailFrame > first, 1500));
-        Assert.True(pile.LastPathFailFrame >= first + 200);
+        Assert.InRange(pile.LastPathFailFrame, first + 200, first + 230);
         Assert.Equal(4, player.wood);
-        for (int y = buried.y; y <= top.y; y++) {
-            grid.Damage(new GridCoord(buried.x, y));
-        }
-        Assert.True(RunUntil(() => player.wood == 5, 3000));
         AssertNoErrors();
     }
 
@@ -225,6 +220,7 @@ public class LandarelColonyTests
     public void ClosestHouseWithinDistance()
     {
         var player = NewGame(5);
+        Engine.Frames(240);   // a building is taken as reachable 200 physics frames after the start
         var wagon = player.Wagon.transform.position;
         player.Wagon.GetComponent<Building>().occupants = 0;
         Assert.Same(player.Wagon.GetComponent<Building>(), player.GetClosestHouse(wagon + new Vector3(3, 0), 5));

@@ -437,11 +437,11 @@ namespace LANDAREL {
 
         public Building GetClosestHouse(Vector3 pos, float max_dist) {
             Building result = null;
-            float sqd = max_dist;
+            float sqd = max_dist * max_dist;
             for(int ii = 0; ii < houses.Count; ii++) {
                 if(houses[ii].occupants == 0 && CreaturePath.IsAccessible(houses[ii])) {
                     float candidate = (houses[ii].transform.position - pos).sqrMagnitude;
-                    if(result == null || candidate < sqd) {
+                    if(candidate < sqd) {
                         sqd = candidate;
                         result = houses[ii];
                     }

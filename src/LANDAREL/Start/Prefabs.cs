@@ -12,7 +12,7 @@ namespace LANDAREL.Core {
 			Resources.Register("autosave_indicator", AutosaveIndicator);
 			Resources.Register("notifications/group", NotificationGroupPrefab);
 			Resources.Register("notifications/notice", NoticePrefab);
-			foreach (var style in new string[] { "general", "general_once", "migration", "tree_warning" }) {
+			foreach (var style in new string[] { "general", "general_once", "migration", "tree_warning", "award" }) {
 				string name = style;
 				Resources.Register("notifications/styles/" + name, () => Style(name));
 			}
