@@ -54,6 +54,41 @@ public class LandarelColonyTests
         Assert.DoesNotContain(Debug.lines, l => l.StartsWith("error") || l.StartsWith("exception"));
     }
 
+    static void Press(KeyCode key)
+    {
+        Input.SetKey(key, true);
+        Engine.Frames(1);
+        Input.SetKey(key, false);
+        Engine.Frames(1);
+    }
+
+    // The session's time: Space pauses and plays, F fast-forwards a step at a time up to the fourth; paused, the
+    // physics clock stands still and the faeries' needs don't grow.
+    [Fact]
+    public void SessionTimeControls()
+    {
+        var player = NewGame(5);
+        InGame.Instance.SetTimescaleIdx(1);
+        Press(KeyCode.Space);
+        Assert.Equal(0f, Time.timeScale);
+        int frame = player.physics_frame_count;
+        float hunger = player.workers[0].hunger_seconds;
+        Engine.Frames(60);
+        Assert.Equal(frame, player.physics_frame_count);
+        Assert.Equal(hunger, player.workers[0].hunger_seconds);
+        Press(KeyCode.Space);
+        Assert.Equal(1f, Time.timeScale);
+        Press(KeyCode.F);
+        Assert.Equal(1.8f, Time.timeScale);
+        Press(KeyCode.F);
+        Press(KeyCode.F);
+        Press(KeyCode.F);
+        Assert.Equal(3.4f, Time.timeScale);
+        frame = player.physics_frame_count;
+        Engine.Frames(60);
+        Assert.InRange(player.physics_frame_count - frame, 66, 70);
+    }
+
     // A hungry faerie flies to the wagon and eats a unit of its food.
     [Fact]
     public void HungryFaerieEats()
