@@ -187,6 +187,30 @@ public class LandarelColonyTests
         AssertNoErrors();
     }
 
+    // Fertilising a planted shrub: refused without 10 sparkles; with them it is done at once, fills the plant's
+    // light and sprays sparkles over its stems.
+    [Fact]
+    public void PlantThenFertilise()
+    {
+        var player = NewGame(5);
+        SeedPicker.current = PrefabRegistry.Instance.Get<PlantSpecies>("shrub.asset");
+        Assert.Null(InGame.Instance.StartCommand(Prefab("plant_command.prefab"), SurfaceCell(-4), null));
+        Assert.True(RunUntil(() => Object.FindObjectOfType<Plant>() != null, 1200));
+        var plant = Object.FindObjectOfType<Plant>();
+        Assert.Equal(1, player.inventory_entries.Single().count);
+        var trunk = new PlantLocationRef(plant.trunk.GetComponent<PlantPart>(), Vector2.zero);
+        Assert.Equal("Not enough Sparkles", InGame.Instance.StartCommand(Prefab("fertilise_command.prefab"), trunk, null));
+        player.AddWagonResource(Stockpile.Resource.MAGIC, 10);
+        plant.light_units = 1;
+        Assert.Null(InGame.Instance.StartCommand(Prefab("fertilise_command.prefab"), trunk, null));
+        Assert.Equal(0, player.magic);
+        Assert.Equal(plant.light_capacity, plant.light_units);
+        Assert.True(GameObject.Find("fertilise_particles").GetComponent<ParticleSystem>().particleCount > 0);
+        Engine.Frames(10);
+        Assert.Null(Object.FindObjectOfType<FertiliseCommand>());
+        AssertNoErrors();
+    }
+
     // Reservations: a pile hands out no more than it holds, and a destination takes no more than its room.
     [Fact]
     public void StockpileReservations()
