@@ -49,37 +49,15 @@ namespace LANDAREL.Core {
 			return obj;
 		}
 
-		// Toolbar buttons (screen pixels): House (460, 40) picks a dirt cell for a house; Seeds (560, 40) opens
-		// the seed picker (its OK at (640, 200)), whose OK picks the cell to plant in.
+		// The toolbar's House button (screen pixels (460, 40)) picks a dirt cell for a house.
 		public static void Toolbar(Transform canvas, GameObject ui_modes, UIPopups popups) {
 			var reg = PrefabRegistry.Instance;
-			ui_modes.SetActive(false);	// the modes wake disabled, as in the scene
+			ui_modes.SetActive(false);	// the mode wakes disabled, as in the scene
 			var house = PickCell(ui_modes, "toolbar_house", reg.Get<GameObject>("build_command.prefab"), reg.Get<GameObject>("house.prefab"));
 			house.col_required = SoilGrid.CollisionTypeMask.FG;
 			house.col_above_required = SoilGrid.CollisionTypeMask.EMPTY;
-			var plant = PickCell(ui_modes, "toolbar_plant", reg.Get<GameObject>("plant_command.prefab"), reg.Get<GameObject>("plant_command.prefab").GetComponent<PlantCommand>().prefab);
-			plant.col_required = SoilGrid.CollisionTypeMask.FG;
-			plant.col_above_required = SoilGrid.CollisionTypeMask.EMPTY_OR_BG;
-			plant.snap_upward = true;
-			plant.show_ghost = false;
-
-			var picker_panel = UIBuild.Rect("pnl_seed_picker", canvas, Screen.width / 2, Screen.height / 2, 500, 400);
-			var picker = picker_panel.gameObject.AddComponent<SeedPicker>();
-			picker.list_view = UIBuild.Rect("ListView", picker_panel, 0, 80, 400, 200).gameObject.AddComponent<UIWidgets.ListView>();
-			picker.seed_detail = UIBuild.Label("txt_seed_detail", picker_panel, "", 0, -60, 400, 80);
-			picker.ok_button = UIBuild.Btn<AnimatedButton>("btn_ok", picker_panel, "OK", ui_modes.GetComponent<UIEventManager>().OnOK, 0, -160);
-			picker_panel.gameObject.SetActive(false);
-			var seeds = ui_modes.AddComponent<WaitForOKMode>();
-			seeds.mode_name = "toolbar_seeds";
-			seeds.objects_shown = new GameObject[] { picker_panel.gameObject };
-			seeds.on_ok_mode = "toolbar_plant";
-			seeds.on_cancel_mode = "default";
-			seeds.enabled = false;
 			ui_modes.SetActive(true);
-
-			var bar = canvas.Find("pnl_toolbar");
-			Button(bar, "toolbar_house", "House", "Build a house: two faeries sleep in it.", 260, house.selected_prefab);
-			Button(bar, "toolbar_seeds", "Seeds", "Plant a seed in the dirt.", 360, null);
+			Button(canvas.Find("pnl_toolbar"), "toolbar_house", "House", "Build a house: two faeries sleep in it.", 260, house.selected_prefab);
 		}
 
 		static PickGridCellMode PickCell(GameObject ui_modes, string mode_name, GameObject worksite, GameObject selected) {
