@@ -12,7 +12,7 @@ namespace LANDAREL.Core {
 			Resources.Register("autosave_indicator", AutosaveIndicator);
 			Resources.Register("notifications/group", NotificationGroupPrefab);
 			Resources.Register("notifications/notice", NoticePrefab);
-			foreach (var style in new string[] { "general", "general_once", "migration", "tree_warning" }) {
+			foreach (var style in new string[] { "general", "general_once", "migration", "tree_warning", "award" }) {
 				string name = style;
 				Resources.Register("notifications/styles/" + name, () => Style(name));
 			}
@@ -49,6 +49,7 @@ namespace LANDAREL.Core {
 			var shrub = Plants.Shrub();
 			reg.basename_to_asset["shrub.asset"] = shrub;
 			reg.basename_to_asset["plant_command.prefab"] = Plants.PlantCommandPrefab(Plants.Plant(shrub));
+			Commands.Register(reg);
 			return reg;
 		}
 
