@@ -158,17 +158,29 @@ namespace UnityEngine
         internal override void DoDestroy()
         {
             if (destroyed) return;
+            DisableForDestroy();
             foreach (var child in transform.children.ToArray()) child.gameObject.DoDestroy();
-            bool was_active = activeInHierarchy;
             foreach (var c in components.ToArray())
             {
-                if (c is MonoBehaviour mb && was_active && mb.enabled && mb.awoken) Messages.Send(mb, "OnDisable", null, false);
                 if (c is MonoBehaviour mb2 && mb2.awoken) Messages.Send(mb2, "OnDestroy", null, false);
                 c.destroyed = true;
             }
             destroyed = true;
             if (transform.parent != null) transform.parent.children.Remove(transform);
             Engine.Unregister(this);
+        }
+
+        // As in Unity, a dying hierarchy (a destroyed object, or a scene's roots on unload) gets OnDisable,
+        // children first, before any of it is destroyed.
+        bool disabled_for_destroy;
+        internal void DisableForDestroy()
+        {
+            if (destroyed || disabled_for_destroy) return;
+            foreach (var child in transform.children.ToArray()) child.gameObject.DisableForDestroy();
+            bool was_active = activeInHierarchy;
+            disabled_for_destroy = true;
+            foreach (var c in components.ToArray())
+                if (c is MonoBehaviour mb && was_active && mb.enabled && mb.awoken) Messages.Send(mb, "OnDisable", null, false);
         }
     }
 }

@@ -71,6 +71,8 @@ namespace UnityEngine.SceneManagement
             pending = null;
             var old = GetActiveScene();
             foreach (var root in Engine.RootObjects())
+                if (!root.keep_on_load) root.DisableForDestroy();
+            foreach (var root in Engine.RootObjects())
                 if (!root.keep_on_load) root.DoDestroy();
             if (old.name != null) sceneUnloaded?.Invoke(old);
             active = name;

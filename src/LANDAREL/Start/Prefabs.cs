@@ -78,6 +78,7 @@ namespace LANDAREL.Core {
 			Sprite("inventory_sprite", charsprite.transform, "inventory");
 			var bubble = Sprite("speechbubble", obj.transform, "speechbubble");
 			bubble.GetComponent<SpriteRenderer>().enabled = false;
+			worker.speech_bubble = bubble.GetComponent<SpriteRenderer>();
 			return obj;
 		}
 
