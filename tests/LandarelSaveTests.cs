@@ -1,7 +1,9 @@
 using System.IO;
 using System.Linq;
 using LANDAREL;
+using ProtoBuf;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -18,6 +20,28 @@ public class LandarelSaveTests
         typeof(PrefabRegistry).GetField("instance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
         Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "landarel-save-tests");
         if (Directory.Exists(Application.persistentDataPath)) Directory.Delete(Application.persistentDataPath, true);
+    }
+
+    static void Click(float x, float y)
+    {
+        Input.mousePosition = new Vector3(x, y, 0);
+        Input.SetMouseButton(0, true);
+        Engine.Frames(2);
+        Input.SetMouseButton(0, false);
+        Engine.Frames(2);
+    }
+
+    static void Press(KeyCode key)
+    {
+        Input.SetKey(key, true);
+        Engine.Frames(2);
+        Input.SetKey(key, false);
+        Engine.Frames(2);
+    }
+
+    static string[] Texts()
+    {
+        return Object.FindObjectsOfType<UnityEngine.UI.Text>().Where(t => t.gameObject.activeInHierarchy).Select(t => t.text).ToArray();
     }
 
     static Player NewGame(uint seed)
@@ -65,5 +89,136 @@ public class LandarelSaveTests
         Engine.Frames(120);
         Assert.Equal(3, InGame.Instance.human_player.workers.Count);
         Assert.DoesNotContain(Debug.lines, l => l.StartsWith("error") || l.StartsWith("exception"));
+    }
+
+    // From the pause menu's save popup (NEW FILE selected first) into a file; at the main menu the load popup
+    // lists it with its header; Delete (confirmed) removes it.
+    [Fact]
+    public void SaveFromTheMenuListThenDelete()
+    {
+        StartFresh();
+        NewGame(3);
+        Engine.Frames(60);
+        Press(KeyCode.Escape);          // pause
+        Click(640, 360);                // Save...
+        Engine.Frames(2);
+        Click(540, 110);                // Save
+        Assert.Contains("Saved", Texts());
+        var saves = SaveManager.Instance.ListDirectory();
+        Assert.Equal("Testholm", saves.Single().village_name);
+        Assert.StartsWith("testholm-", saves.Single().save_name);
+
+        SceneManager.LoadScene(MainMenu.SCENE_NAME);
+        Engine.Frames(2);
+        Click(640, 340);                // Load
+        Engine.Frames(2);
+        var texts = Texts();
+        Assert.Contains("Testholm", texts);
+        Assert.Contains("Early Spring, Year 1", texts);
+        Assert.Contains(texts, t => t.StartsWith(System.DateTime.Now.ToString("yyyy-MM-dd")));
+
+        Click(340, 110);                // Delete
+        Click(540, 310);                // Yes
+        Assert.Empty(SaveManager.Instance.ListDirectory());
+        Assert.Null(SaveManager.Instance.FindMostRecentSave());
+    }
+
+    // A door autosaves the village (its indicator shows for the animation), names the door's scene in the
+    // header, and LoadToPreviousSceneDoor brings the village back in its level scene, for the credits.
+    [Fact]
+    public void DoorAutosavesAndTheWayBackLoadsTheVillage()
+    {
+        StartFresh();
+        var player = NewGame(4);
+        Engine.Frames(30);
+        string before = Village();
+        var door = Object.FindObjectsOfType<SceneDoor>().First();
+        door.OnPointerClick(new PointerEventData { button = PointerEventData.InputButton.Left });
+        var indicator = InGame.Instance.autosave_indicator;
+        Assert.True(indicator.gameObject.activeSelf);
+        var auto = SaveManager.Instance.ListDirectory().Single();
+        Assert.True(auto.is_autosave);
+        Assert.Equal("TXT World", auto.level_scene_name);
+        Assert.Equal("Testholm?", auto.VillageName);
+        Engine.Frames(30);
+        Assert.True(indicator.gameObject.activeSelf);
+        Engine.Frames(60);
+        Assert.False(indicator.gameObject.activeSelf);
+        Engine.Frames(120);
+        Assert.Equal("TXT World", SceneManager.GetActiveScene().name);
+
+        SaveManager.Instance.LoadToPreviousSceneDoor(Conductor.pause_menu);
+        Assert.Equal(SaveManager.LEVEL_SCENE, SceneManager.GetActiveScene().name);
+        Assert.True(SaveManager.Instance.was_credits_load);
+        Assert.Equal(before.Split('\n').Skip(2), Village().Split('\n').Skip(2));
+    }
+
+    // Game over offers the most recent save, and loads it.
+    [Fact]
+    public void GameOverOffersTheLastSave()
+    {
+        StartFresh();
+        NewGame(6);
+        Engine.Frames(10);
+        var popups = InGame.Instance.popup_stack;
+        popups.Push("gameover");
+        Engine.Frames(2);
+        var load_last = popups.transform.Find("gameover/vertcontainer/LoadLastButton").gameObject;
+        Assert.False(load_last.activeSelf);
+        popups.Pop();
+        SaveManager.Instance.Save(SaveManager.Instance.OpenForSave("before"));
+        string saved = Village();
+        Engine.Frames(60);
+        popups.Push("gameover");
+        Engine.Frames(2);
+        Assert.True(load_last.activeSelf);
+        load_last.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        Assert.Equal(saved, Village());
+        Assert.Equal("before", SaveManager.Instance.FindMostRecentSave());
+    }
+
+    // A file of another version or game is refused; a broken or cut file raises SerialException; neither is listed.
+    [Fact]
+    public void BadFilesAreRefused()
+    {
+        StartFresh();
+        void Write(string name, SaveHeader header, byte[] tail)
+        {
+            using (var f = SaveManager.Instance.OpenForSave(name))
+            {
+                Serializer.SerializeWithLengthPrefix(f, header, PrefixStyle.Base128, SaveHeader.HEADER_TAG);
+                f.Write(tail, 0, tail.Length);
+            }
+        }
+        Write("old", new SaveHeader { major_ver = 2, level_scene_name = SaveManager.LEVEL_SCENE, village_name = "Old" }, new byte[0]);
+        Write("other", new SaveHeader { game = "other", major_ver = 3, level_scene_name = SaveManager.LEVEL_SCENE }, new byte[0]);
+        Write("cut", new SaveHeader { major_ver = 3, level_scene_name = SaveManager.LEVEL_SCENE }, new byte[] { 50, 1, 2 });
+        File.WriteAllBytes(Path.Combine(Application.persistentDataPath, "saves", "noise.sav"), new byte[] { 0xff, 0xff, 0xff, 0xff, 0xff, 0xff, 0x0f, 7 });
+
+        var ex = Assert.Throws<SerialException>(() => SaveManager.Instance.StartLoad(SaveManager.Instance.OpenForLoad("old")));
+        Assert.Contains("not compatible", ex.Message);
+        Assert.Throws<SerialException>(() => SaveManager.Instance.StartLoad(SaveManager.Instance.OpenForLoad("other")));
+        Assert.Throws<SerialException>(() => SaveManager.Instance.StartLoad(SaveManager.Instance.OpenForLoad("cut")));
+        Assert.Throws<SerialException>(() => SaveManager.Instance.StartLoad(SaveManager.Instance.OpenForLoad("noise")));
+        Assert.Empty(SaveManager.Instance.ListDirectory().Where(h => h.save_name != "cut"));
+        Assert.Throws<FileNotFoundException>(() => SaveManager.Instance.OpenForLoad("missing"));
+    }
+
+    // Every object under SaveRoot is named by a path that leads back to it; a missing one is not found.
+    [Fact]
+    public void GameObjectPathsRoundTrip()
+    {
+        StartFresh();
+        NewGame(8);
+        Engine.Frames(10);
+        var faerie = Object.FindObjectsOfType<Worker>().First().gameObject;
+        Assert.True(GameObjectPath.UnitTest(faerie.transform));
+        Assert.True(GameObjectPath.UnitTest(InGame.Instance.human_player.Wagon.transform));
+        string text = new GameObjectPath(faerie).ToString();
+        Assert.Equal("/SaveRoot/" + faerie.name, text);
+        Assert.Same(faerie, GameObjectPath.Parse(text).Get());
+        Assert.Null(GameObjectPath.Parse("/SaveRoot/nobody"));
+        Assert.Null(new GameObjectPath().Get());
+        Assert.Equal("", GameObjectPath.Parse("").ToString());
     }
 }

@@ -20,6 +20,7 @@ namespace UnityEngine
         public void Play(string state) { current_state = state; started = Time.time; }
         public void SetTrigger(string name) { triggers.Add(name); started = Time.time; }
         public void ResetTrigger(string name) { triggers.Remove(name); }
+        internal void Restart() { started = Time.time; }   // its state plays again from the start when its object is activated
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) { return new AnimatorStateInfo { time = (Time.time - started) * speed }; }
     }
 

@@ -55,6 +55,7 @@ namespace UnityEngine
             var before = Engine.ActiveBehaviours(this);
             active_self = value;
             Engine.ActivationChanged(this, before);
+            if (value && activeInHierarchy) foreach (var anim in GetComponentsInChildren<Animator>()) anim.Restart();
         }
 
         public bool CompareTag(string t) { return tag == t; }

@@ -333,6 +333,9 @@ namespace LANDAREL {
 			if (found != null) {
 				obj = found.gameObject;
 			}
+			else if (string.IsNullOrEmpty(rec.prefab_key) && rec.components.Count == 0) {
+				return null;	// made by its owner at run time (a pool's grass), as it will be again
+			}
 			else {
 				if (!string.IsNullOrEmpty(rec.prefab_key)) {
 					obj = (GameObject)Instantiate(PrefabRegistry.Instance.Get<GameObject>(rec.prefab_key), parent.Get().transform);

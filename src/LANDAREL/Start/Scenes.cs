@@ -19,7 +19,8 @@ namespace LANDAREL.Core {
 		////////////////////////////////////////////////////////////
 		/// MAIN MENU
 		////////////////////////////////////////////////////////////
-		// Buttons in screen pixels: New Game (640, 400), Load (640, 340), Quit (640, 280);
+		// Buttons in screen pixels: New Game (640, 400), Load (640, 340), Quit (640, 280); in the load popup:
+		// Load (540, 110), Back (740, 110), Delete (340, 110), then Yes (540, 310) to confirm;
 		// in the new game popup: the village name box, Start (640, 300), Back (640, 240).
 		static void BuildMainMenu() {
 			var cam = new GameObject("menu_camera");
@@ -53,6 +54,7 @@ namespace LANDAREL.Core {
 			UIBuild.SaveGameList(load);
 			UIBuild.Btn<AnimatedButton>("LoadButton", load, "Load", load_menu.Load, -100, -250);
 			UIBuild.Btn<AnimatedButton>("BackButton", load, "Back", stack.Pop, 100, -250);
+			UIBuild.Btn<AnimatedButton>("DeleteButton", load, "Delete", load_menu.ConfirmDelete, -300, -250);
 			load.gameObject.SetActive(false);
 
 			var loading = UIBuild.Rect("loading", stack.transform, 0, 0, 400, 100);
