@@ -221,4 +221,67 @@ public class LandarelSaveTests
         Assert.Null(new GameObjectPath().Get());
         Assert.Equal("", GameObjectPath.Parse("").ToString());
     }
+
+    // A plant's parts come back as its tree; a planting order (a command subtype) with its species, progress,
+    // owner and place.
+    [Fact]
+    public void PlantsAndCommandsComeBack()
+    {
+        StartFresh();
+        var player = NewGame(9);
+        Engine.Frames(10);
+        var shrub = PrefabRegistry.Instance.Get<PlantSpecies>("shrub.asset");
+        var plant_proto = Engine.BuildAsset(() =>
+        {
+            var obj = new GameObject("shrub_plant");
+            obj.AddComponent<SavePrefab>().prefab_key = "shrub_plant.prefab";
+            obj.AddComponent<Plant>();
+            var root = new GameObject("scaled_root");
+            root.transform.SetParent(obj.transform, false);
+            root.AddComponent<SpriteRenderer>();
+            return obj;
+        });
+        PrefabRegistry.Instance.Set("shrub_plant.prefab", plant_proto);
+        var command_proto = Engine.BuildAsset(() =>
+        {
+            var obj = new GameObject("plant_command");
+            obj.AddComponent<SavePrefab>().prefab_key = "plant_command.prefab";
+            obj.AddComponent<PlantCommand>().prefab = plant_proto;
+            return obj;
+        });
+        PrefabRegistry.Instance.Set("plant_command.prefab", command_proto);
+
+        // a plant as a seed germinates one, grown by two parts
+        var plant_obj = Object.Instantiate(plant_proto, new Vector3(6, SoilGrid.Instance.SurfaceAt(6f)), Quaternion.identity);
+        SaveRoot.Instance.AddSaveable(plant_obj, shrub.name, SaveRoot.Instance.transform);
+        plant_obj.BroadcastMessage("SetSpecies", shrub);
+        var plant = plant_obj.GetComponent<Plant>();
+        var stem = plant.Grow(plant.trunk, shrub.node_by_name["stem"], shrub.node_by_name["trunk"].children[2]);
+        plant.Grow(stem, shrub.node_by_name["leaf"], shrub.node_by_name["stem"].children[0]);
+        // a planting order, placed as InGame.StartCommand places one
+        SeedPicker.current = shrub;
+        var coord = SoilGrid.Instance.WorldToGrid(new Vector2(-6, SoilGrid.Instance.SurfaceAt(-6f) - 0.5f));
+        var loc = new GridLocationRef(SoilGrid.Instance, coord, SoilGrid.CollisionTypeMask.FG);
+        Assert.Null(InGame.Instance.StartCommand(command_proto, loc, null));
+        var command = Object.FindObjectOfType<PlantCommand>();
+        command.Work(0.25f);
+        float completion = command.completion;
+        SaveManager.Instance.Save(SaveManager.Instance.OpenForSave("planted"));
+
+        SaveManager.Instance.StartLoad(SaveManager.Instance.OpenForLoad("planted"));
+        var loaded = Object.FindObjectOfType<Plant>();
+        Assert.NotSame(plant, loaded);
+        var parts = loaded.GetComponentsInChildren<PlantPart>();
+        Assert.Equal(new[] { "trunk", "stem", "leaf" }, parts.Select(p => p.definition.name));
+        Assert.Equal(parts[1], parts[2].parent);
+        Assert.Equal(parts[0], parts[1].parent);
+        Assert.Equal(new[] { parts[1] }, parts[0].children);
+        Assert.All(parts, p => Assert.Same(loaded, p.owner));
+        var loaded_command = Object.FindObjectOfType<PlantCommand>();
+        Assert.Same(shrub, loaded_command.species);
+        Assert.Equal(completion, loaded_command.completion);
+        Assert.Equal(coord, ((GridLocationRef)loaded_command.location).coord);
+        Assert.Same(SoilGrid.Instance, ((GridLocationRef)loaded_command.location).soil_grid);
+        Assert.Equal(1, SaveRoot.Instance.Tform.Find("player").GetComponent<Player>().inventory_entries.Single().count);
+    }
 }

@@ -64,7 +64,9 @@ namespace LANDAREL {
     [ProtoMember(14)]
     int fertilised;
 
+    [ProtoMember(15)]
     public string definition_name;
+    [ProtoMember(16)]
     public string link_definition_id;
 
     [NonSerialized] PlantDefinitionNode _definition;
@@ -131,6 +133,10 @@ namespace LANDAREL {
         else
           break;
       }
+
+      this.parent = this.transform.parent.GetComponent<PlantPart>();
+      if (this.parent)
+        this.parent.children.Add(this);
 
       if (string.IsNullOrEmpty(this.definition_name))
         return;

@@ -17,6 +17,9 @@ namespace LANDAREL.Core {
 					Link("leaf", -50), Link("leaf", 50)),
 				Node("leaf", Part("leaf", "landarel_leaf", PhysicsConstants.CollisionMask.FOLIAGE, 0.5f, 0.25f, new PlantGrowCost { light_cost = 3, light_upkeep = 1, light_capacity_increase = 3 })),
 			};
+			foreach (var node in species.nodes) {
+				node.prefab.AddComponent<SavePrefab>().prefab_key = species.name + "_" + node.name + ".prefab";	// the registry's key, to remake a part on load
+			}
 			species.OnValidate();
 			return species;
 		}

@@ -46,7 +46,11 @@ namespace LANDAREL.Core {
 			reg.basename_to_asset["dropped_inventory_item.prefab"] = DroppedPile("dropped_inventory_item", Stockpile.Resource.WOOD, 1);
 			reg.basename_to_asset["buried_treasure.prefab"] = BuriedTreasure(dropped_crystal);
 			reg.basename_to_asset["zdoor.prefab"] = Door();
-			reg.basename_to_asset["shrub.asset"] = Plants.Shrub();
+			var shrub = Plants.Shrub();
+			reg.basename_to_asset["shrub.asset"] = shrub;
+			foreach (var node in shrub.nodes) {
+				reg.basename_to_asset[node.prefab.GetComponent<SavePrefab>().prefab_key] = node.prefab;
+			}
 			return reg;
 		}
 
