@@ -231,26 +231,8 @@ public class LandarelSaveTests
         var player = NewGame(9);
         Engine.Frames(10);
         var shrub = PrefabRegistry.Instance.Get<PlantSpecies>("shrub.asset");
-        var plant_proto = Engine.BuildAsset(() =>
-        {
-            var obj = new GameObject("shrub_plant");
-            obj.AddComponent<SavePrefab>().prefab_key = "shrub_plant.prefab";
-            obj.AddComponent<Plant>();
-            var root = new GameObject("scaled_root");
-            root.transform.SetParent(obj.transform, false);
-            root.AddComponent<SpriteRenderer>();
-            return obj;
-        });
-        PrefabRegistry.Instance.Set("shrub_plant.prefab", plant_proto);
-        var command_proto = Engine.BuildAsset(() =>
-        {
-            var obj = new GameObject("plant_command");
-            obj.AddComponent<SavePrefab>().prefab_key = "plant_command.prefab";
-            obj.AddComponent<PlantCommand>().prefab = plant_proto;
-            return obj;
-        });
-        PrefabRegistry.Instance.Set("plant_command.prefab", command_proto);
-
+        var command_proto = PrefabRegistry.Instance.Get<GameObject>("plant_command.prefab");
+        var plant_proto = command_proto.GetComponent<PlantCommand>().prefab;
         // a plant as a seed germinates one, grown by two parts
         var plant_obj = Object.Instantiate(plant_proto, new Vector3(6, SoilGrid.Instance.SurfaceAt(6f)), Quaternion.identity);
         SaveRoot.Instance.AddSaveable(plant_obj, shrub.name, SaveRoot.Instance.transform);
