@@ -13,6 +13,7 @@ public class LandarelSaveTests
 {
     static void StartFresh()
     {
+        foreach (var root in Engine.RootObjects()) Object.DestroyImmediate(root);   // their OnDestroy leaves the static registries (StockpileDB) clean
         Engine.Reset();
         Engine.Init();
         Debug.echo = false;
@@ -200,7 +201,7 @@ public class LandarelSaveTests
         Assert.Throws<SerialException>(() => SaveManager.Instance.StartLoad(SaveManager.Instance.OpenForLoad("other")));
         Assert.Throws<SerialException>(() => SaveManager.Instance.StartLoad(SaveManager.Instance.OpenForLoad("cut")));
         Assert.Throws<SerialException>(() => SaveManager.Instance.StartLoad(SaveManager.Instance.OpenForLoad("noise")));
-        Assert.Empty(SaveManager.Instance.ListDirectory().Where(h => h.save_name != "cut"));
+        Assert.DoesNotContain(SaveManager.Instance.ListDirectory(), h => h.save_name != "cut");
         Assert.Throws<FileNotFoundException>(() => SaveManager.Instance.OpenForLoad("missing"));
     }
 
@@ -265,5 +266,29 @@ public class LandarelSaveTests
         Assert.Equal(coord, ((GridLocationRef)loaded_command.location).coord);
         Assert.Same(SoilGrid.Instance, ((GridLocationRef)loaded_command.location).soil_grid);
         Assert.Equal(1, SaveRoot.Instance.Tform.Find("player").GetComponent<Player>().inventory_entries.Single().count);
+    }
+
+    // A light spell goes on with the time it had left; a keepsake from a chest (not a seed) stays in the inventory.
+    [Fact]
+    public void SpellTimeAndKeepsakesComeBack()
+    {
+        StartFresh();
+        var player = NewGame(10);
+        var spell = new GameObject("spell");
+        SaveRoot.Instance.AddSaveable(spell, "light_spell");
+        spell.AddComponent<LightSpell>();
+        var keepsake = ScriptableObject.CreateInstance<ScriptableObject>();
+        keepsake.name = "lucky_charm";
+        PrefabRegistry.Instance.Set("lucky_charm.asset", keepsake);
+        player.AddInventory(keepsake);
+        Engine.Frames(600);
+        float left = spell.GetComponent<LightSpell>().time_to_live;
+        Assert.InRange(left, 19f, 21f);
+        SaveManager.Instance.Save(SaveManager.Instance.OpenForSave("spell"));
+
+        SaveManager.Instance.StartLoad(SaveManager.Instance.OpenForLoad("spell"));
+        Engine.Frame();
+        Assert.InRange(Object.FindObjectOfType<LightSpell>().time_to_live, left - 0.1f, left);
+        Assert.Contains(InGame.Instance.human_player.inventory_entries, e => e.definition == keepsake && e.count == 1);
     }
 }

@@ -21,7 +21,7 @@ namespace LANDAREL
         private string DefByName
         {
             get { return definition.name; }
-            set { definition = PrefabRegistry.Instance.Get<PlantSpecies>(value + ".asset"); }
+            set { definition = PrefabRegistry.Instance.Get<ScriptableObject>(value + ".asset"); }
         }
 
         public override int GetHashCode()

@@ -14,7 +14,7 @@ namespace LANDAREL
 		public float duration = 30.0f;
 
 
-		void Start() {
+		void Awake() {
 			time_to_live = duration;
 		}
 
