@@ -13,8 +13,9 @@ public class LandarelSaveTests
 {
     static void StartFresh()
     {
-        foreach (var root in Engine.RootObjects()) Object.DestroyImmediate(root);   // their OnDestroy leaves the static registries (StockpileDB) clean
         Engine.Reset();
+        // Reset sends no OnDestroy, so the piles of earlier tests' villages are still in the static StockpileDB
+        ((System.Collections.IDictionary)typeof(StockpileDB).GetField("key_to_list", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null)).Clear();
         Engine.Init();
         Debug.echo = false;
         Debug.lines.Clear();
