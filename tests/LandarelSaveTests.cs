@@ -261,6 +261,7 @@ public class LandarelSaveTests
         Assert.Equal(parts[0], parts[1].parent);
         Assert.Equal(new[] { parts[1] }, parts[0].children);
         Assert.All(parts, p => Assert.Same(loaded, p.owner));
+        Object.DestroyImmediate(loaded.gameObject);     // each part leaves the collision world it was put back in
         var loaded_command = Object.FindObjectOfType<PlantCommand>();
         Assert.Same(shrub, loaded_command.species);
         Assert.Equal(completion, loaded_command.completion);

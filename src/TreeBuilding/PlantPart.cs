@@ -137,6 +137,7 @@ namespace LANDAREL {
       this.parent = this.transform.parent.GetComponent<PlantPart>();
       if (this.parent)
         this.parent.children.Add(this);
+      InitCollider();
 
       if (string.IsNullOrEmpty(this.definition_name))
         return;
