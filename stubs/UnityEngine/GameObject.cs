@@ -55,6 +55,7 @@ namespace UnityEngine
             var before = Engine.ActiveBehaviours(this);
             active_self = value;
             Engine.ActivationChanged(this, before);
+            if (value && activeInHierarchy) foreach (var anim in GetComponentsInChildren<Animator>()) anim.Restart();
         }
 
         public bool CompareTag(string t) { return tag == t; }
@@ -155,15 +156,11 @@ namespace UnityEngine
             return go;
         }
 
-        internal override void DoDestroy() { DoDestroy(false); }
-        // As in Unity, the whole hierarchy gets OnDisable (parents first) before anything in it is destroyed.
-        void DoDestroy(bool disabled)
+        internal override void DoDestroy()
         {
             if (destroyed) return;
-            if (!disabled && activeInHierarchy)
-                foreach (var mb in Engine.ActiveBehaviours(this))
-                    if (mb.enabled && mb.awoken) Messages.Send(mb, "OnDisable", null, false);
-            foreach (var child in transform.children.ToArray()) child.gameObject.DoDestroy(true);
+            DisableForDestroy();
+            foreach (var child in transform.children.ToArray()) child.gameObject.DoDestroy();
             foreach (var c in components.ToArray())
             {
                 if (c is MonoBehaviour mb2 && mb2.awoken) Messages.Send(mb2, "OnDestroy", null, false);
@@ -172,6 +169,19 @@ namespace UnityEngine
             destroyed = true;
             if (transform.parent != null) transform.parent.children.Remove(transform);
             Engine.Unregister(this);
+        }
+
+        // As in Unity, a dying hierarchy (a destroyed object, or a scene's roots on unload) gets OnDisable,
+        // children first, before any of it is destroyed.
+        bool disabled_for_destroy;
+        internal void DisableForDestroy()
+        {
+            if (destroyed || disabled_for_destroy) return;
+            foreach (var child in transform.children.ToArray()) child.gameObject.DisableForDestroy();
+            bool was_active = activeInHierarchy;
+            disabled_for_destroy = true;
+            foreach (var c in components.ToArray())
+                if (c is MonoBehaviour mb && was_active && mb.enabled && mb.awoken) Messages.Send(mb, "OnDisable", null, false);
         }
     }
 }

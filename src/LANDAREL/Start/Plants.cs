@@ -20,6 +20,9 @@ namespace LANDAREL.Core {
 					Link("leaf", -40), Link("leaf", 40), Link("stem", 10)),
 				Node("leaf", Part("leaf", "landarel_leaf", PhysicsConstants.CollisionMask.FOLIAGE, 0.5f, 0.25f, new PlantGrowCost { light_cost = 3, light_upkeep = 1, light_capacity_increase = 3 })),
 			};
+			foreach (var node in species.nodes) {
+				node.prefab.AddComponent<SavePrefab>().prefab_key = species.name + "_" + node.name + ".prefab";	// the registry's key, to remake a part on load
+			}
 			species.OnValidate();
 			return species;
 		}
@@ -27,6 +30,7 @@ namespace LANDAREL.Core {
 		// A plant: the part tree grows under it; its root shows as a sprite; dying, it lets a seed go.
 		public static GameObject Plant(PlantSpecies species) {
 			var obj = new GameObject("plant");
+			obj.AddComponent<SavePrefab>().prefab_key = species.name + "_plant.prefab";
 			obj.AddComponent<MeshFilter>();
 			obj.AddComponent<MeshRenderer>();
 			var plant = obj.AddComponent<Plant>();
@@ -34,6 +38,7 @@ namespace LANDAREL.Core {
 			obj.AddComponent<AutoGrowController>().update_every_nth_frame = DaylightSim.UPDATE_PERIOD_FRAMES;
 			Prefabs.Sprite("scaled_root", obj.transform, "root");
 			var seed = Prefabs.Sprite("seed", null, "seed");
+			seed.AddComponent<SavePrefab>().prefab_key = species.name + "_seed.prefab";
 			seed.AddComponent<Rigidbody2D>();
 			var fall = seed.AddComponent<FallingBody>();
 			fall.dims = new Vector2(0.3f, 0.3f);

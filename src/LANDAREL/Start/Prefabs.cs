@@ -48,7 +48,13 @@ namespace LANDAREL.Core {
 			reg.basename_to_asset["zdoor.prefab"] = Door();
 			var shrub = Plants.Shrub();
 			reg.basename_to_asset["shrub.asset"] = shrub;
-			reg.basename_to_asset["plant_command.prefab"] = Plants.PlantCommandPrefab(Plants.Plant(shrub));
+			foreach (var node in shrub.nodes) {
+				reg.basename_to_asset[node.prefab.GetComponent<SavePrefab>().prefab_key] = node.prefab;
+			}
+			var plant = Plants.Plant(shrub);
+			reg.basename_to_asset["shrub_plant.prefab"] = plant;
+			reg.basename_to_asset["shrub_seed.prefab"] = plant.GetComponent<Plant>().seed_prefab;
+			reg.basename_to_asset["plant_command.prefab"] = Plants.PlantCommandPrefab(plant);
 			Commands.Register(reg);
 			return reg;
 		}
@@ -83,6 +89,7 @@ namespace LANDAREL.Core {
 			Sprite("inventory_sprite", charsprite.transform, "inventory");
 			var bubble = Sprite("speechbubble", obj.transform, "speechbubble");
 			bubble.GetComponent<SpriteRenderer>().enabled = false;
+			worker.speech_bubble = bubble.GetComponent<SpriteRenderer>();
 			return obj;
 		}
 
