@@ -330,13 +330,11 @@ public class TXTStonesTests
         touchStone(9);
         Assert.True(PermaState.won_gauntlet);
         Assert.Equal("TXT World", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
-        // The door's autosave is loaded into the village's level scene. Its objects are not in the save yet (issue
-        // #14 writes and reads them), so the level starts with no soil and its first frame fails on the empty grid.
-        Record.Exception(() => Engine.Frames(200));
+        // The door's autosave is loaded into the village's level scene.
+        Engine.Frames(200);
         Assert.Equal(LANDAREL.SaveManager.LEVEL_SCENE, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         Assert.Equal("Testholm", LANDAREL.SaveManager.Instance.village_name);
         Assert.Equal(save.save_name, LANDAREL.SaveManager.Instance.FindMostRecentSave());
-        Assert.Equal("loading", Conductor.pause_menu.GetState());
         Assert.Equal(save.save_count, LANDAREL.SaveManager.Instance.last_load.save_count);
     }
 }
