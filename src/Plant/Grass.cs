@@ -28,6 +28,10 @@ namespace LANDAREL
                 {
                     this.frames_old = 0;
                 }
+                else
+                {
+                    this.frames_old++;
+                }
                 grid_y = new_grid_y;
             }
         }

@@ -20,7 +20,7 @@ namespace LANDAREL {
 		public void OnDestroy() {
 			// When the entire scene gets shut down, manually destroy all our asplosion fragments
 			// so that their gameobjects don't cause the Saveables count to behave incorrectly.
-			for (int i = 0; i < bodies.Count; i++) {
+			for (int i = bodies.Count - 1; i >= 0; i--) {
 				Object.DestroyImmediate(bodies[i].gameObject);
 			}
 		}

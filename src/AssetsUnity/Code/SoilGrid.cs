@@ -186,8 +186,8 @@ namespace LANDAREL
 		[ProtoMember(3)]
 		public int height = 32; // irregular surface max height. Deepest dig will go lower than this.
 
-		public int max_sky_thickness = 6;
-		public int min_sky_thickness = 12;
+		public int max_sky_thickness = 12;
+		public int min_sky_thickness = 6;
 		
 		public float min_treasure_depth = 20; // number of cells. Prevents too may treasures on flat earth near the sky good
 		public int treasure_grid = 20;        // generate a treasure at a random place in evey NxN grid area

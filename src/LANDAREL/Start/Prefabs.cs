@@ -141,6 +141,7 @@ namespace LANDAREL.Core {
 			chest.drop_table.entries.Add(new DropTable.Entry { obj = crystals, message = "The chest held crystals!" });
 			var fb = Falling(obj, new Vector2(1, 1), PhysicsConstants.CollisionMask.FALLING);
 			fb.enabled = false;
+			obj.GetComponent<Rigidbody2D>().gravityScale = 0;
 			return obj;
 		}
 

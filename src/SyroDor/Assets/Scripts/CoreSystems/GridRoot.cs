@@ -102,6 +102,10 @@ public class GridRoot : PeriodicSimulation, SaveableMonoBehaviour {
     }
 
 	public void SetGround( SoilGrid grid ) {
+		this.grid = grid;
+		origin = grid.WorldToGrid( transform.position + Vector3.down * 0.5f * grid.transform.localScale.y );
+		if ( grid.RootCanGrow( origin ) )
+			grid.grid[origin] = root_cell_type;
 	}
 
 	private int Grow() {
@@ -157,6 +161,7 @@ public class GridRoot : PeriodicSimulation, SaveableMonoBehaviour {
 
 	protected override void PeriodicUpdate( int update_nth_batch, int num_batches ) {
 		if ( instance_batch == update_nth_batch ) {
+			cells_required = Mathf.Min( max_root_units, GetComponent<Plant>().num_stems + 1 );
 			while ( cells_grown < cells_required ) {
 				int applied = 0;
 				if ( cells_grown % split_every_n == 0 ) {
