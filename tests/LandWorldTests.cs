@@ -5,8 +5,21 @@ using UnityEngine;
 using Xunit;
 
 [Collection("engine")]
-public class LandWorldTests
+public class LandWorldTests : System.IDisposable
 {
+    // StockpileDB is static: Engine.Reset drops the objects without their OnDestroy, so the piles of a game
+    // (a flower's nectar among them) are forgotten here before and after each test.
+    static void ForgetPiles()
+    {
+        var piles = (System.Collections.IDictionary)typeof(StockpileDB).GetField("key_to_list", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+        piles.Clear();
+    }
+
+    public void Dispose()
+    {
+        ForgetPiles();
+    }
+
     static Player NewGame(uint seed)
     {
         Engine.Reset();
@@ -14,8 +27,7 @@ public class LandWorldTests
         Debug.echo = false;
         Debug.lines.Clear();
         typeof(PrefabRegistry).GetField("instance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
-        var piles = (System.Collections.IDictionary)typeof(StockpileDB).GetField("key_to_list", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
-        piles.Clear();      // the piles of the last test's game
+        ForgetPiles();
         SaveManager.Instance.StartNewGame("Testholm", seed);
         Engine.Frames(2);
         return InGame.Instance.human_player;
@@ -138,7 +150,7 @@ public class LandWorldTests
         for (int y = 0; y < g.grid.height; y++)
             for (int x = 0; x < g.grid.width; x++)
                 if (g.grid[x, y] == (byte)SoilGrid.GridCell.ROOT) roots++;
-        Assert.True(roots > 1);
+        Assert.True(roots > 3, roots + " root cells, " + plant.num_stems + " stems");
         NoErrors();
     }
 

@@ -84,6 +84,7 @@ namespace LANDAREL.Core {
 			part.collider_v1 = new Vector2(0, -half_width);
 			part.collider_v2 = new Vector2(length, half_width);
 			part.deforms_under_weight = true;
+			part.mask_blocked_by = PhysicsConstants.CollisionMask.GROUND;
 			return obj;
 		}
 
