@@ -243,7 +243,7 @@ public class LandWorldTests : System.IDisposable
         NoErrors();
     }
 
-    // A buried chest is uncovered by digging its cell: it falls, and opening it drops its treasure.
+    // A buried chest is uncovered by digging its cell: it falls, and a click (the orb sees it) opens it to its drop.
     [Fact]
     public void TreasureChestUncoversAndOpens()
     {
@@ -260,7 +260,8 @@ public class LandWorldTests : System.IDisposable
         Assert.True(chest.GetComponent<FallingBody>().enabled);
         Assert.True(chest.transform.position.y < buried_at.y);
         Assert.False(g.IsEmpty(g.WorldToGrid(chest.transform.position) + GridCoord.S));
-        chest.Open();
+        Assert.True(InGame.Instance.human_player.IsVisible(chest.gameObject));
+        chest.OnPointerClick(new UnityEngine.EventSystems.PointerEventData { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left });
         Engine.Frames(2);
         Assert.True(chest == null);
         var drop = Object.FindObjectsOfType<Stockpile>().Single(p => p.name.StartsWith("drop"));
