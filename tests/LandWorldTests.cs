@@ -226,7 +226,7 @@ public class LandWorldTests : System.IDisposable
         NoErrors();
     }
 
-    // A plant with no light dies and lets a seed go, which falls to the ground.
+    // A plant with no light dies and lets a seed go, which falls from the sky, lands and sprouts.
     [Fact]
     public void ShadedPlantDiesAndDropsASeed()
     {
@@ -240,6 +240,11 @@ public class LandWorldTests : System.IDisposable
         var seed = Object.FindObjectOfType<Seed>();
         Assert.NotNull(seed);
         Assert.Equal("shrub", seed.species.name);
+        Engine.Frames(60);
+        Assert.True(seed == null);
+        var sprout = Object.FindObjectsOfType<Plant>().Single(p => p != plant);
+        Assert.False(sprout.dead);
+        Assert.NotNull(sprout.trunk);
         NoErrors();
     }
 
