@@ -2,7 +2,8 @@ using UnityEngine;
 
 namespace LANDAREL.Core {
 	// The plant species a new game starts with, and the parts it grows: a shrub whose trunk carries stems and
-	// leaves, each stem more leaves and a flower; a branch that breaks lands as logs. The plant itself (Plant, its growth brain and its root sprite) and its seed.
+	// leaves, each stem more leaves and a flower; a branch that breaks lands as logs. The plant itself (Plant, its
+	// growth brain, its roots and its root sprite) and its seed.
 	public static class Plants {
 		public static PlantSpecies Shrub() {
 			var species = ScriptableObject.CreateInstance<PlantSpecies>();
@@ -88,7 +89,7 @@ namespace LANDAREL.Core {
 			return obj;
 		}
 
-		// A flower: it holds the nectar it makes (a food pile the faeries gather from) and shows it when it has some.
+		// A flower: it holds the nectar it makes (a food pile the faeries gather from) and shows it as it makes some.
 		static GameObject Flower() {
 			var obj = Part("flower", "landarel_flower", PhysicsConstants.CollisionMask.FOLIAGE, 0.3f, 0.15f, new PlantGrowCost { light_cost = 8, light_upkeep = 1, light_capacity_increase = 2 });
 			var pile = obj.AddComponent<Stockpile>();
