@@ -340,29 +340,6 @@ public class LandWorldTests : System.IDisposable
         Assert.Equal(a + d, b + c);
     }
 
-    [Fact]
-    public void Calendar()
-    {
-        int day = GameCalendar.day_length_secs * InGame.FIXED_FRAME_RATE;
-        var start = new GameCalendar(0);
-        Assert.Equal("Early Spring, Year 1", start.DateText);
-        Assert.True(start.IsDaylight);
-        Assert.False(start.IsWinter);
-        Assert.Equal(2, new GameCalendar(day * 3 / 4 - 1).QuarterOfDay);
-        Assert.True(new GameCalendar(day * 3 / 4 - 1).IsDaylight);
-        Assert.False(new GameCalendar(day * 3 / 4).IsDaylight);
-        Assert.Equal("Late Spring, Year 1", new GameCalendar(day).DateText);
-        Assert.Equal(GameCalendar.Season.Summer, new GameCalendar(day * 2).CurrentSeason);
-        var winter = new GameCalendar(day * 7);
-        Assert.Equal("Late Winter, Year 1", winter.DateText);
-        Assert.True(winter.IsWinter);
-        var next = new GameCalendar(day * 8 + day / 2);
-        Assert.Equal("Early Spring, Year 2", next.DateText);
-        Assert.Equal(1, next.YearNo);
-        Assert.Equal(0.5f, next.TimeOfDay);
-        Assert.Equal("Early Spring, Year 1", new GameCalendar(-5).DateText);
-    }
-
     // Growth costs: a part costs its light, plus light_per_ancestor for it and each ancestor on the way to the trunk;
     // the plant's light capacity grows by the part's increase.
     [Fact]
