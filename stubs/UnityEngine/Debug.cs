@@ -34,7 +34,7 @@ namespace UnityEngine
         public static void Break() { }
         public static void DebugBreak() { }
 
-        // Lines drawn for debugging are kept for one frame's readers (there is no renderer).
+        // Lines drawn for debugging are kept until the next frame for readers (there is no renderer).
         public static readonly List<KeyValuePair<Vector3, Vector3>> drawn_lines = new List<KeyValuePair<Vector3, Vector3>>();
         public static void DrawLine(Vector3 a, Vector3 b) { drawn_lines.Add(new KeyValuePair<Vector3, Vector3>(a, b)); }
         public static void DrawLine(Vector3 a, Vector3 b, Color c) { DrawLine(a, b); }

@@ -143,6 +143,8 @@ namespace UnityEngine
             try
             {
                 Time.BeginFrame();
+                Graphics.drawn.Clear();
+                Debug.drawn_lines.Clear();
                 Input.BeginFrame();
                 fixed_accumulator += Time.deltaTime;
                 while (fixed_accumulator >= Time.fixedDeltaTime && Time.fixedDeltaTime > 0)

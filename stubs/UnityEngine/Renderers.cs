@@ -179,7 +179,7 @@ namespace UnityEngine
 
     public static class Graphics
     {
-        // Each DrawMesh call of the current frame is kept for readers (the runner), as there is no renderer.
+        // Each DrawMesh call of the current frame is kept for readers (the runner) until the next frame, as there is no renderer.
         public struct Drawn { public Mesh mesh; public Matrix4x4 matrix; public Material material; public int layer; }
         public static readonly List<Drawn> drawn = new List<Drawn>();
         public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer) { drawn.Add(new Drawn { mesh = mesh, matrix = matrix, material = material, layer = layer }); }
