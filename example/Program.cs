@@ -16,7 +16,7 @@ static class Program
   --frames N     frames to run after the script (default 60)
   --seed N       seed of UnityEngine.Random
   --data DIR     Application.persistentDataPath (saves go here)
-  --set T.F=V    set the public static field F of type T before the start, as the code that reaches a game does
+  --set T.F=V    set the public static field F of type T before the start, as the code that reaches a game does (repeatable)
                  (e.g. SPAXRIS.SPAXRIS.dave_mode=true)
   --wav FILE     write what is heard (44100 Hz stereo) to this WAV file at the end
   --mic FILE     a microphone that hears this WAV file (once per device)
@@ -27,10 +27,12 @@ static class Program
         string scene = null, script = null;
         int frames = 60;
         var options = new Dictionary<string, string>();
+        var sets = new List<string>();
         for (int i = 0; i < args.Length; i++)
         {
             if (args[i] == "--help" || args[i] == "-h") { Console.WriteLine(USAGE); return 0; }
             if (args[i] == "--mic" && i + 1 < args.Length) { Microphone.Plug(args[++i]); continue; }
+            if (args[i] == "--set" && i + 1 < args.Length) { sets.Add(args[++i]); continue; }
             if (args[i].StartsWith("--"))
             {
                 if (i + 1 >= args.Length) { Console.Error.WriteLine(USAGE); return 2; }
@@ -42,7 +44,7 @@ static class Program
         options.TryGetValue("script", out script);
         if (options.TryGetValue("seed", out var seed)) UnityEngine.Random.InitState(int.Parse(seed));
         Application.persistentDataPath = options.TryGetValue("data", out var data) ? Path.GetFullPath(data) : Path.Combine(Path.GetTempPath(), "program-saves");
-        if (options.TryGetValue("set", out var set)) Host.Set(set);
+        foreach (var set in sets) Host.Set(set);
         if (options.ContainsKey("wav")) Speakers.Record();
         if (options.TryGetValue("choose", out var chosen)) AdvancedFileBrowser.chosen_file = Path.GetFullPath(chosen);
         Host.Start(scene, options.TryGetValue("state", out var state) ? state : null);

@@ -172,7 +172,8 @@ r.put(10, 12, 2, 15, 4)            # ☻ where you start after WIHICS (player_co
 r.put(30, 3, 248, 2)               # ° keygen
 r.put(45, 3, 126, 14)              # ~ barber
 for i, fg in enumerate((13, 4, 3, 2)):
-    r.put(20 + 2 * i, 14, 167, fg)  # º clock buttons (time and alarm drawn below them)
+    r.put(20 + i, 14, 167, fg)      # º clock buttons side by side: mode, +, -, alarm (Button.redraw writes the
+                                    # time and alarm below them from x 18, at offsets 0, -1, -2, -3)
 r.put(50, 14, 167, 12)             # º time-machine button
 r.put(29, 21, 241, 3)              # ± time lock in the south door
 r.tile(29, 21, 32)
