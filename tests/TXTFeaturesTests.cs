@@ -1,0 +1,132 @@
+using System;
+using System.IO;
+using System.Linq;
+using TXTWorld;
+using UnityEngine;
+using Xunit;
+
+// TXT World's features run by the "TXT World" scene's Conductor on the shipped map: the frog room (2,1) with the
+// console triggers at (3,11)/(5,11) and the frog at (11,12); the soapstone menus; the wizard's hut (2,2) with the
+// barber at (45,3), the clock buttons mode/+/-/alarm at (20..23,14), the time lock in the south door (29,21) and
+// the time-machine button at (50,14); the gauntlet ghost; the story messages; the cathedral's altar.
+[Collection("engine")]
+public class TXTFeaturesTests
+{
+    static Conductor conductor;
+    static TXTWorld.TXTWorld start()
+    {
+        Engine.Reset();
+        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "txtfeatures-tests");
+        Directory.CreateDirectory(Application.persistentDataPath);
+        File.Delete(PermaState.path());
+        foreach (var l in new[] { PermaState.found_keys, PermaState.word_as, PermaState.word_bs, PermaState.words_owned }) l.Clear();
+        PermaState.found_time_mushyn = PermaState.found_watch = PermaState.alarm_off = PermaState.found_super_soapstone = false;
+        PermaState.me2_save_active = false;
+        AdvancedFileBrowser.chosen_file = null;
+        DemoManager.addedFiles.Clear();
+        AppDomain.CurrentDomain.Load(typeof(Conductor).Assembly.GetName());
+        Engine.Init();
+        UnityEngine.Random.InitState(1);
+        conductor = new GameObject("Conductor").AddComponent<Conductor>();
+        conductor.start_state = "TXTWorld.TXTWorld";
+        Engine.Frame();
+        press(KeyCode.Space); // ends the start's pause
+        return (TXTWorld.TXTWorld)conductor.top();
+    }
+
+    static Player player(TXTWorld.TXTWorld txt)
+    {
+        return txt.room().findEntity<Player>();
+    }
+
+    // The player taken into a room at a spot, as a door or the time machine takes it.
+    static Player enter(TXTWorld.TXTWorld txt, Room room, int x, int y)
+    {
+        var p = player(txt);
+        p.room.switchRooms(p, room.position_in_world, new Vect2i(x, y));
+        Engine.Frames(40);
+        Assert.Same(room, txt.room());
+        return player(txt);
+    }
+
+    static void press(KeyCode key, int frames = 10)
+    {
+        Input.SetKey(key, true);
+        Engine.Frames(2);
+        Input.SetKey(key, false);
+        Engine.Frames(frames - 2);
+    }
+
+    static string row(TXTWorld.TXTWorld txt, int y, int x0 = 0, int x1 = 80)
+    {
+        var s = "";
+        for (int x = x0; x < x1; x++) s += (char)txt.text.shown[x, y, 0];
+        return s;
+    }
+
+    static string screen(TXTWorld.TXTWorld txt, int y0, int y1, int x1 = 80)
+    {
+        return string.Join("\n", Enumerable.Range(y0, y1 - y0).Select(y => row(txt, y, 0, x1)));
+    }
+
+    [Fact]
+    public void the_frog_answers_the_words_typed_in_its_console()
+    {
+        var txt = start();
+        PermaState.words_owned.Add(FrogBrain.RED);
+        var p = enter(txt, txt.frog_room, 1, 11);
+        p.fruit = 1;
+        var frog = txt.frog_room.findEntity<Frog>();
+        press(KeyCode.RightArrow); press(KeyCode.RightArrow); press(KeyCode.RightArrow);
+        press(KeyCode.RightArrow); // onto the console trigger at (5,11)
+        Engine.Frames(20);
+        Assert.True(p.transmission_mode);
+        Assert.Equal(Frog.console_size, frog.visible_console_size);
+        Assert.Contains("The frog notices you. \"\u007f\u00ec\u00eb,\"", screen(txt, 19, 25, 65)); // HUNGRY WANT FRUIT
+        Assert.Contains(" RUB   END ", row(txt, 20));
+
+        // Space types the selected word; Q/W move the cursor over the words, RUB and END; END transmits.
+        press(KeyCode.Space);
+        Assert.Equal("] " + (char)FrogBrain.RED, frog.input);
+        press(KeyCode.W); press(KeyCode.W);
+        Assert.Equal(2, p.selected_word);
+        press(KeyCode.Space);
+        Assert.Equal("] ", frog.input);
+        Assert.Contains("The frog ignores you", screen(txt, 19, 25, 65));
+
+        // a pear thrown down at it: it eats, and then it answers
+        p.location = new Vect2i(11, 8);
+        press(KeyCode.DownArrow);
+        press(KeyCode.LeftShift, 30);
+        Assert.True(FrogBrain.eaten_fruit);
+        Assert.Contains("The frog rushes to catch the fruit", screen(txt, 19, 25, 65));
+        press(KeyCode.Q); press(KeyCode.Q); // back to the word
+        press(KeyCode.Space); press(KeyCode.W); press(KeyCode.W); press(KeyCode.Space);
+        Assert.Contains("\"\u0015,\" you say.", screen(txt, 19, 25, 65));
+        Assert.Contains("The frog gestures at the red crate. \"\u0015[,\" it says.", screen(txt, 19, 25, 65));
+
+        // RUB takes back the last word; the trigger at (3,11) closes the console
+        press(KeyCode.Q); press(KeyCode.Q); press(KeyCode.Space);
+        Assert.Equal("] \u0015", frog.input);
+        press(KeyCode.W); press(KeyCode.Space);
+        Assert.Equal("] ", frog.input);
+        p.location = new Vect2i(4, 11);
+        press(KeyCode.LeftArrow, 30);
+        Assert.False(p.transmission_mode);
+        Assert.Equal(-1, frog.console_size_dest);
+    }
+
+    [Fact]
+    public void frog_replies_follow_its_state()
+    {
+        var txt = start();
+        enter(txt, txt.frog_room, 2, 11);
+        Assert.StartsWith("The frog ignores you", FrogBrain.respondTo(FrogBrain.KEY));
+        FrogBrain.eaten_fruit = true;
+        Assert.Equal("The frog gestures at the red crate. \"RED CRATE,\" it says.", FrogBrain.respondTo(FrogBrain.RED));
+        FrogBrain.current_action = FrogBrain.DONE;
+        Assert.Equal("You can't talk to the frog right now!", FrogBrain.respondTo(FrogBrain.RED));
+        Assert.Equal("\"\u0015[.\"", FrogBrain.fromEnglish("\"RED CRATE.\""));
+        Assert.Equal("GORILLA", FrogBrain.toEnglish(FrogBrain.GORILLA));
+    }
+}
