@@ -129,4 +129,61 @@ public class TXTFeaturesTests
         Assert.Equal("\"\u0015[.\"", FrogBrain.fromEnglish("\"RED CRATE.\""));
         Assert.Equal("GORILLA", FrogBrain.toEnglish(FrogBrain.GORILLA));
     }
+
+    [Fact]
+    public void a_soapstone_message_is_written_left_in_the_room_and_read_back()
+    {
+        var txt = start();
+        var p = enter(txt, txt.yellow_room, 25, 13);
+        press(KeyCode.UpArrow); // the soapstone at (25,12)
+        Assert.True(p.has_soapstone);
+        press(KeyCode.Return, 40);
+        Assert.NotNull(SoapstoneMenu.menu);
+        Assert.Contains("Write a message using orange soapstone!", screen(txt, 0, 22));
+        press(KeyCode.Return, 40); // "**** ahead"
+        press(KeyCode.Return, 40); // "Characters"
+        Assert.Contains("Choose a noun:", screen(txt, 0, 22));
+        press(KeyCode.Return, 40); // "Enemy"
+        Assert.Contains("Enemy ahead", screen(txt, 0, 22));
+        for (int i = 0; i < 5; i++) press(KeyCode.DownArrow, 4);
+        Assert.Equal("Finish message", SoapstoneMenu.menu.options[SoapstoneMenu.menu.cursor_at]);
+        press(KeyCode.Return, 40);
+        Assert.Null(SoapstoneMenu.menu);
+        var msg = txt.yellow_room.soapstoneAt(new Vect2i(25, 12));
+        Assert.Equal("Enemy ahead", msg.text);
+        Assert.Equal(new Vect2i(-1, -1), msg.location); // it blocks nothing
+
+        press(KeyCode.DownArrow);
+        Assert.Equal('\u0016', (char)txt.text.shown[25, 12, 0]); // ▬ drawn where it was written
+        press(KeyCode.UpArrow);
+        Assert.Contains("Enter - read msg", screen(txt, 0, 22));
+        press(KeyCode.Return);
+        Assert.Equal("\"Enemy ahead\"", txt.message);
+        Assert.Contains("\"Enemy ahead\"", row(txt, 23));
+        Assert.Null(SoapstoneMenu.menu);
+    }
+
+    [Fact]
+    public void soapstone_menus_go_back_cancel_and_join_phrases()
+    {
+        var txt = start();
+        player(txt).has_soapstone = true;
+        SoapstoneMenu.messageMenu();
+        SoapstoneMenu.menu.callback("Try ****");
+        SoapstoneMenu.menu.callback("Previous menu");  // back to the phrases
+        Assert.Equal("Choose a phrase:", SoapstoneMenu.menu.raw_text.Split('\n').Last());
+        SoapstoneMenu.menu.callback("I did it!");       // a phrase without a noun
+        SoapstoneMenu.menu.callback("Then ");
+        SoapstoneMenu.menu.callback("Need ****");
+        SoapstoneMenu.menu.callback("Body Parts");
+        SoapstoneMenu.menu.callback("Left kidney");
+        Assert.Equal(new[] { "Finish message", "Previous menu", "Cancel message" }, SoapstoneMenu.menu.options);
+        SoapstoneMenu.menu.callback("Finish message");
+        Assert.Equal("I did it! Then need left kidney", SoapstoneMenu.message);
+
+        SoapstoneMenu.messageMenu();
+        SoapstoneMenu.menu.callback(null);              // Esc on the first menu
+        Assert.Null(SoapstoneMenu.menu);
+        Assert.Null(SoapstoneMenu.message);
+    }
 }
