@@ -27,9 +27,9 @@ public class TXTFeaturesTests
         AppDomain.CurrentDomain.Load(typeof(Conductor).Assembly.GetName());
         Engine.Init();
         UnityEngine.Random.InitState(1);
-        conductor = new GameObject("Conductor").AddComponent<Conductor>();
-        conductor.start_state = "TXTWorld.TXTWorld";
+        UnityEngine.SceneManagement.SceneManager.LoadScene("TXT World");
         Engine.Frame();
+        conductor = GameObject.Find("Conductor").GetComponent<Conductor>();
         press(KeyCode.Space); // ends the start's pause
         return (TXTWorld.TXTWorld)conductor.top();
     }
@@ -185,5 +185,71 @@ public class TXTFeaturesTests
         SoapstoneMenu.menu.callback(null);              // Esc on the first menu
         Assert.Null(SoapstoneMenu.menu);
         Assert.Null(SoapstoneMenu.message);
+    }
+
+    static Player atBarber(TXTWorld.TXTWorld txt)
+    {
+        var p = enter(txt, txt.wizards_hut, 45, 5);
+        press(KeyCode.UpArrow);
+        press(KeyCode.UpArrow, 40); // into the barber at (45,3)
+        Assert.Contains("Please choose a face color:", screen(txt, 0, 22));
+        return p;
+    }
+
+    static string saveFile(string text)
+    {
+        string path = Path.Combine(Application.persistentDataPath, "shepard.sav");
+        File.WriteAllText(path, text);
+        return path;
+    }
+
+    [Fact]
+    public void the_barber_sets_the_face_colour_and_imports_a_mass_effect_save()
+    {
+        var txt = start();
+        atBarber(txt);
+        for (int i = 0; i < 12; i++) press(KeyCode.DownArrow, 4);
+        press(KeyCode.Return, 40); // "Orange Potato"
+        Assert.Null(SoapstoneMenu.menu);
+        Assert.Equal(txt.text.clut[12], txt.text.clut[17]);
+        Assert.Equal(new[] { txt.text.clut[12].r, txt.text.clut[12].g, txt.text.clut[12].b }, PermaState.face_color);
+
+        AdvancedFileBrowser.chosen_file = saveFile("GIBBED-STANDIN-SAVE 1\nFirstName Jane\nVector SkinTone 0.55 0.35 0.25\nPlot 35 39 33 197\n");
+        press(KeyCode.UpArrow, 40);
+        press(KeyCode.UpArrow, 4); press(KeyCode.UpArrow, 4); // wraps round to "Import Mass Effect 2 Save"
+        press(KeyCode.Return, 60);
+        Assert.Contains("Welcome back, Cdr. Jane Shepard!", screen(txt, 0, 22));
+        Assert.Equal(0.85f, txt.text.clut[17].r, 4);                // (0.55 + 2) / 3
+        Assert.Equal(0.625f, txt.text.clut[17].g, 4);               // (0.35 + 0.9) / 2
+        Assert.True(PermaState.me2_save_active);
+        Assert.False(PermaState.dudes_alive[0]);                  // plot bool 197
+        Assert.True(PermaState.dudes_alive[1]);
+        Assert.Equal(new[] { true, true, true, false }, PermaState.dudes_recruited.Take(4)); // 35, 39, 33
+        press(KeyCode.Return, 30); // "It's good to be back!"
+        Assert.Null(SoapstoneMenu.menu);
+    }
+
+    [Fact]
+    public void a_file_that_is_no_save_cannot_be_imported()
+    {
+        var txt = start();
+        var face = txt.text.clut[17];
+        atBarber(txt);
+        AdvancedFileBrowser.chosen_file = saveFile("not a save\n");
+        SoapstoneMenu.menu.callback("Import Mass Effect 2 Save");
+        Engine.Frames(40);
+        Assert.Contains("Could not import character data", screen(txt, 0, 22));
+        Assert.Contains("Oh no!", screen(txt, 0, 22));
+        Assert.Equal(face, txt.text.clut[17]);
+        Assert.False(PermaState.me2_save_active);
+        press(KeyCode.Return, 30);
+        Assert.Null(SoapstoneMenu.menu);
+
+        SoapstoneMenu.menu = null;                               // Cancel leaves the face as it was
+        Barber.barber = null;
+        press(KeyCode.UpArrow, 40);
+        press(KeyCode.UpArrow, 4);
+        press(KeyCode.Return, 40);
+        Assert.Equal(face, txt.text.clut[17]);
     }
 }
