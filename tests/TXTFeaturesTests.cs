@@ -252,4 +252,98 @@ public class TXTFeaturesTests
         press(KeyCode.Return, 40);
         Assert.Equal(face, txt.text.clut[17]);
     }
+
+    [Fact]
+    public void format_time()
+    {
+        Assert.Equal("11:16PM", Button.formatTime(1396, 0));
+        Assert.Equal("12:05AM", Button.formatTime(5, 0));
+        Assert.Equal(" 1:00AM", Button.formatTime(60, 0));
+        Assert.Equal("12:30PM", Button.formatTime(750, 0));
+        Assert.Equal("  :16PM", Button.formatTime(1396, 1)); // the part being set blinks
+        Assert.Equal("11:  PM", Button.formatTime(1396, 2));
+        Assert.Equal("11:16  ", Button.formatTime(1396, 3));
+    }
+
+    [Fact]
+    public void the_clock_buttons_set_the_watch_and_the_time_lock_opens_at_its_hour()
+    {
+        var txt = start();
+        var p = enter(txt, txt.wizards_hut, 20, 13);
+        press(KeyCode.DownArrow, 20);
+        Assert.Equal("Hm. These controls don't do anything right now.", txt.message);
+        Assert.Equal(0, p.clock_mode);
+
+        PermaState.found_watch = true;
+        press(KeyCode.DownArrow, 20);                             // mode: the hours
+        Assert.Equal(1, p.clock_mode);                             // (the clock stops while it is set)
+        int time = p.clock_time;
+        p.location = new Vect2i(21, 13);
+        for (int i = 0; i < 4; i++) press(KeyCode.DownArrow, 20);  // + four hours
+        Assert.Equal((time + 4 * 60) % 1440, p.clock_time);
+        Assert.Equal(3, p.clock_time / 60);
+        Assert.Contains(Button.formatTime(p.clock_time, 0).Substring(2), row(txt, 15, 17, 26));
+        Assert.Contains("11:46PM.", row(txt, 16, 17, 27));        // the alarm, on
+        p.location = new Vect2i(23, 13);
+        press(KeyCode.DownArrow, 20);
+        Assert.False(p.alarm_on);
+        Assert.Contains("11:46PM ", row(txt, 16, 17, 27));
+
+        var timelock = txt.wizards_hut.entityAt<TimeLock>(new Vect2i(29, 21));  // fgc 3: opens at 3 o'clock
+        p.location = new Vect2i(29, 20);
+        p.clock_time = 2 * 60;
+        press(KeyCode.DownArrow, 20);
+        Assert.False(timelock.remove);
+        Assert.Equal(new Vect2i(29, 20), p.location);
+        p.clock_time = 15 * 60 + 58;                              // 3 PM will do
+        press(KeyCode.DownArrow, 20);
+        Assert.Equal(new Vect2i(29, 21), p.location);
+    }
+
+    [Fact]
+    public void the_alarm_rings_and_the_world_starts_over()
+    {
+        var txt = start();
+        PermaState.found_watch = true;
+        var p = player(txt);
+        p.clock_time = p.clock_alarm - 1;
+        Engine.Frames(60);
+        Assert.Equal("You hear a loud buzzing!", txt.message);
+        Assert.Same(txt, conductor.top());
+        Engine.Frames(160);
+        Assert.NotSame(txt, conductor.top());
+        Assert.IsType<TXTWorld.TXTWorld>(conductor.top());
+
+        txt = (TXTWorld.TXTWorld)conductor.top();                 // with the alarm off it does not ring
+        press(KeyCode.Space);
+        p = player(txt);
+        p.alarm_on = false;
+        p.clock_time = p.clock_alarm - 1;
+        Engine.Frames(220);
+        Assert.Same(txt, conductor.top());
+        Assert.Equal(p.clock_alarm + 3, p.clock_time);            // a minute every 50 frames
+    }
+
+    [Fact]
+    public void the_time_machine_button_opens_the_panel_that_travels_between_rooms()
+    {
+        var txt = start();
+        var p = enter(txt, txt.wizards_hut, 49, 14);
+        press(KeyCode.RightArrow, 130);                            // the button at (50,14) slides into the HUD
+        Assert.True(PermaState.found_time_mushyn);
+        Assert.Null(txt.wizards_hut.findEntities<Button>().FirstOrDefault(b => b.fgc == 12));
+        Assert.Contains("\u2190 \u2193 \u2191 \u2192", screen(txt, 15, 19).Replace('\u001b', '\u2190').Replace('\u0019', '\u2193').Replace('\u0018', '\u2191').Replace('\u001a', '\u2192'));
+        foreach (Room r in txt.rooms)                             // row 17 is open at the edges
+            if (!r.gravity) Assert.Equal(32, r.definition[58, Player.time_machine_height, 0]);
+
+        p.location = new Vect2i(56, 17);
+        for (int i = 0; i < 5; i++) press(KeyCode.RightArrow);    // along row 17 into the panel
+        Assert.Equal(new Vect2i(61, 17), p.location);
+        Assert.Same(txt.wizards_hut, p.room);
+        press(KeyCode.UpArrow, 40);                                // its ← key
+        Assert.Equal(new Vect2i(1, 2), txt.current_room);
+        Assert.Equal(new Vect2i(61, 17), player(txt).location);
+        for (int i = 0; i < 4; i++) press(KeyCode.LeftArrow);     // and back out into that room
+        Assert.Equal(new Vect2i(57, 17), player(txt).location);
+    }
 }
