@@ -346,4 +346,46 @@ public class TXTFeaturesTests
         for (int i = 0; i < 4; i++) press(KeyCode.LeftArrow);     // and back out into that room
         Assert.Equal(new Vect2i(57, 17), player(txt).location);
     }
+
+    [Fact]
+    public void the_gauntlet_ghost_hunts_the_player_down()
+    {
+        var txt = start();
+        txt.restart_as = 5;                                        // as the purple ≈ word's B half sets it
+        Engine.Frame();
+        txt = (TXTWorld.TXTWorld)conductor.top();
+        Assert.True(txt.gauntlet_mode);
+        var ghost = txt.ghost;
+        press(KeyCode.Space);
+        Engine.Frames(1000);
+        Assert.Equal(new Vect2f(-1000, -1000).x, ghost.location.x);  // it waits for a second room
+        var p = enter(txt, txt.yellow_room, 29, 1);
+        var came_in = p.location;
+        Engine.Frames(Ghost.appear_wait - 40);
+        Assert.Equal(1920 - 340, ghost.location.x, 0);            // from the side away from the player
+        float strength = 0;
+        for (int i = 0; i < 3000 && ghost.appear_timeout < 0; i++) {
+            Engine.Frame();
+            strength = Mathf.Max(strength, Conductor.spectrumoffset.strength);
+        }
+        Assert.True(strength > 0.3f);                              // the picture glitches as it nears
+        Assert.Equal(Ghost.appear_wait, ghost.appear_timeout);     // it caught the player: both start over
+        Assert.Equal(-1000, ghost.location.x);
+        Assert.Equal(0, Conductor.spectrumoffset.strength);
+        Assert.Equal(came_in, player(txt).location);
+    }
+
+    [Fact]
+    public void story_messages_show_on_entering_their_room_once_all_words_are_whole()
+    {
+        var txt = start();
+        string story = txt.storymsgs.First().message;
+        enter(txt, txt.yellow_room, 29, 1);
+        Assert.DoesNotContain(story, Conductor.tips.shown);
+        for (int w = 0; w < 18; w++) { PermaState.word_as.Add(w); PermaState.word_bs.Add(w); }
+        enter(txt, txt.frog_room, 1, 11);
+        Assert.DoesNotContain(story, Conductor.tips.shown);        // it belongs to room (0,1)
+        enter(txt, txt.yellow_room, 29, 1);
+        Assert.Contains(story, Conductor.tips.shown);
+    }
 }
