@@ -358,7 +358,7 @@ public class TXTFeaturesTests
         var ghost = txt.ghost;
         press(KeyCode.Space);
         Engine.Frames(1000);
-        Assert.Equal(new Vect2f(-1000, -1000).x, ghost.location.x);  // it waits for a second room
+        Assert.Equal(-1000, ghost.location.x);                    // it waits for a second room
         var p = enter(txt, txt.yellow_room, 29, 1);
         var came_in = p.location;
         Engine.Frames(Ghost.appear_wait - 40);
@@ -387,5 +387,51 @@ public class TXTFeaturesTests
         Assert.DoesNotContain(story, Conductor.tips.shown);        // it belongs to room (0,1)
         enter(txt, txt.yellow_room, 29, 1);
         Assert.Contains(story, Conductor.tips.shown);
+    }
+
+    [Fact]
+    public void a_bombs_blast_reaches_four_cells_every_way()
+    {
+        var txt = start();
+        var room = enter(txt, txt.yellow_room, 29, 1).room;
+        var bomb = new Bomb(new Vect2i(25, 8), room, 11, 15, 0);
+        var gems = new[] { new Vect2i(21, 8), new Vect2i(29, 8), new Vect2i(25, 4), new Vect2i(29, 12), new Vect2i(21, 4) }
+            .Select(at => new Gem(at, room, 4, 11, 0)).ToList();
+        room.addEntity(bomb);
+        foreach (var g in gems) room.addEntity(g);
+        room.addRemoveEntities();
+        bomb.explode();
+        Engine.Frames(20);
+        Assert.All(gems, g => Assert.Equal(177, room.definition[g.original_location.x, g.original_location.y, 0]));
+    }
+
+    [Fact]
+    public void the_wells_gems_do_not_burn()
+    {
+        var txt = start();
+        var room = enter(txt, txt.yellow_room, 29, 1).room;
+        var gem = new Gem(new Vect2i(25, 8), room, 4, 11, 0);
+        gem.fireproof = true;
+        var other = new Gem(new Vect2i(26, 8), room, 4, 11, 0);
+        room.addEntity(gem);
+        room.addEntity(other);
+        room.addRemoveEntities();
+        room.definition[25, 8, 4] = room.definition[26, 8, 4] = 255;
+        Engine.Frames(10);
+        Assert.Contains(gem, room.findEntities<Gem>());
+        Assert.DoesNotContain(other, room.findEntities<Gem>());
+    }
+
+    [Fact]
+    public void the_altar_shows_only_when_the_clock_brings_its_light_round()
+    {
+        var txt = start();
+        var p = enter(txt, txt.inside_cathedral, 6, 5);
+        press(KeyCode.LeftArrow);                                  // the light switch at (5,5)
+        Assert.False(txt.inside_cathedral.dark);
+        Assert.Equal(' ', (char)txt.text.shown[25, 15, 0]);       // closed: the altar at (25,15) is not seen
+        p.clock_time = 918;                                        // 3:18 PM: its light sits on it
+        Engine.Frames(10);
+        Assert.Equal(0xE9, txt.text.shown[25, 15, 0]);
     }
 }

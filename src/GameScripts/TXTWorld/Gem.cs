@@ -13,7 +13,7 @@ namespace TXTWorld
 
     public override void tick () {
       base.tick ();
-      if (room.definition [location.x,location.y,4] > 50) {
+      if (!fireproof && room.definition [location.x,location.y,4] > 50) {
         remove = true;
         (room.findEntity<Player> () as Player).score += 1;
         if(PermaState.used_second_door){

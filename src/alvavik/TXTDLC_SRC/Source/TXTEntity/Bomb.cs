@@ -31,9 +31,9 @@ namespace TXTWorld
             if (PermaState.used_second_door) room.txt.sounds.play("bomb IRL");
             else room.txt.sounds.play("bomb");
             
-            for (int x = this.location.x - 4; x < this.location.x + 4; x++)
+            for (int x = this.location.x - 4; x <= this.location.x + 4; x++)
             {
-                for (int y = this.location.y - 4; y < this.location.y + 4; y++)
+                for (int y = this.location.y - 4; y <= this.location.y + 4; y++)
                 {
                     if (x < 0 || x >= 59 || y < 0 || y >= 22) continue;
 

@@ -24,7 +24,7 @@ public class Altar : TXTEntity {
 	bool bricked_off;
 	public Altar(Vect2i location, Room room, int chr, int fgc, int bgc) : base(location, room, chr, fgc, bgc) {
 		original_char = chr;
-		chr = ' ';
+		this.chr = ' ';
 		room.addEntity(new AltarLight(location, room, ' ', fgc, bgc));
 		room.addRemoveEntities();
 		testBrick();
