@@ -117,6 +117,30 @@ public class TXTFeaturesTests
     }
 
     [Fact]
+    public void told_to_go_in_the_water_the_frog_dives_and_leaves_the_purple_word_that_starts_the_gauntlet()
+    {
+        var txt = start();
+        PermaState.words_owned.AddRange(new[] { FrogBrain.GO, FrogBrain.WATER });
+        FrogBrain.eaten_fruit = true;
+        var p = enter(txt, txt.frog_room, 4, 11);
+        press(KeyCode.RightArrow, 20);
+        press(KeyCode.Space); press(KeyCode.W); press(KeyCode.Space);  // GO WATER
+        press(KeyCode.W); press(KeyCode.W); press(KeyCode.Space);      // END
+        Assert.Contains("The frog looks at the water, shrugs, and dives in.", screen(txt, 19, 25, 65));
+        Engine.Frames(800);
+        Assert.Contains("The frog places a purple \u00f7 at the shore,", screen(txt, 19, 25, 65));
+        var word = txt.frog_room.findEntities<Word>().Single(w => w.chr == FrogBrain.WATER && w.a_or_b == 1);
+        Assert.Equal(5, word.location.y);                            // on the shore of the pond (rows 1..4)
+        Assert.Equal(FrogBrain.DONE, FrogBrain.current_action);
+        Assert.Equal("You can't talk to the frog right now!", FrogBrain.respondTo(FrogBrain.GO));
+
+        p.location = word.location + new Vect2i(0, 1);
+        press(KeyCode.UpArrow);
+        Assert.True(((TXTWorld.TXTWorld)conductor.top()).gauntlet_mode);
+        Assert.NotSame(txt, conductor.top());
+    }
+
+    [Fact]
     public void frog_replies_follow_its_state()
     {
         var txt = start();

@@ -127,6 +127,9 @@ r = Room(2)
 r.put(3, 11, 173, 8)               # ¡ console off
 r.put(5, 11, 173, 15)              # ¡ console on
 r.put(11, 12, 148, 10)             # ö frog
+r.wall(6, 1, 18, 4, 247, 9, 0)     # ≈ its pond to the north (told GO WATER, it walks up and dives in)
+r.put(7, 15, 24, 14)               # ↑ GO and ≈ WATER words
+r.put(9, 15, 247, 14)
 r.put(20, 8, 254, 12)              # ■ red crate
 r.put(25, 12, 12, 2)               # ♀ green key
 r.wall(40, 1, 40, 20)
