@@ -63,7 +63,7 @@ static class Program
 // Feeds scripted input to the stand-in and prints the screen as text.
 public static class Host
 {
-    public static string first_scene;
+    public static string first_scene = "landarel_main_menu";   // LANDAREL starts at its main menu
 
     // A public static field of the game, set as its caller would set it before pushing it: "Ns.Type.field=value".
     public static void Set(string assignment)
@@ -118,6 +118,7 @@ public static class Host
             case "screen": Show(); break;
             case "where": var found = GameObject.Find(w[1]); Console.WriteLine(w[1] + (found == null ? " is not there" : " at " + found.transform.position)); break;
             case "say": Console.WriteLine(line.Substring(line.IndexOf("say") + 4)); break;
+            case "push": Conductor.instance.pushTransition(w[1]); break; // a state no code in the game pushes (the Sigil Maze), over the running one
             default: Console.WriteLine("script: unknown command " + w[0]); break;
         }
     }
@@ -172,7 +173,7 @@ public static class Host
         {
             var sr = go.GetComponent<SpriteRenderer>();
             if (sr != null && sr.enabled && sr.sprite != null)
-                Console.WriteLine("sprite " + go.name + " [" + sr.sprite.name + "] at " + go.transform.position);
+                Console.WriteLine("sprite " + go.name + " [" + sr.sprite.name + "] at " + go.transform.position + (Mathf.Round(go.transform.eulerAngles.z) % 360 != 0 ? " turned " + Mathf.Round(go.transform.eulerAngles.z) : ""));
         }
     }
     static void Walk(GameObject go, List<GameObject> into)

@@ -67,6 +67,10 @@ r.put(54, 18, 3, 12)               # ♥ dev
 r.put(45, 18, 246, 15)             # ÷ gamepad
 r.put(5, 19, 240, 13, 5)           # ≡ portal (twin in the wizard's hut)
 r.text(18, 2, "GIFT SHOP", 14, 1)
+# the mind-stones along the bottom row, one for each game (the bg picks the game) and the gauntlet's end (bg 15)
+for i, stone in enumerate((2, 3, 4, 6, 7, 8, 9, 12, 13, 15)):
+    r.put(14 + 3 * i, 20, 239, 7, stone)  # ∩
+r.tile(30, 21, 32)                 # the south door one wider: the stone at (29,20) stands in front of it
 rooms[(0, 0)] = r
 
 # (1,0) gorilla grove: a gorilla, the hint-fish well by its pond, a plant and shrubs.
@@ -100,6 +104,7 @@ rooms[(3, 0)] = r
 
 # (0,1) yellow room: the yellow dude blocking the way south, a stranger, a candle, skates, soapstone, a word.
 r = Room(14)
+r.tile(30, 0, 32)                  # its north door as wide as the gift shop's south door
 r.wall(1, 18, 27, 18)
 r.wall(31, 18, 57, 18)
 r.put(29, 18, 1, 14)               # ☺ dude in the gap
@@ -232,6 +237,20 @@ for y, line in enumerate(rows):
     line = (line + " " * 21)[:21]
     for x, c in enumerate(line):
         r.tile(x, 18 + y, c.encode("cp437")[0], 7, 0)
+# the sigil the Sigil Maze draws (entity █, which spawns nothing)
+sigil = [
+    "    ###    ",
+    "  ##   ##  ",
+    " #   #   # ",
+    "#   ###   #",
+    " #   #   # ",
+    "  ##   ##  ",
+    "    ###    ",
+]
+for y, line in enumerate(sigil):
+    for x, c in enumerate(line):
+        if c == "#":
+            r.put(24 + x, 7 + y, 219, 15)
 rooms[(3, 2)] = r
 
 
