@@ -125,6 +125,7 @@ public class TXTFeaturesTests
         var p = enter(txt, txt.frog_room, 4, 11);
         press(KeyCode.RightArrow, 20);
         press(KeyCode.Space); press(KeyCode.W); press(KeyCode.Space);  // GO WATER
+        txt.setMessage("You found a \u00f7!");                     // the console covers the status line
         press(KeyCode.W); press(KeyCode.W); press(KeyCode.Space);      // END
         Assert.Contains("The frog looks at the water, shrugs, and dives in.", screen(txt, 19, 25, 65));
         Engine.Frames(800);

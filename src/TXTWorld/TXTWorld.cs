@@ -389,7 +389,7 @@ namespace TXTWorld {
 		public override void draw() {
 			text.clear(15, 1);
 			text.clearRect(0, Room.height, Room.width, text.map_height, 0, 0);
-			room().renderTo(text);
+			// the status line goes under the room's drawing, so that the frog's console, when open, covers it
 			if (message != null) {
 				string[] lines = Tools.splitLines(Tools.wrapText(message, Room.width - 2));
 				int y = Room.height + (lines.Length < 3 ? 1 : 0);
@@ -400,6 +400,7 @@ namespace TXTWorld {
 					text.renderText(new Vect2i((Room.width - line.Length) / 2, y++), line, 9 + time / 4 % 7, 0);
 				}
 			}
+			room().renderTo(text);
 			if (SoapstoneMenu.menu != null) {
 				SoapstoneMenu.menu.draw(text, new Vect2i(29, 11));
 			}
