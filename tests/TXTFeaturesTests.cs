@@ -110,6 +110,18 @@ public class TXTFeaturesTests
         Assert.Equal("] \u0015", frog.input);
         press(KeyCode.W); press(KeyCode.Space);
         Assert.Equal("] ", frog.input);
+
+        press(KeyCode.Q); press(KeyCode.Space);                     // the mouse over END, and a click, transmit too
+        Input.mousePosition = new Vector3(72 * 16 + 8, 720 - 20 * 28.8f - 14, 0);
+        Engine.Frames(4);
+        Assert.Equal(2, p.selected_word);
+        Input.SetMouseButton(0, true);
+        Engine.Frames(4);
+        Input.SetMouseButton(0, false);
+        Engine.Frames(4);
+        Assert.Equal("] ", frog.input);
+        Assert.Equal(2, screen(txt, 19, 25, 65).Split("The frog gestures at the red crate.").Length - 1);
+
         p.location = new Vect2i(4, 11);
         press(KeyCode.LeftArrow, 30);
         Assert.False(p.transmission_mode);
