@@ -72,6 +72,7 @@ namespace LANDAREL.UI {
 			default_mode.mode_name = "default";
 			default_mode.enabled = false;
 			PlantModes(canvas, ui_modes, events);
+			LANDAREL.Core.Commands.Toolbar(canvas, ui_modes, popups);
 		}
 
 		// Planting: the toolbar's plant button opens the seed picker; its OK goes on to picking a dirt cell in

@@ -19,7 +19,8 @@ namespace LANDAREL.Core {
 		////////////////////////////////////////////////////////////
 		/// MAIN MENU
 		////////////////////////////////////////////////////////////
-		// Buttons in screen pixels: New Game (640, 400), Load (640, 340), Quit (640, 280);
+		// Buttons in screen pixels: New Game (640, 400), Load (640, 340), Quit (640, 280); in the load popup:
+		// Load (540, 110), Back (740, 110), Delete (340, 110), then Yes (540, 310) to confirm;
 		// in the new game popup: the village name box, Start (640, 300), Back (640, 240).
 		static void BuildMainMenu() {
 			var cam = new GameObject("menu_camera");
@@ -53,6 +54,7 @@ namespace LANDAREL.Core {
 			UIBuild.SaveGameList(load);
 			UIBuild.Btn<AnimatedButton>("LoadButton", load, "Load", load_menu.Load, -100, -250);
 			UIBuild.Btn<AnimatedButton>("BackButton", load, "Back", stack.Pop, 100, -250);
+			UIBuild.Btn<AnimatedButton>("DeleteButton", load, "Delete", load_menu.ConfirmDelete, -300, -250);
 			load.gameObject.SetActive(false);
 
 			var loading = UIBuild.Rect("loading", stack.transform, 0, 0, 400, 100);
@@ -142,13 +144,14 @@ namespace LANDAREL.Core {
 			fall.self_mask = PhysicsConstants.CollisionMask.BUILDING;
 			fall.listen_mask = PhysicsConstants.CollisionMask.GROUND;
 			var capacities = new int[] { 10, 10, 10, 5 };
+			var counts = new int[] { 4, 10, 0, 0 };
 			for (int i = 0; i < (int)Stockpile.Resource.NUM_RESOURCES; i++) {
 				var pile = wagon.AddComponent<Stockpile>();
 				pile.stockpile_no = i;
 				pile.resource_type = (Stockpile.Resource)i;
 				pile.pile_type = Stockpile.PileType.PLAYER_STORE;
 				pile.capacity = capacities[i];
-				pile.count = pile.uncommitted_count = i == (int)Stockpile.Resource.FOOD ? 10 : 0;
+				pile.count = pile.uncommitted_count = counts[i];
 			}
 			var building = wagon.AddComponent<Building>();
 			building.UIName = "Wagon";
