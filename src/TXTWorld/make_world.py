@@ -70,6 +70,7 @@ r.text(18, 2, "GIFT SHOP", 14, 1)
 # the mind-stones along the bottom row, one for each game (the bg picks the game) and the gauntlet's end (bg 15)
 for i, stone in enumerate((2, 3, 4, 6, 7, 8, 9, 12, 13, 15)):
     r.put(14 + 3 * i, 20, 239, 7, stone)  # ∩
+r.tile(30, 21, 32)                 # the south door one wider: the stone at (29,20) stands in front of it
 rooms[(0, 0)] = r
 
 # (1,0) gorilla grove: a gorilla, the hint-fish well by its pond, a plant and shrubs.
@@ -103,6 +104,7 @@ rooms[(3, 0)] = r
 
 # (0,1) yellow room: the yellow dude blocking the way south, a stranger, a candle, skates, soapstone, a word.
 r = Room(14)
+r.tile(30, 0, 32)                  # its north door as wide as the gift shop's south door
 r.wall(1, 18, 27, 18)
 r.wall(31, 18, 57, 18)
 r.put(29, 18, 1, 14)               # ☺ dude in the gap
@@ -130,6 +132,9 @@ r = Room(2)
 r.put(3, 11, 173, 8)               # ¡ console off
 r.put(5, 11, 173, 15)              # ¡ console on
 r.put(11, 12, 148, 10)             # ö frog
+r.wall(6, 1, 18, 4, 247, 9, 0)     # ≈ its pond to the north (told GO WATER, it walks up and dives in)
+r.put(7, 15, 24, 14)               # ↑ GO and ≈ WATER words
+r.put(9, 15, 247, 14)
 r.put(20, 8, 254, 12)              # ■ red crate
 r.put(25, 12, 12, 2)               # ♀ green key
 r.wall(40, 1, 40, 20)
@@ -175,7 +180,8 @@ r.put(10, 12, 2, 15, 4)            # ☻ where you start after WIHICS (player_co
 r.put(30, 3, 248, 2)               # ° keygen
 r.put(45, 3, 126, 14)              # ~ barber
 for i, fg in enumerate((13, 4, 3, 2)):
-    r.put(20 + 2 * i, 14, 167, fg)  # º clock buttons (time and alarm drawn below them)
+    r.put(20 + i, 14, 167, fg)      # º clock buttons side by side: mode, +, -, alarm (Button.redraw writes the
+                                    # time and alarm below them from x 18, at offsets 0, -1, -2, -3)
 r.put(50, 14, 167, 12)             # º time-machine button
 r.put(29, 21, 241, 3)              # ± time lock in the south door
 r.tile(29, 21, 32)
