@@ -116,7 +116,32 @@ public static class Host
             case "screen": Show(); break;
             case "where": var found = GameObject.Find(w[1]); Console.WriteLine(w[1] + (found == null ? " is not there" : " at " + found.transform.position)); break;
             case "say": Console.WriteLine(line.Substring(line.IndexOf("say") + 4)); break;
+            case "clickon": ClickOn(w[1]); break;
+            case "texts": Texts(); break;
             default: Console.WriteLine("script: unknown command " + w[0]); break;
+        }
+    }
+
+    // A click on the screen point where the main camera shows the named object (e.g. a faerie that moves).
+    static void ClickOn(string name)
+    {
+        var found = GameObject.Find(name);
+        if (found == null || Camera.main == null) { Console.WriteLine(name + " is not there"); return; }
+        var p = Camera.main.WorldToScreenPoint(found.transform.position);
+        Console.WriteLine("click on " + name + " at (" + Mathf.Round(p.x) + ", " + Mathf.Round(p.y) + ")");
+        Command("click " + Mathf.Round(p.x) + " " + Mathf.Round(p.y));
+    }
+
+    // The UI texts shown now, each with the name of its object.
+    static void Texts()
+    {
+        var all = new List<GameObject>();
+        foreach (var root in Engine.RootObjects()) Walk(root, all);
+        foreach (var go in all)
+        {
+            var text = go.GetComponent<UnityEngine.UI.Text>();
+            if (text != null && text.enabled && !string.IsNullOrEmpty(text.text))
+                Console.WriteLine("  " + (go.name == "Text" || go.name == "txt" ? go.transform.parent.name + "/" + go.name : go.name) + ": " + text.text.Replace("\n", "\\n"));
         }
     }
 

@@ -74,6 +74,7 @@ namespace UnityEngine
 
         public Transform Find(string path)
         {
+            if (path.StartsWith("/")) { var root = GameObject.Find(path); return root != null ? root.transform : null; } // from the scene's roots
             Transform t = this;
             foreach (var part in path.Split('/'))
             {

@@ -12,7 +12,11 @@ namespace LANDAREL.UI {
 			var ui_modes = new GameObject("ui_modes");
 			var events = ui_modes.AddComponent<UIEventManager>();
 
-			var playfield = UIBuild.Rect("playfield", canvas, Screen.width / 2, Screen.height / 2, 0, 0);
+			// The playfield is on a canvas of the world camera, behind the world's sprites: they take clicks first.
+			var playfield_canvas = UIBuild.ScreenCanvas("playfield_ui");
+			playfield_canvas.renderMode = RenderMode.ScreenSpaceCamera;
+			playfield_canvas.worldCamera = ingame_camera;
+			var playfield = UIBuild.Rect("playfield", playfield_canvas.transform, Screen.width / 2, Screen.height / 2, 0, 0);
 			playfield.anchorMin = Vector2.zero;
 			playfield.anchorMax = Vector2.one;
 			playfield.gameObject.AddComponent<Image>().color = Color.clear;
@@ -36,6 +40,7 @@ namespace LANDAREL.UI {
 
 			var world = UIBuild.Rect("world_ui", null, 0, 0, 10, 10);
 			world.gameObject.AddComponent<Canvas>().renderMode = RenderMode.WorldSpace;
+			world.gameObject.AddComponent<GraphicRaycaster>();
 			var non_clickable = UIBuild.Rect("non_clickable", world, 0, 0, 10, 10);
 			popups.selection_indicator = UIBuild.Img("parent_indicator", non_clickable).gameObject;
 			popups.bad_selection_indicator = UIBuild.Img("badplacement_indcator", non_clickable).gameObject;
@@ -59,6 +64,7 @@ namespace LANDAREL.UI {
 			popups.titlecard_root = titlecard.gameObject;
 
 			var ghost = new GameObject("placing_ghost");
+			ghost.AddComponent<SpriteRenderer>();
 			var outline = new GameObject("outline");
 			outline.transform.SetParent(ghost.transform, false);
 			popups.placing_ghost = ghost;
@@ -70,6 +76,7 @@ namespace LANDAREL.UI {
 			var default_mode = ui_modes.AddComponent<DefaultUIMode>();
 			default_mode.mode_name = "default";
 			default_mode.enabled = false;
+			LevelModes.Build(canvas, ui_modes, events);
 		}
 
 		static RectTransform Stats(Transform canvas) {
@@ -134,6 +141,7 @@ namespace LANDAREL.UI {
 			Meter("health_meter", creature, -100);
 			Meter("hunger_meter", creature, -130);
 			Meter("sleep_meter", creature, -160);
+			Meter("dig_meter", creature, -190);
 			var plant = Pane("pnl_plant_detail", sidebar, "txt_plant_species", "txt_plant_status", "txt_plant_lit_counts");
 			UIBuild.Img("img_plant_emoticon", UIBuild.Rect("status_container", plant, 0, -60, 280, 40), 0, 0, 40, 40);
 			Meter("health_meter", plant, -100);

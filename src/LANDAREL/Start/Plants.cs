@@ -33,6 +33,11 @@ namespace LANDAREL.Core {
 			plant.species = species;
 			obj.AddComponent<AutoGrowController>().update_every_nth_frame = DaylightSim.UPDATE_PERIOD_FRAMES;
 			Prefabs.Sprite("scaled_root", obj.transform, "root");
+			var box = obj.AddComponent<BoxCollider2D>();
+			box.size = new Vector2(2, 3);
+			box.offset = new Vector2(0, 1.5f);
+			box.isTrigger = true;
+			obj.AddComponent<WorldSelectable>();
 			var seed = Prefabs.Sprite("seed", null, "seed");
 			seed.AddComponent<Rigidbody2D>();
 			var fall = seed.AddComponent<FallingBody>();

@@ -61,6 +61,7 @@ namespace LANDAREL.Core {
 			body.isKinematic = true;
 			body.gravityScale = 0;
 			obj.AddComponent<BoxCollider2D>().size = new Vector2(0.6f, 0.6f);
+			obj.AddComponent<WorldSelectable>();
 			obj.AddComponent<Seeker>();
 			obj.AddComponent<Pathfinding.RaycastModifier>();
 			var flight = obj.AddComponent<FlightMovement>();
@@ -78,6 +79,7 @@ namespace LANDAREL.Core {
 			inventory.capacity = 0;
 			var charsprite = Sprite("charsprite", obj.transform, "faerie");
 			charsprite.GetComponent<SpriteRenderer>().material = (Material)Resources.Placeholder(typeof(Material), "palette_swap");
+			charsprite.GetComponent<SpriteRenderer>().sortingLayerID = 2; // creatures, in front of buildings (1) and plants (0)
 			charsprite.AddComponent<SpriteFlipbookAnimator>().target_renderer = charsprite.GetComponent<SpriteRenderer>();
 			Sprite("inventory_sprite", charsprite.transform, "inventory");
 			var bubble = Sprite("speechbubble", obj.transform, "speechbubble");

@@ -154,6 +154,8 @@ namespace LANDAREL.Core {
 			building.UIName = "Wagon";
 			building.pop_cap_bonus = 2;
 			wagon.AddComponent<BoxCollider2D>().size = new Vector2(3, 2);
+			wagon.AddComponent<WorldSelectable>();
+			wagon.GetComponent<SpriteRenderer>().sortingLayerID = 1; // buildings, behind creatures (2)
 			var orb = Prefabs.Sprite("orb", wagon.transform, "orb");
 			orb.transform.localPosition = new Vector3(0, 3, 0);
 			orb.AddComponent<Building>().UIName = "Sight Orb";

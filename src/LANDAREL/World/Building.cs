@@ -6,7 +6,7 @@ namespace LANDAREL {
 	// Something the colony builds: a house (pop_cap_bonus beds), a store, an orb, the wagon.
 	[AddComponentMenu("LandaRel/Building")]
 	[ProtoContract(SkipConstructor = true)]
-	public class Building : MonoBehaviour, PathAccessible, SaveableMonoBehaviour {
+	public class Building : MonoBehaviour, PathAccessible, SaveableMonoBehaviour, SidebarInspectable {
 		public string UIName = "Building";
 		public float build_seconds = 10f;
 		public ResourceCostTrack cost_track = new ResourceCostTrack();
@@ -108,6 +108,14 @@ namespace LANDAREL {
 				SaveRoot.Instance.AddSaveable(wreck, "wreckage");
 			}
 			Destroy(gameObject);
+		}
+
+		// The details sidebar's building pane: its name, and its beds when it is a house.
+		public string PanelName { get { return "pnl_building_detail"; } }
+
+		public void UpdateSidebar(DetailsSidebar bar) {
+			bar.txts["txt_building_name"].text = UIName;
+			bar.txts["txt_building_details"].text = pop_cap_bonus > 0 ? string.Format("Beds: {0} / {1}", occupants, pop_cap_bonus) : string.Empty;
 		}
 
 		public PlayerCommand GetDemolishCommand() {

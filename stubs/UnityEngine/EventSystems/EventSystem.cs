@@ -132,6 +132,12 @@ namespace UnityEngine.EventSystems
             results.Clear();
             var modules = FindObjectsOfType<BaseRaycaster>().Where(m => m.isActiveAndEnabled).OrderBy(m => m.is_ui ? 0 : 1).ToList();
             foreach (var m in modules) m.Raycast(data, results);
+            // Overlay UI is on top of everything; the rest by its camera (the higher depth first), then the nearer first.
+            var sorted = results.OrderBy(r => r.module.is_ui && r.module.eventCamera == null ? 0 : 1)
+                .ThenByDescending(r => r.module.eventCamera != null ? r.module.eventCamera.depth : float.MaxValue)
+                .ThenBy(r => r.module.is_ui && r.module.eventCamera == null ? 0 : r.distance).ToList();
+            results.Clear();
+            results.AddRange(sorted);
         }
 
         protected virtual void Update()

@@ -35,8 +35,18 @@ namespace UnityEngine.UI
         public virtual void OnSubmit(BaseEventData eventData) { if (IsActive() && IsInteractable()) onClick.Invoke(); }
     }
 
-    public class Slider : Selectable
+    public class Slider : Selectable, IPointerDownHandler, IDragHandler
     {
+        // A press or a drag sets the value from where the pointer is along the slider (left = min, right = max).
+        public virtual void OnPointerDown(PointerEventData eventData) { if (IsActive() && IsInteractable()) SetFromPointer(eventData.position); }
+        public virtual void OnDrag(PointerEventData eventData) { if (IsActive() && IsInteractable()) SetFromPointer(eventData.position); }
+        void SetFromPointer(Vector2 screen)
+        {
+            var rt = transform as RectTransform;
+            if (rt == null || !RectTransformUtility.ScreenPointToLocalPointInRectangle(rt, screen, null, out var local)) return;
+            var r = rt.rect;
+            normalizedValue = Mathf.Clamp01(r.width == 0 ? 0 : (local.x - r.xMin) / r.width);
+        }
         public class SliderEvent : UnityEvent<float> { }
         float v;
         public float minValue { get; set; }
@@ -83,11 +93,15 @@ namespace UnityEngine.UI
 
         public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
         {
+            // A screen-space camera canvas covers the screen as an overlay one does (its layout is in screen pixels),
+            // but stands planeDistance in front of its camera, so what the camera sees nearer is hit first.
+            var canvas = GetComponent<Canvas>();
+            bool camera_space = canvas != null && canvas.renderMode == RenderMode.ScreenSpaceCamera;
             var found = new List<Graphic>();
             Collect(transform, found);
             for (int i = found.Count - 1; i >= 0; i--)
-                resultAppendList.Add(new RaycastResult { gameObject = found[i].gameObject, module = this, depth = i, index = resultAppendList.Count });
-            bool Hit(Graphic g) { return RectTransformUtility.RectangleContainsScreenPoint(g.rectTransform, eventData.position, eventCamera); }
+                resultAppendList.Add(new RaycastResult { gameObject = found[i].gameObject, module = this, depth = i, index = resultAppendList.Count, distance = camera_space ? canvas.planeDistance : 0 });
+            bool Hit(Graphic g) { return RectTransformUtility.RectangleContainsScreenPoint(g.rectTransform, eventData.position, camera_space ? null : eventCamera); }
             void Collect(Transform t, List<Graphic> into)
             {
                 if (!t.gameObject.activeInHierarchy) return;

@@ -1,0 +1,116 @@
+using UnityEngine;
+using UnityEngine.UI;
+using UIWidgets;
+
+namespace LANDAREL.UI {
+	// The rest of the level's UI modes on "ui_modes", as the scene holds them, with the panels and buttons that lead
+	// into them: planting (the toolbar's Plant button, the seed picker, then a soil cell to plant in), the gather
+	// rule toggles, the options popup reached from the pause menu, the building pane of the details sidebar, and
+	// the credits and ending modes.
+	// Screen pixels: Plant (50, 110); gather toggles food, wood, sparkles, crystal at (50|150|250|350, 40);
+	// seed picker Plant (560, 220), Cancel (720, 220); pause Options (640, 240); options Back (640, 160).
+	public static class LevelModes {
+		public static void Build(Transform canvas, GameObject ui_modes, UIEventManager events) {
+			var toolbar = canvas.Find("pnl_toolbar");
+			var plant = UIBuild.Btn<Button>("toolbar_plant", toolbar, "Plant", null, -150, 70, 90, 40).gameObject.AddComponent<ToolbarButton>();
+			plant.mode_name = "toolbar_plant";
+			plant.hover_title = "Plant";
+			plant.hover_text = "Plant a seed from the stores in the soil.";
+			GatherToggles(toolbar, ui_modes.GetComponent<DefaultUIMode>());
+
+			var picker = SeedPickerPanel(canvas, events);
+			var pick_seed = ui_modes.AddComponent<WaitForOKMode>();
+			pick_seed.mode_name = "toolbar_plant";
+			pick_seed.objects_shown = new GameObject[] { picker };
+			pick_seed.on_ok_mode = "pick_plant_cell";
+			pick_seed.on_cancel_mode = "default";
+			pick_seed.enabled = false;
+
+			var order = PrefabRegistry.Instance.Get<GameObject>("plant_command.prefab");
+			var pick_cell = ui_modes.AddComponent<PickGridCellMode>();
+			pick_cell.mode_name = "pick_plant_cell";
+			pick_cell.worksite_prefab = order;
+			pick_cell.selected_prefab = order.GetComponent<PlantCommand>().prefab.GetComponent<Plant>().seed_prefab;
+			pick_cell.col_required = SoilGrid.CollisionTypeMask.FG;
+			pick_cell.col_above_required = SoilGrid.CollisionTypeMask.EMPTY_OR_BG;
+			pick_cell.snap_upward = true;
+			pick_cell.enabled = false;
+
+			var credits = ui_modes.AddComponent<CreditsMode>();
+			credits.mode_name = "credits";
+			credits.objects_shown = new GameObject[0];
+			credits.objects_hidden = new GameObject[0];
+			credits.enabled = false;
+			var ending = ui_modes.AddComponent<EpilogueMode>();
+			ending.mode_name = "ending_ui";
+			ending.objects_hidden = new GameObject[0];
+			ending.enabled = false;
+
+			BuildingPane(canvas.Find("pnl_detail"));
+			Options(canvas.Find("ModalPopupStack"));
+		}
+
+		// The gather rules: each toggle lets the faeries fetch one resource or leave it.
+		static void GatherToggles(Transform toolbar, DefaultUIMode mode) {
+			var rules = toolbar.Find("tabs/tab_rules");
+			UnityEngine.Events.UnityAction<bool>[] setters = { mode.SetFoodGatheringEnabled, mode.SetWoodGatheringEnabled, mode.SetSparkleGatheringEnabled, mode.SetCrystalGatheringEnabled };
+			for (int i = 0; i < setters.Length; i++) {
+				var button = rules.GetChild(i).gameObject;
+				button.AddComponent<Image>();
+				var toggle = button.AddComponent<Toggle>();
+				toggle.isOn = true;
+				toggle.onValueChanged.AddListener(setters[i]);
+			}
+		}
+
+		// The seed picker: the seeds in the stores, the one picked described; its Plant and Cancel buttons are the
+		// mode's OK and Cancel.
+		static GameObject SeedPickerPanel(Transform canvas, UIEventManager events) {
+			var panel = UIBuild.Rect("pnl_seed_picker", canvas, Screen.width / 2, 360, 500, 360);
+			var picker = panel.gameObject.AddComponent<SeedPicker>();
+			picker.list_view = UIBuild.Rect("list", panel, -125, 40, 230, 240).gameObject.AddComponent<ListView>();
+			picker.seed_detail = UIBuild.Label("seed_detail", panel, "", 125, 40, 230, 240);
+			picker.ok_button = UIBuild.Btn<AnimatedButton>("btn_ok", panel, "Plant", events.OnOK, -80, -140);
+			UIBuild.Btn<AnimatedButton>("btn_cancel", panel, "Cancel", events.OnCancel, 80, -140);
+			panel.gameObject.SetActive(false);
+			return panel.gameObject;
+		}
+
+		static void BuildingPane(Transform sidebar) {
+			var pane = UIBuild.Rect("pnl_building_detail", sidebar, 0, 0, 300, 400);
+			pane.gameObject.AddComponent<CanvasGroup>();
+			UIBuild.Label("txt_building_name", pane, "", 0, 160, 280, 40);
+			UIBuild.Label("txt_building_details", pane, "", 0, 120, 280, 40);
+		}
+
+		// The options popup (volumes and full screen), opened from the pause menu.
+		static void Options(Transform stack) {
+			var popups = stack.GetComponent<ModalPopupStack>();
+			UIBuild.Btn<AnimatedButton>("OptionsButton", stack.Find("pause/vertcontainer"), "Options", () => popups.Push("options"), 0, -120);
+			var options = UIBuild.Rect("options", stack, 0, 0, 500, 400);
+			options.gameObject.AddComponent<ModalPopup>();
+			var menu = options.gameObject.AddComponent<OptionsMenu>();
+			var vertical = UIBuild.Rect("options_vertical", options, 0, 0, 500, 400);
+			menu.sound_slider = VolumeSlider("sound", vertical, 120, menu.OnSoundChanged);
+			menu.music_slider = VolumeSlider("music", vertical, 60, menu.OnMusicChanged);
+			menu.speech_slider = VolumeSlider("speech", vertical, 0, menu.OnSpeechChanged);
+			var fullscreen = UIBuild.Rect("fullscreen_toggle", vertical, 0, -60, 300, 40);
+			UIBuild.Label("txt", fullscreen, "Full screen", -50, 0, 200, 40);
+			var checkbox = UIBuild.Rect("checkbox", fullscreen, 100, 0, 40, 40);
+			checkbox.gameObject.AddComponent<Image>();
+			checkbox.gameObject.AddComponent<Toggle>().onValueChanged.AddListener(on => menu.IsFullscreen = on);
+			UIBuild.Btn<AnimatedButton>("BackButton", options, "Back", popups.Pop, 0, -160);
+			options.gameObject.SetActive(false);
+		}
+
+		static Slider VolumeSlider(string name, Transform parent, float y, UnityEngine.Events.UnityAction<float> on_change) {
+			var row = UIBuild.Rect(name + "_volume", parent, 0, y, 400, 40);
+			UIBuild.Label("txt", row, name, -140, 0, 120, 40);
+			var handle = UIBuild.Rect("slider", row, 60, 0, 260, 30);
+			handle.gameObject.AddComponent<Image>();
+			var slider = handle.gameObject.AddComponent<Slider>();
+			slider.onValueChanged.AddListener(on_change);
+			return slider;
+		}
+	}
+}
