@@ -117,6 +117,7 @@ public static class Host
             case "where": var found = GameObject.Find(w[1]); Console.WriteLine(w[1] + (found == null ? " is not there" : " at " + found.transform.position)); break;
             case "say": Console.WriteLine(line.Substring(line.IndexOf("say") + 4)); break;
             case "clickon": ClickOn(w[1]); break;
+            case "mode": SetMode(w[1]); break;
             case "texts": Texts(); break;
             default: Console.WriteLine("script: unknown command " + w[0]); break;
         }
@@ -130,6 +131,16 @@ public static class Host
         var p = Camera.main.WorldToScreenPoint(found.transform.position);
         Console.WriteLine("click on " + name + " at (" + Mathf.Round(p.x) + ", " + Mathf.Round(p.y) + ")");
         Command("click " + Mathf.Round(p.x) + " " + Mathf.Round(p.y));
+    }
+
+    // LANDAREL: switch the UI mode by name as the game's code does (UIStateMachine.SetState: refused, with the
+    // reason flashed, when the mode can't be entered now), then print the mode that is on.
+    static void SetMode(string name)
+    {
+        var modes = UnityEngine.Object.FindObjectOfType<LANDAREL.UIStateMachine>();
+        if (modes == null) { Console.WriteLine("no UI modes here"); return; }
+        modes.SetState(name);
+        Console.WriteLine("UI mode: " + modes.GetCurrentState().mode_name);
     }
 
     // The UI texts shown now, each with the name of its object.

@@ -155,14 +155,31 @@ namespace UnityEngine
             return go;
         }
 
+        // The whole hierarchy is disabled first (OnDisable, while every object of it is still there), then destroyed.
         internal override void DoDestroy()
         {
             if (destroyed) return;
-            foreach (var child in transform.children.ToArray()) child.gameObject.DoDestroy();
+            DisableForDestroy();
+            Teardown();
+        }
+
+        bool disabled_for_destroy;
+        void DisableForDestroy()
+        {
+            if (destroyed || disabled_for_destroy) return;
+            disabled_for_destroy = true;
             bool was_active = activeInHierarchy;
             foreach (var c in components.ToArray())
+                if (c is MonoBehaviour mb && was_active && mb.enabled && mb.awoken && !mb.destroyed) Messages.Send(mb, "OnDisable", null, false);
+            foreach (var child in transform.children.ToArray()) child.gameObject.DisableForDestroy();
+        }
+
+        void Teardown()
+        {
+            if (destroyed) return;
+            foreach (var child in transform.children.ToArray()) child.gameObject.Teardown();
+            foreach (var c in components.ToArray())
             {
-                if (c is MonoBehaviour mb && was_active && mb.enabled && mb.awoken) Messages.Send(mb, "OnDisable", null, false);
                 if (c is MonoBehaviour mb2 && mb2.awoken) Messages.Send(mb2, "OnDestroy", null, false);
                 c.destroyed = true;
             }

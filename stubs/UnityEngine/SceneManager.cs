@@ -51,6 +51,7 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(string name) { LoadScene(name, LoadSceneMode.Single); }
         public static void LoadScene(string name, LoadSceneMode mode)
         {
+            if (!builders.ContainsKey(name)) name = builders.Keys.FirstOrDefault(k => string.Equals(k, name, StringComparison.OrdinalIgnoreCase)) ?? name; // names match in any case
             if (!builders.ContainsKey(name)) { Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings"); return; }
             pending = name;
             if (!Engine.in_frame) ProcessPending();

@@ -180,9 +180,11 @@ namespace LANDAREL {
 			SceneManager.LoadScene(header.level_scene_name);
 		}
 
-		// Back from a door's scene: the autosave made on the way out.
+		// Back from a door's scene: the autosave made on the way out. Back from TXT World's won gauntlet, the
+		// village's credits roll (InGame starts in the credits mode).
 		public void LoadToPreviousSceneDoor(ModalPopupStack popups) {
 			MainMenu.LoadLastSave(popups, FindMostRecentSave());
+			was_credits_load = PermaState.won_gauntlet;
 		}
 	}
 }

@@ -71,6 +71,7 @@ namespace LANDAREL.Core {
 			constants.layer_collision_matrix = new LayerCollidesWith[0];
 			var camera = IngameCamera();
 			var ui_cam = new GameObject("ui_camera").AddComponent<Camera>();
+			ui_cam.transform.SetParent(camera.transform, false);
 			ui_cam.depth = 1;
 			ui_cam.enabled = false;
 

@@ -105,10 +105,12 @@ namespace UnityEngine.UI
         public float referencePixelsPerUnit { get; set; } = 100;
     }
 
+    [RequireComponent(typeof(RectTransform))] // a UI graphic turns its object's Transform into a RectTransform
     public class Graphic : MonoBehaviour
     {
         public virtual Color color { get; set; } = Color.white;
-        public virtual Material material { get; set; }
+        Material graphic_material;
+        public virtual Material material { get { return graphic_material ?? (graphic_material = new Material((Shader)null)); } set { graphic_material = value; } } // never null: the default UI material
         public bool raycastTarget { get; set; } = true;
         public RectTransform rectTransform { get { return transform as RectTransform; } }
         public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }

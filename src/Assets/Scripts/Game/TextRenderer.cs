@@ -37,6 +37,7 @@ public class TextRenderer {
 		text.verticalOverflow = VerticalWrapMode.Overflow;
 		text.resizeTextForBestFit = best_fit;
 		text.rectTransform.sizeDelta = new Vector2(width, size * 1.5f);
+		go.AddComponent<ContentSizeFitter>(); // the credits fit lines to their text
 
 		setPosition(text, new Vect2f(x, y), anchor);
 		items.Add(go);
