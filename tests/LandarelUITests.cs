@@ -1,20 +1,22 @@
-using System.Collections.Generic;
 using System.Linq;
 using LANDAREL;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
-using Xunit.Abstractions;
 
-// The LANDAREL interface: UI modes, the sidebar, the toolbar's way to a command, notifications, menus, the ending.
+// A UI mode for the state machine's rules: it can be entered only when `reason` is null.
+public class LockedTestMode : UIMode
+{
+    public string reason;
+    public override string CanEnter() { return reason; }
+}
+
+// The LANDAREL interface in a game started as the main menu starts one: UI modes, the sidebar, the toolbar's way to a
+// command, notifications, the pause menu and options, the credits and the ending.
 [Collection("engine")]
 public class LandarelUITests
 {
-    readonly ITestOutputHelper output;
-    public LandarelUITests(ITestOutputHelper output) { this.output = output; }
-
     static void Click(Vector2 screen)
     {
         Input.mousePosition = new Vector3(screen.x, screen.y, 0);
@@ -24,44 +26,229 @@ public class LandarelUITests
         Engine.Frames(2);
     }
 
-    static Vector2 OnScreen(GameObject obj)
+    static void Press(KeyCode key)
     {
-        return Camera.main.WorldToScreenPoint(obj.transform.position);
+        Input.SetKey(key, true);
+        Engine.Frames(2);
+        Input.SetKey(key, false);
+        Engine.Frames(2);
     }
 
+    static void Drag(Vector2 from, Vector2 to)
+    {
+        Input.mousePosition = from;
+        Input.SetMouseButton(0, true);
+        for (int i = 1; i <= 4; i++)
+        {
+            Engine.Frames(2);
+            Input.mousePosition = Vector2.Lerp(from, to, i / 4f);
+        }
+        Engine.Frames(2);
+        Input.SetMouseButton(0, false);
+        Engine.Frames(60);
+    }
+
+    static Vector2 OnScreen(Vector3 world) { return Camera.main.WorldToScreenPoint(world); }
+
     // A new game of a fixed seed, played until the camera has flown to the wagon.
-    static Player NewGame()
+    static Player NewGame(bool credits_load = false)
     {
         Engine.Reset();
         Engine.Init();
         Debug.echo = false;
         Debug.lines.Clear();
+        Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "landarel-ui-tests");
         typeof(PrefabRegistry).GetField("instance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
         SaveManager.Instance.StartNewGame("Testholm", 5);
+        SaveManager.Instance.was_credits_load = credits_load;
         Engine.Frames(200);
         return InGame.Instance.human_player;
     }
 
     static UIStateMachine Modes { get { return GameObject.Find("ui_modes").GetComponent<UIStateMachine>(); } }
+    static DetailsSidebar Sidebar { get { return GameObject.Find("ui_modes").GetComponent<UIPopups>().details_sidebar; } }
+    static string Text(string name) { return GameObject.Find(name).GetComponent<Text>().text; }
 
+    static void NoErrors()
+    {
+        Assert.DoesNotContain(Debug.lines, l => l.StartsWith("error") || l.StartsWith("exception"));
+    }
+
+    // Clicking a faerie shows its pane and the camera tracks it; clicking the wagon shows the building pane.
     [Fact]
-    public void Probe()
+    public void ClickOnFaerieFillsTheSidebar()
     {
         var player = NewGame();
-        var faerie = player.workers[0].gameObject;
-        var p = OnScreen(faerie);
-        output.WriteLine("faerie " + faerie.name + " at " + faerie.transform.position + " screen " + p);
-        var results = new List<RaycastResult>();
-        EventSystem.current.RaycastAll(new PointerEventData { position = p }, results);
-        foreach (var r in results) output.WriteLine(r.gameObject.name + " " + r.module + " " + r.distance);
-        output.WriteLine("hits " + Physics2D.GetRayIntersectionAll(Camera.main.ScreenPointToRay(p), 100, -1).Length);
-        output.WriteLine("mask " + Camera.main.GetComponent<Physics2DRaycaster>().eventMask.value + " cull " + Camera.main.cullingMask);
-        output.WriteLine("mode " + Modes.GetCurrentState() + " popup " + InGame.Instance.popup_stack.GetState());
-        Click(p);
-        var bar = GameObject.Find("ui_modes").GetComponent<UIPopups>().details_sidebar;
-        output.WriteLine("selected " + bar.selected + " sel " + EventSystem.current.currentSelectedGameObject);
+        var faerie = player.workers[0];
+        Click(OnScreen(faerie.transform.position));
         Engine.Frames(30);
-        output.WriteLine("name " + bar.txts["txt_creature_name"].text + " active " + bar.txts["txt_creature_name"].gameObject.activeInHierarchy);
-        foreach (var l in Debug.lines.Take(30)) output.WriteLine(l);
+        Assert.Same(faerie.gameObject, Sidebar.selected);
+        Assert.Equal(faerie.name, Text("txt_creature_name"));
+        Assert.True(GameObject.Find("pnl_creature_detail").GetComponent<CanvasGroup>().alpha > 0.9f);
+        Assert.IsType<TrackingCamera>(Camera.main.GetComponent<StateMachine>().GetCurrentState());
+
+        Click(new Vector2(640, 650));   // the empty sky: nothing selected, the camera is dragged again
+        Assert.Null(Sidebar.selected);
+        Assert.IsType<DraggableCamera>(Camera.main.GetComponent<StateMachine>().GetCurrentState());
+
+        Click(OnScreen(player.Wagon.transform.position + new Vector3(1, 0, 0)));
+        Engine.Frames(30);
+        Assert.Equal("Wagon", Text("txt_building_name"));
+        Assert.StartsWith("Beds: ", Text("txt_building_details"));
+        Assert.Null(GameObject.Find("pnl_creature_detail"));
+        NoErrors();
+    }
+
+    // Toolbar Plant, the seed picker's Plant, then a click on a soil cell: a plant order is placed there.
+    [Fact]
+    public void ToolbarPlantThenPickedCellPlacesTheOrder()
+    {
+        var player = NewGame();
+        Click(new Vector2(50, 110));
+        Engine.Frames(2);
+        Assert.Equal("toolbar_plant", Modes.GetCurrentState().mode_name);
+        Assert.StartsWith("<size=60>Shrub</size>", Text("seed_detail"));
+        Click(new Vector2(560, 220));
+        Assert.Equal("pick_plant_cell", Modes.GetCurrentState().mode_name);
+
+        float cam_y = Camera.main.transform.position.y;
+        Drag(new Vector2(640, 300), new Vector2(640, 500));     // the camera goes down, to the soil
+        Assert.True(Camera.main.transform.position.y < cam_y - 2);
+        var grid = SoilGrid.Instance;
+        var cell = grid.SurfaceAt(grid.WorldToGrid(new Vector3(3, 0, 0)).x);
+        var at = (Vector2)grid.GridCenterToWorld(cell);
+        Input.mousePosition = OnScreen(at);
+        Engine.Frames(3);
+        Assert.Equal(at, (Vector2)GameObject.Find("placing_ghost").transform.position);
+        Click(Input.mousePosition);
+        var order = Object.FindObjectOfType<PlantCommand>();
+        Assert.NotNull(order);
+        Assert.Equal(at, (Vector2)order.transform.position);
+        Assert.Equal("default", Modes.GetCurrentState().mode_name);
+        Assert.Equal(1, player.inventory_entries.Single().count);
+        NoErrors();
+    }
+
+    // Notifications stack one under another and flash until viewed; viewing one flies the camera to its spot.
+    [Fact]
+    public void SecondNotificationStacksUnderTheFirst()
+    {
+        NewGame();
+        InGame.Instance.AddNotification("general", "First news");
+        InGame.Instance.AddNotification("general", "Second news", new Vector3(10, 8, 0));
+        Engine.Frames(30);
+        var group = Object.FindObjectOfType<NotificationGroup>();
+        var notes = group.GetComponentsInChildren<Notification>();
+        Assert.Equal(new[] { "First news", "Second news" }, notes.Select(n => n.text));
+        float step = notes[0].ViewButtonDims.height;
+        var first = ((RectTransform)notes[0].transform).anchoredPosition;
+        var second = ((RectTransform)notes[1].transform).anchoredPosition;
+        Assert.Equal(first.x, second.x);
+        Assert.Equal(first.y + step, second.y);
+        float alpha = notes[1].icon.color.a;
+        Engine.Frames(7);
+        Assert.NotEqual(alpha, notes[1].icon.color.a);   // flashing
+
+        var target = new Vector2(10, 8);
+        float far = Vector2.Distance(target, Camera.main.transform.position);
+        group.view(notes[1]);
+        Assert.Equal("Second news", group.popup_text.text);
+        Assert.IsType<GoToCamera>(Camera.main.GetComponent<StateMachine>().GetCurrentState());
+        Engine.Frames(120);
+        Assert.IsType<DraggableCamera>(Camera.main.GetComponent<StateMachine>().GetCurrentState());
+        Assert.True(Vector2.Distance(target, Camera.main.transform.position) < far / 2);
+        InGame.Instance.AddNotification("general", "Second news", new Vector3(10, 8, 0));   // the same one again: not added
+        Engine.Frames(2);
+        Assert.Equal(2, group.GetComponentsInChildren<Notification>().Length);
+        NoErrors();
+    }
+
+    // The UI state machine: modes by name, one on at a time; a mode that can't be entered is refused with its reason.
+    [Fact]
+    public void ModeThatCannotBeEnteredIsRefused()
+    {
+        NewGame();
+        var obj = new GameObject("test_modes");
+        var level_popups = GameObject.Find("ui_modes").GetComponent<UIPopups>();
+        var popups = obj.AddComponent<UIPopups>();
+        popups.stats_panel = level_popups.stats_panel;
+        popups.time_panel = level_popups.time_panel;
+        var machine = obj.AddComponent<UIStateMachine>();
+        foreach (var name in new[] { "default", "open", "locked" })
+        {
+            var mode = obj.AddComponent<LockedTestMode>();
+            mode.mode_name = name;
+            mode.reason = name == "locked" ? "Build a palace first" : null;
+            mode.enabled = false;
+        }
+        Engine.Frames(2);
+        Assert.Equal("default", machine.GetCurrentState().mode_name);
+        machine.SetState("open");
+        Assert.Equal("open", machine.GetCurrentState().mode_name);
+        Assert.Single(obj.GetComponents<LockedTestMode>(), m => m.enabled);
+        machine.SetState("locked");
+        Assert.Equal("open", machine.GetCurrentState().mode_name);
+        Engine.Frames(2);
+        Assert.Equal("Build a palace first", Text("hud_error"));
+        Assert.Throws<System.Collections.Generic.KeyNotFoundException>(() => machine.SetState("nowhere"));
+
+        // The level's own modes: the plant cell picker passes on what its next mode says.
+        Assert.Null(Modes.GetState("pick_plant_cell").CanEnter());
+    }
+
+    // Escape pauses (the pause popup, time stopped); the options' music slider is stored and read back by the next
+    // game; Resume goes on.
+    [Fact]
+    public void PauseMenuAndOptionsKeepTheVolumes()
+    {
+        NewGame();
+        Press(KeyCode.Escape);
+        var stack = InGame.Instance.popup_stack;
+        Assert.Equal("pause", stack.GetState());
+        Assert.Equal(0f, Time.timeScale);
+        Assert.False(GameObject.Find("ui_modes") != null);
+        Click(new Vector2(640, 240));                   // Options
+        Assert.Equal("options", stack.GetState());
+        Click(new Vector2(640 + 60 + 130 * 0.5f, 360 + 60));    // music slider at three quarters
+        Assert.Equal(0.75f, PersistentAudioSettings.MusicVolume.Value, 2);
+        Click(new Vector2(640, 200));                   // Back
+        Assert.Equal("pause", stack.GetState());
+        Click(new Vector2(640, 420));                   // Resume
+        Assert.Equal("none", stack.GetState());
+        Assert.Equal(1f, Time.timeScale);
+
+        NewGame();
+        Press(KeyCode.Escape);
+        Click(new Vector2(640, 240));
+        var music = GameObject.Find("music_volume/slider").GetComponent<Slider>();
+        Assert.Equal(0.75f, music.value, 2);
+        NoErrors();
+    }
+
+    // The ending mode: when its note is closed, the "Sound Test" scene is loaded.
+    [Fact]
+    public void EndingLoadsSoundTest()
+    {
+        NewGame();
+        Modes.ForceSetState("ending_ui");
+        InGame.Instance.AddNotification("tree_warning", "I have some bad news about your trees...");
+        Engine.Frames(2);
+        Assert.Equal("I have some bad news about your trees...", Object.FindObjectOfType<NotificationGroup>().popup_text.text);
+        Press(KeyCode.Tab);                             // close the note
+        Engine.Frames(60);
+        Assert.Equal("Sound Test", SceneManager.GetActiveScene().name);
+        Assert.NotNull(Object.FindObjectOfType<Conductor>());
+    }
+
+    // A credits load starts in the credits mode; the credits scroll by, then "Sound Test" is loaded.
+    [Fact]
+    public void CreditsScrollIntoSoundTest()
+    {
+        NewGame(credits_load: true);
+        Assert.Equal("credits", Modes.GetCurrentState().mode_name);
+        Assert.Contains(GameObject.Find("credits").GetComponentsInChildren<Text>(), t => t.text == "LANDAREL");
+        for (int i = 0; i < 60 && SceneManager.GetActiveScene().name != "Sound Test"; i++)
+            Engine.Frames(60);
+        Assert.Equal("Sound Test", SceneManager.GetActiveScene().name);
     }
 }

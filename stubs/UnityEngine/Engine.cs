@@ -127,8 +127,15 @@ namespace UnityEngine
                 if (!go.is_asset && !go.destroyed && go.activeInHierarchy)
                     foreach (var c in go.components.ToArray())
                         if (c is MonoBehaviour mb && mb.enabled && !mb.destroyed) list.Add(mb);
+            if (execution_order.Count > 0) list = list.OrderBy(mb => ExecutionOrder(mb.GetType())).ToList();
             return list;
         }
+
+        // The project's Script Execution Order settings: a script with a lower number gets Start, Update and the
+        // other per-frame messages before the others (0 is the default); the project registers its values.
+        static readonly Dictionary<Type, int> execution_order = new Dictionary<Type, int>();
+        public static void SetExecutionOrder(Type script, int order) { execution_order[script] = order; }
+        static int ExecutionOrder(Type t) { return execution_order.TryGetValue(t, out var o) ? o : 0; }
         static void Call(string message)
         {
             foreach (var mb in Running())

@@ -10,6 +10,13 @@ namespace LANDAREL.UI {
 	// Screen pixels: Plant (50, 110); gather toggles food, wood, sparkles, crystal at (50|150|250|350, 40);
 	// seed picker Plant (560, 220), Cancel (720, 220); pause Options (640, 240); options Back (640, 160).
 	public static class LevelModes {
+		// Script execution order (a project setting): the UI state machine gathers its modes before InGame starts
+		// one of them (the credits, on a credits load).
+		[RuntimeInitializeOnLoadMethod]
+		static void Register() {
+			Engine.SetExecutionOrder(typeof(UIStateMachine), -100);
+		}
+
 		public static void Build(Transform canvas, GameObject ui_modes, UIEventManager events) {
 			var toolbar = canvas.Find("pnl_toolbar");
 			var plant = UIBuild.Btn<Button>("toolbar_plant", toolbar, "Plant", null, -150, 70, 90, 40).gameObject.AddComponent<ToolbarButton>();
