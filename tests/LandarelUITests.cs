@@ -15,8 +15,16 @@ public class LockedTestMode : UIMode
 // The LANDAREL interface in a game started as the main menu starts one: UI modes, the sidebar, the toolbar's way to a
 // command, notifications, the pause menu and options, the credits and the ending.
 [Collection("engine")]
-public class LandarelUITests
+public class LandarelUITests : System.IDisposable
 {
+    // The level is left as the game leaves it (its objects destroyed, so they let go of what they registered).
+    public void Dispose()
+    {
+        if (SceneManager.GetActiveScene().name != SaveManager.LEVEL_SCENE) return;
+        SceneManager.LoadScene(MainMenu.SCENE_NAME);
+        Engine.Frames(1);
+    }
+
     static void Click(Vector2 screen)
     {
         Input.mousePosition = new Vector3(screen.x, screen.y, 0);
@@ -59,7 +67,7 @@ public class LandarelUITests
         Debug.lines.Clear();
         Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "landarel-ui-tests");
         typeof(PrefabRegistry).GetField("instance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
-        SaveManager.Instance.StartNewGame("Testholm", 5);
+        SaveManager.Instance.StartNewGame("Testholm", 11);
         SaveManager.Instance.was_credits_load = credits_load;
         Engine.Frames(200);
         return InGame.Instance.human_player;

@@ -164,7 +164,7 @@ namespace UnityEngine
         }
 
         bool disabled_for_destroy;
-        void DisableForDestroy()
+        internal void DisableForDestroy()
         {
             if (destroyed || disabled_for_destroy) return;
             disabled_for_destroy = true;

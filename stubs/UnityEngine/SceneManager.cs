@@ -71,8 +71,9 @@ namespace UnityEngine.SceneManagement
             string name = pending;
             pending = null;
             var old = GetActiveScene();
-            foreach (var root in Engine.RootObjects())
-                if (!root.keep_on_load) root.DoDestroy();
+            var unloaded = Engine.RootObjects().Where(root => !root.keep_on_load).ToList();
+            foreach (var root in unloaded) root.DisableForDestroy();    // the whole scene is disabled, then destroyed
+            foreach (var root in unloaded) root.DoDestroy();
             if (old.name != null) sceneUnloaded?.Invoke(old);
             active = name;
             Time.level_load_time = Time.time;
