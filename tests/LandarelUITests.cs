@@ -18,7 +18,9 @@ public class LockedTestMode : UIMode
 public class LandarelUITests : System.IDisposable
 {
     // The level is left as the game leaves it (its objects destroyed, so they let go of what they registered).
-    public void Dispose()
+    public void Dispose() { LeaveLevel(); }
+
+    static void LeaveLevel()
     {
         if (SceneManager.GetActiveScene().name != SaveManager.LEVEL_SCENE) return;
         SceneManager.LoadScene(MainMenu.SCENE_NAME);
@@ -61,6 +63,7 @@ public class LandarelUITests : System.IDisposable
     // A new game of a fixed seed, played until the camera has flown to the wagon.
     static Player NewGame(bool credits_load = false)
     {
+        LeaveLevel();
         Engine.Reset();
         Engine.Init();
         Debug.echo = false;
@@ -230,6 +233,9 @@ public class LandarelUITests : System.IDisposable
         Click(new Vector2(640, 240));
         var music = GameObject.Find("music_volume/slider").GetComponent<Slider>();
         Assert.Equal(0.75f, music.value, 2);
+        Click(new Vector2(640, 200));
+        Click(new Vector2(640, 420));
+        Assert.Equal(1f, Time.timeScale);
         NoErrors();
     }
 
