@@ -115,12 +115,12 @@ public class LandarelUITests : System.IDisposable
     public void ToolbarPlantThenPickedCellPlacesTheOrder()
     {
         var player = NewGame();
-        Click(new Vector2(50, 110));
+        Click(new Vector2(200, 100));
         Engine.Frames(2);
-        Assert.Equal("toolbar_plant", Modes.GetCurrentState().mode_name);
+        Assert.Equal("pick_seed", Modes.GetCurrentState().mode_name);
         Assert.StartsWith("<size=60>Shrub</size>", Text("seed_detail"));
-        Click(new Vector2(560, 220));
-        Assert.Equal("pick_plant_cell", Modes.GetCurrentState().mode_name);
+        Click(new Vector2(1000, 250));
+        Assert.Equal("plant", Modes.GetCurrentState().mode_name);
 
         float cam_y = Camera.main.transform.position.y;
         Drag(new Vector2(640, 300), new Vector2(640, 500));     // the camera goes down, to the soil
@@ -204,7 +204,7 @@ public class LandarelUITests : System.IDisposable
         Assert.Throws<System.Collections.Generic.KeyNotFoundException>(() => machine.SetState("nowhere"));
 
         // The level's own modes: the plant cell picker passes on what its next mode says.
-        Assert.Null(Modes.GetState("pick_plant_cell").CanEnter());
+        Assert.Null(Modes.GetState("plant").CanEnter());
     }
 
     // Escape pauses (the pause popup, time stopped); the options' music slider is stored and read back by the next

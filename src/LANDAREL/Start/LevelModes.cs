@@ -1,14 +1,11 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UIWidgets;
 
 namespace LANDAREL.UI {
-	// The rest of the level's UI modes on "ui_modes", as the scene holds them, with the panels and buttons that lead
-	// into them: planting (the toolbar's Plant button, the seed picker, then a soil cell to plant in), the gather
-	// rule toggles, the options popup reached from the pause menu, the building pane of the details sidebar, and
-	// the credits and ending modes.
-	// Screen pixels: Plant (50, 110); gather toggles food, wood, sparkles, crystal at (50|150|250|350, 40);
-	// seed picker Plant (560, 220), Cancel (720, 220); pause Options (640, 240); options Back (640, 160).
+	// More of the level's UI on "ui_modes", as the scene holds it: the gather rule toggles, the options popup
+	// reached from the pause menu, the building pane of the details sidebar, and the credits and ending modes.
+	// Screen pixels: gather toggles food, wood, sparkles, crystal at (50|150|250|350, 40); pause Options (640, 240);
+	// options Back (640, 200).
 	public static class LevelModes {
 		// Script execution order (a project setting): the UI state machine gathers its modes before InGame starts
 		// one of them (the credits, on a credits load).
@@ -18,30 +15,7 @@ namespace LANDAREL.UI {
 		}
 
 		public static void Build(Transform canvas, GameObject ui_modes, UIEventManager events) {
-			var toolbar = canvas.Find("pnl_toolbar");
-			var plant = UIBuild.Btn<Button>("toolbar_plant", toolbar, "Plant", null, -150, 70, 90, 40).gameObject.AddComponent<ToolbarButton>();
-			plant.mode_name = "toolbar_plant";
-			plant.hover_title = "Plant";
-			plant.hover_text = "Plant a seed from the stores in the soil.";
-			GatherToggles(toolbar, ui_modes.GetComponent<DefaultUIMode>());
-
-			var picker = SeedPickerPanel(canvas, events);
-			var pick_seed = ui_modes.AddComponent<WaitForOKMode>();
-			pick_seed.mode_name = "toolbar_plant";
-			pick_seed.objects_shown = new GameObject[] { picker };
-			pick_seed.on_ok_mode = "pick_plant_cell";
-			pick_seed.on_cancel_mode = "default";
-			pick_seed.enabled = false;
-
-			var order = PrefabRegistry.Instance.Get<GameObject>("plant_command.prefab");
-			var pick_cell = ui_modes.AddComponent<PickGridCellMode>();
-			pick_cell.mode_name = "pick_plant_cell";
-			pick_cell.worksite_prefab = order;
-			pick_cell.selected_prefab = order.GetComponent<PlantCommand>().prefab.GetComponent<Plant>().seed_prefab;
-			pick_cell.col_required = SoilGrid.CollisionTypeMask.FG;
-			pick_cell.col_above_required = SoilGrid.CollisionTypeMask.EMPTY_OR_BG;
-			pick_cell.snap_upward = true;
-			pick_cell.enabled = false;
+			GatherToggles(canvas.Find("pnl_toolbar"), ui_modes.GetComponent<DefaultUIMode>());
 
 			var credits = ui_modes.AddComponent<CreditsMode>();
 			credits.mode_name = "credits";
@@ -68,19 +42,6 @@ namespace LANDAREL.UI {
 				toggle.isOn = true;
 				toggle.onValueChanged.AddListener(setters[i]);
 			}
-		}
-
-		// The seed picker: the seeds in the stores, the one picked described; its Plant and Cancel buttons are the
-		// mode's OK and Cancel.
-		static GameObject SeedPickerPanel(Transform canvas, UIEventManager events) {
-			var panel = UIBuild.Rect("pnl_seed_picker", canvas, Screen.width / 2, 360, 500, 360);
-			var picker = panel.gameObject.AddComponent<SeedPicker>();
-			picker.list_view = UIBuild.Rect("list", panel, -125, 40, 230, 240).gameObject.AddComponent<ListView>();
-			picker.seed_detail = UIBuild.Label("seed_detail", panel, "", 125, 40, 230, 240);
-			picker.ok_button = UIBuild.Btn<AnimatedButton>("btn_ok", panel, "Plant", events.OnOK, -80, -140);
-			UIBuild.Btn<AnimatedButton>("btn_cancel", panel, "Cancel", events.OnCancel, 80, -140);
-			panel.gameObject.SetActive(false);
-			return panel.gameObject;
 		}
 
 		static void BuildingPane(Transform sidebar) {
