@@ -61,7 +61,7 @@ public class LandarelUITests : System.IDisposable
     static Vector2 OnScreen(Vector3 world) { return Camera.main.WorldToScreenPoint(world); }
 
     // A new game of a fixed seed, played until the camera has flown to the wagon.
-    static Player NewGame(bool credits_load = false)
+    static Player NewGame(bool credits_load = false, int frames = 200)
     {
         LeaveLevel();
         Engine.Reset();
@@ -72,7 +72,7 @@ public class LandarelUITests : System.IDisposable
         typeof(PrefabRegistry).GetField("instance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
         SaveManager.Instance.StartNewGame("Testholm", 11);
         SaveManager.Instance.was_credits_load = credits_load;
-        Engine.Frames(200);
+        Engine.Frames(frames);
         return InGame.Instance.human_player;
     }
 
@@ -264,5 +264,26 @@ public class LandarelUITests : System.IDisposable
         for (int i = 0; i < 60 && SceneManager.GetActiveScene().name != "Sound Test"; i++)
             Engine.Frames(60);
         Assert.Equal("Sound Test", SceneManager.GetActiveScene().name);
+    }
+
+    // Fast-forwarding to the end in the credits of a village past its first year: the sound effects fade with the
+    // years from the start year, never below silence.
+    [Fact]
+    public void MaximumFastForwardFadesTheSoundFromTheStartYear()
+    {
+        NewGame(credits_load: true, frames: 2);
+        WeatherManager.Instance.DebugTimeOffset = 2 * 8 * GameCalendar.day_length_secs * InGame.FIXED_FRAME_RATE;
+        for (int i = 0; i < 8; i++)
+            InGame.Instance.OnFastForwardClicked();     // the fast forward button, pressed to the maximum at once
+        Assert.True(InGame.Instance.AtMaxFFwd);
+        var buses = (System.Collections.Generic.Dictionary<string, float>)typeof(DarkTonic.MasterAudio.MasterAudio)
+            .GetField("bus_volumes", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+        int ticks = DarkTonic.MasterAudio.MasterAudio.played.Count(n => n == "ui_ffwd_ending");
+        for (int i = 0; i < 600 && DarkTonic.MasterAudio.MasterAudio.played.Count(n => n == "ui_ffwd_ending") < ticks + 18; i++)
+        {
+            Engine.Frame();
+            Assert.InRange(buses["sfx"], 0f, 1f);
+        }
+        Assert.Equal(ticks + 18, DarkTonic.MasterAudio.MasterAudio.played.Count(n => n == "ui_ffwd_ending"));
     }
 }

@@ -258,8 +258,8 @@ namespace LANDAREL {
 			
 			yield return null;
 			
-			ulong year = 0;
 			var start_year = (ulong)weather.Now.YearNo;
+			ulong year = start_year;
 			int frame = 0;
 			while (year < start_year + 9) {
 				float norm_year = (year - start_year)/9f;
