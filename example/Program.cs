@@ -119,7 +119,43 @@ public static class Host
             case "where": var found = GameObject.Find(w[1]); Console.WriteLine(w[1] + (found == null ? " is not there" : " at " + found.transform.position)); break;
             case "say": Console.WriteLine(line.Substring(line.IndexOf("say") + 4)); break;
             case "push": Conductor.instance.pushTransition(w[1]); break; // a state no code in the game pushes (the Sigil Maze), over the running one
+            case "clickon": ClickOn(w[1]); break;
+            case "mode": SetMode(w[1]); break;
+            case "texts": Texts(); break;
             default: Console.WriteLine("script: unknown command " + w[0]); break;
+        }
+    }
+
+    // A click on the screen point where the main camera shows the named object (e.g. a faerie that moves).
+    static void ClickOn(string name)
+    {
+        var found = GameObject.Find(name);
+        if (found == null || Camera.main == null) { Console.WriteLine(name + " is not there"); return; }
+        var p = Camera.main.WorldToScreenPoint(found.transform.position);
+        Console.WriteLine("click on " + name + " at (" + Mathf.Round(p.x) + ", " + Mathf.Round(p.y) + ")");
+        Command("click " + Mathf.Round(p.x) + " " + Mathf.Round(p.y));
+    }
+
+    // LANDAREL: switch the UI mode by name as the game's code does (UIStateMachine.SetState: refused, with the
+    // reason flashed, when the mode can't be entered now), then print the mode that is on.
+    static void SetMode(string name)
+    {
+        var modes = UnityEngine.Object.FindObjectOfType<LANDAREL.UIStateMachine>();
+        if (modes == null) { Console.WriteLine("no UI modes here"); return; }
+        modes.SetState(name);
+        Console.WriteLine("UI mode: " + modes.GetCurrentState().mode_name);
+    }
+
+    // The UI texts shown now, each with the name of its object.
+    static void Texts()
+    {
+        var all = new List<GameObject>();
+        foreach (var root in Engine.RootObjects()) Walk(root, all);
+        foreach (var go in all)
+        {
+            var text = go.GetComponent<UnityEngine.UI.Text>();
+            if (text != null && text.enabled && !string.IsNullOrEmpty(text.text))
+                Console.WriteLine("  " + (go.name == "Text" || go.name == "txt" ? go.transform.parent.name + "/" + go.name : go.name) + ": " + text.text.Replace("\n", "\\n"));
         }
     }
 

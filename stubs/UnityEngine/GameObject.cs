@@ -156,11 +156,31 @@ namespace UnityEngine
             return go;
         }
 
+        // The whole hierarchy is disabled first (OnDisable, while every object of it is still there), then destroyed.
+        // As in Unity, a dying hierarchy (a destroyed object, or a scene's roots on unload) gets OnDisable,
+        // while every object of it is still there, before any of it is destroyed.
         internal override void DoDestroy()
         {
             if (destroyed) return;
             DisableForDestroy();
-            foreach (var child in transform.children.ToArray()) child.gameObject.DoDestroy();
+            Teardown();
+        }
+
+        bool disabled_for_destroy;
+        internal void DisableForDestroy()
+        {
+            if (destroyed || disabled_for_destroy) return;
+            disabled_for_destroy = true;
+            bool was_active = activeInHierarchy;
+            foreach (var c in components.ToArray())
+                if (c is MonoBehaviour mb && was_active && mb.enabled && mb.awoken && !mb.destroyed) Messages.Send(mb, "OnDisable", null, false);
+            foreach (var child in transform.children.ToArray()) child.gameObject.DisableForDestroy();
+        }
+
+        void Teardown()
+        {
+            if (destroyed) return;
+            foreach (var child in transform.children.ToArray()) child.gameObject.Teardown();
             foreach (var c in components.ToArray())
             {
                 if (c is MonoBehaviour mb2 && mb2.awoken) Messages.Send(mb2, "OnDestroy", null, false);
@@ -169,19 +189,6 @@ namespace UnityEngine
             destroyed = true;
             if (transform.parent != null) transform.parent.children.Remove(transform);
             Engine.Unregister(this);
-        }
-
-        // As in Unity, a dying hierarchy (a destroyed object, or a scene's roots on unload) gets OnDisable,
-        // children first, before any of it is destroyed.
-        bool disabled_for_destroy;
-        internal void DisableForDestroy()
-        {
-            if (destroyed || disabled_for_destroy) return;
-            foreach (var child in transform.children.ToArray()) child.gameObject.DisableForDestroy();
-            bool was_active = activeInHierarchy;
-            disabled_for_destroy = true;
-            foreach (var c in components.ToArray())
-                if (c is MonoBehaviour mb && was_active && mb.enabled && mb.awoken) Messages.Send(mb, "OnDisable", null, false);
         }
     }
 }

@@ -51,6 +51,7 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(string name) { LoadScene(name, LoadSceneMode.Single); }
         public static void LoadScene(string name, LoadSceneMode mode)
         {
+            if (!builders.ContainsKey(name)) name = builders.Keys.FirstOrDefault(k => string.Equals(k, name, StringComparison.OrdinalIgnoreCase)) ?? name; // names match in any case
             if (!builders.ContainsKey(name)) { Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings"); return; }
             pending = name;
             if (!Engine.in_frame) ProcessPending();
@@ -70,10 +71,9 @@ namespace UnityEngine.SceneManagement
             string name = pending;
             pending = null;
             var old = GetActiveScene();
-            foreach (var root in Engine.RootObjects())
-                if (!root.keep_on_load) root.DisableForDestroy();
-            foreach (var root in Engine.RootObjects())
-                if (!root.keep_on_load) root.DoDestroy();
+            var unloaded = Engine.RootObjects().Where(root => !root.keep_on_load).ToList();
+            foreach (var root in unloaded) root.DisableForDestroy();    // the whole scene is disabled, then destroyed
+            foreach (var root in unloaded) root.DoDestroy();
             if (old.name != null) sceneUnloaded?.Invoke(old);
             active = name;
             Time.level_load_time = Time.time;

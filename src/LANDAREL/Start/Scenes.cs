@@ -73,6 +73,7 @@ namespace LANDAREL.Core {
 			constants.layer_collision_matrix = new LayerCollidesWith[0];
 			var camera = IngameCamera();
 			var ui_cam = new GameObject("ui_camera").AddComponent<Camera>();
+			ui_cam.transform.SetParent(camera.transform, false);
 			ui_cam.depth = 1;
 			ui_cam.enabled = false;
 
@@ -157,6 +158,8 @@ namespace LANDAREL.Core {
 			building.UIName = "Wagon";
 			building.pop_cap_bonus = 2;
 			wagon.AddComponent<BoxCollider2D>().size = new Vector2(3, 2);
+			wagon.AddComponent<WorldSelectable>();
+			wagon.GetComponent<SpriteRenderer>().sortingLayerID = 1; // buildings, behind creatures (2)
 			var orb = Prefabs.Sprite("orb", wagon.transform, "orb");
 			orb.transform.localPosition = new Vector3(0, 3, 0);
 			orb.AddComponent<Building>().UIName = "Sight Orb";
