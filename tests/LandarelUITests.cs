@@ -286,4 +286,25 @@ public class LandarelUITests : System.IDisposable
         }
         Assert.Equal(ticks + 18, DarkTonic.MasterAudio.MasterAudio.played.Count(n => n == "ui_ffwd_ending"));
     }
+    // When the last faerie dies (its cause flashed on the HUD) the game is over: the game-over popup offers the most
+    // recent save, and its Load last save button loads it back into the level.
+    [Fact]
+    public void GameOverOffersTheMostRecentSave()
+    {
+        var player = NewGame();
+        SaveManager.Instance.Save(SaveManager.Instance.OpenForSave("ui-test-gameover"));
+        foreach (var worker in player.workers) worker.hp = -1;
+        Engine.Frames(10);
+        Assert.Contains(GameObject.Find("hud_error").GetComponentsInChildren<Text>(), t => t.text == "Injured");
+        var over = GameObject.Find("gameover");
+        Assert.True(over.activeInHierarchy);
+        Assert.Equal(0f, Time.timeScale);
+        Assert.True(over.transform.Find("vertcontainer/LoadLastButton").gameObject.activeSelf);
+        Click(new Vector2(640, 360));   // Load last save
+        Engine.Frames(30);
+        Assert.Equal(SaveManager.LEVEL_SCENE, SceneManager.GetActiveScene().name);
+        Assert.Equal(3, InGame.Instance.human_player.population);
+        Assert.Null(GameObject.Find("gameover"));   // a new level, its popup hidden
+        NoErrors();
+    }
 }
