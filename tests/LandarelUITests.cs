@@ -307,4 +307,31 @@ public class LandarelUITests : System.IDisposable
         Assert.Null(GameObject.Find("gameover"));   // a new level, its popup hidden
         NoErrors();
     }
+    // The palace button: its tooltip pane names it with its cost; with no palace it enters the palace build mode,
+    // once one stands it reads "Go to Palace" and selects and tracks it.
+    [Fact]
+    public void PalaceButtonBuildsOrGoesToThePalace()
+    {
+        var player = NewGame();
+        Input.mousePosition = new Vector3(560, 40, 0);     // hover
+        Engine.Frames(30);
+        Assert.Equal("Build Palace", Text("txt_toolbar_name"));
+        Assert.Equal("A lavish palace lets you attract more faeries.", Text("txt_toolbar_desc"));
+        Assert.Contains("10 ", Text("txt_toolbar_cost"));
+        Click(new Vector2(560, 40));
+        Assert.Equal("toolbar_palace", Modes.GetCurrentState().mode_name);
+        Press(KeyCode.Escape);
+        Assert.Equal("default", Modes.GetCurrentState().mode_name);
+
+        var prefab = PrefabRegistry.Instance.Get<GameObject>("palace.prefab");
+        var palace = (GameObject)Object.Instantiate(prefab, player.Wagon.transform.position + new Vector3(4, 0, 0), Quaternion.identity);
+        palace.GetComponent<Building>().OnFinishBuilding(prefab.GetComponent<Building>(), false);    // as its build order finishes it
+        Engine.Frames(2);
+        Assert.Equal("Go to Palace", GameObject.Find("toolbar_palace/txt").GetComponent<Text>().text);
+        Click(new Vector2(560, 40));
+        Engine.Frames(30);
+        Assert.Same(palace, Sidebar.selected);
+        Assert.IsType<TrackingCamera>(Camera.main.GetComponent<StateMachine>().GetCurrentState());
+        NoErrors();
+    }
 }

@@ -9,6 +9,7 @@ namespace LANDAREL.Core {
 	public static class Commands {
 		public static void Register(PrefabRegistry reg) {
 			reg.basename_to_asset["house.prefab"] = House();
+			reg.basename_to_asset["palace.prefab"] = Palace();
 			reg.basename_to_asset["build_command.prefab"] = Order<BuildCommand>("build_command", "BuildTask", 1, 3);
 			reg.basename_to_asset["demolish_command.prefab"] = Order<DemolishCommand>("demolish_command", "DemolishTask", 4, 1);
 			reg.basename_to_asset["upgrade_command.prefab"] = Order<UpgradeCommand>("upgrade_command", "UpgradeTask", 1, 2);
@@ -49,6 +50,20 @@ namespace LANDAREL.Core {
 			return obj;
 		}
 
+		// The palace: one a village, it draws more faeries (Player.MigrationBonus grows with its upgrades).
+		static GameObject Palace() {
+			var obj = Prefabs.Sprite("palace", null, "palace");
+			obj.tag = "landarel_palace";
+			obj.AddComponent<SavePrefab>().prefab_key = "palace.prefab";
+			obj.AddComponent<BoxCollider2D>().size = new Vector2(2, 2);
+			var building = obj.AddComponent<Building>();
+			building.UIName = "Palace";
+			building.build_seconds = 16;
+			building.cost_track.costs.Add(new ResourceCost(Stockpile.Resource.WOOD, 10));
+			obj.AddComponent<WorldSelectable>();
+			return obj;
+		}
+
 		// The toolbar's House button (screen pixels (460, 40)) picks a dirt cell for a house.
 		public static void Toolbar(Transform canvas, GameObject ui_modes, UIPopups popups) {
 			var reg = PrefabRegistry.Instance;
@@ -58,6 +73,15 @@ namespace LANDAREL.Core {
 			house.col_above_required = SoilGrid.CollisionTypeMask.EMPTY;
 			ui_modes.SetActive(true);
 			Button(canvas.Find("pnl_toolbar"), "toolbar_house", "House", "Build a house: two faeries sleep in it.", 260, house.selected_prefab);
+			// The Palace button (560, 40): "Build Palace" picks a dirt cell for it; once built, "Go to Palace".
+			ui_modes.SetActive(false);
+			var palace = PickCell(ui_modes, "toolbar_palace", reg.Get<GameObject>("build_command.prefab"), reg.Get<GameObject>("palace.prefab"));
+			palace.col_required = SoilGrid.CollisionTypeMask.FG;
+			palace.col_above_required = SoilGrid.CollisionTypeMask.EMPTY;
+			ui_modes.SetActive(true);
+			var palace_button = UIBuild.Btn<Button>("toolbar_palace", canvas.Find("pnl_toolbar"), null, null, 360, 0, 90, 60);
+			UIBuild.Label("txt", palace_button.transform, "", 0, 0, 90, 60);
+			palace_button.gameObject.AddComponent<PalaceButton>();
 		}
 
 		static PickGridCellMode PickCell(GameObject ui_modes, string mode_name, GameObject worksite, GameObject selected) {
