@@ -334,4 +334,32 @@ public class LandarelUITests : System.IDisposable
         Assert.IsType<TrackingCamera>(Camera.main.GetComponent<StateMachine>().GetCurrentState());
         NoErrors();
     }
+
+    // The firework stage picker: a stage from each of three lists, the cost of the three shown, OK only when the stores
+    // can pay; the picked stages go to the firework prototype.
+    [Fact]
+    public void FireworkStagePickerCostsThePickedStages()
+    {
+        var player = NewGame();
+        Click(new Vector2(660, 40));
+        Assert.Equal("pick_firework", Modes.GetCurrentState().mode_name);
+        var picker = Object.FindObjectOfType<FireworkStagePicker>();
+        Assert.Equal(new[] { 1, 2, 2 }, picker.list_views.Select(l => l.DataSource.Count));
+        Assert.StartsWith("Cost: ", Text("txt_cost"));
+        Assert.Contains("3 ", Text("txt_cost"));
+        picker.list_views[2].Select(1);     // no third stage
+        Engine.Frames(2);
+        Assert.Contains("2 ", Text("txt_cost"));
+        var proto = PrefabRegistry.Instance.Get<GameObject>("firework.prefab").GetComponent<Firework>();
+        Assert.Equal(new[] { "circle", "circle", "nop" }, proto.stage_defs.Take(3).Select(d => d.name));
+        Assert.Null(GameObject.Find("stage2"));    // its indicator hidden
+        bool can_pay = player.CanAfford(Firework.GetCost(proto.stage_defs)) == null;
+        Assert.Equal(can_pay, GameObject.Find("pnl_firework_picker/btn_ok").GetComponent<Button>().interactable);
+        player.AddWagonResource(Stockpile.Resource.MAGIC, 10);
+        Engine.Frames(2);
+        Assert.True(GameObject.Find("pnl_firework_picker/btn_ok").GetComponent<Button>().interactable);
+        Click(new Vector2(1000, 110));      // Cancel
+        Assert.Equal("default", Modes.GetCurrentState().mode_name);
+        NoErrors();
+    }
 }

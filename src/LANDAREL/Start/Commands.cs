@@ -10,6 +10,9 @@ namespace LANDAREL.Core {
 		public static void Register(PrefabRegistry reg) {
 			reg.basename_to_asset["house.prefab"] = House();
 			reg.basename_to_asset["palace.prefab"] = Palace();
+			reg.basename_to_asset["firework.prefab"] = FireworkProto();
+			reg.basename_to_asset["circle.asset"] = Stage("circle", "Circle", 0);
+			reg.basename_to_asset["nop.asset"] = Stage("nop", "Nothing", 1);
 			reg.basename_to_asset["build_command.prefab"] = Order<BuildCommand>("build_command", "BuildTask", 1, 3);
 			reg.basename_to_asset["demolish_command.prefab"] = Order<DemolishCommand>("demolish_command", "DemolishTask", 4, 1);
 			reg.basename_to_asset["upgrade_command.prefab"] = Order<UpgradeCommand>("upgrade_command", "UpgradeTask", 1, 2);
@@ -62,6 +65,25 @@ namespace LANDAREL.Core {
 			building.cost_track.costs.Add(new ResourceCost(Stockpile.Resource.WOOD, 10));
 			obj.AddComponent<WorldSelectable>();
 			return obj;
+		}
+
+		// The firework prototype (its stages are the picker's) and its stages: "circle" from the first stage on,
+		// "nop" (no stage: a magic less) from the second.
+		static GameObject FireworkProto() {
+			var obj = Prefabs.Sprite("firework", null, "firework");
+			obj.AddComponent<SavePrefab>().prefab_key = "firework.prefab";
+			obj.AddComponent<Firework>();
+			return obj;
+		}
+
+		static FireworkStageDef Stage(string name, string ui_name, int stage_available) {
+			var stage = ScriptableObject.CreateInstance<FireworkStageDef>();
+			stage.name = name;
+			stage.ui_name = ui_name;
+			stage.icon = Prefabs.Blank("firework_" + name);
+			stage.stage_available = stage_available;
+			stage.magic_cost = name == "nop" ? 0 : 1;
+			return stage;
 		}
 
 		// The toolbar's House button (screen pixels (460, 40)) picks a dirt cell for a house.

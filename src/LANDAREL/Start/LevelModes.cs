@@ -28,6 +28,7 @@ namespace LANDAREL.UI {
 			ending.enabled = false;
 
 			BuildingPane(canvas.Find("pnl_detail"));
+			FireworkPicker(canvas, ui_modes, events);
 			Options(canvas.Find("ModalPopupStack"));
 		}
 
@@ -42,6 +43,37 @@ namespace LANDAREL.UI {
 				toggle.isOn = true;
 				toggle.onValueChanged.AddListener(setters[i]);
 			}
+		}
+
+		// The toolbar's Firework button (660, 40) opens the firework stage picker: three lists, one a stage, the
+		// cost, and OK (1000, 150; only when the stores can pay) or Cancel (1000, 110).
+		static void FireworkPicker(Transform canvas, GameObject ui_modes, UIEventManager events) {
+			var button = UIBuild.Btn<Button>("toolbar_firework", canvas.Find("pnl_toolbar"), "Firework", null, 460, 0, 90, 60);
+			var tool = button.gameObject.AddComponent<ToolbarButton>();
+			tool.mode_name = "pick_firework";
+			tool.hover_title = "Firework";
+			tool.hover_text = "Choose the stages of a firework.";
+
+			var panel = UIBuild.Rect("pnl_firework_picker", canvas, 1000, 350, 400, 500);
+			var picker = panel.gameObject.AddComponent<FireworkStagePicker>();
+			var reg = PrefabRegistry.Instance;
+			picker.all_stages = new[] { reg.Get<FireworkStageDef>("circle.asset"), reg.Get<FireworkStageDef>("nop.asset") };
+			picker.firework_proto = reg.Get<GameObject>("firework.prefab").GetComponent<Firework>();
+			for (int i = 0; i < 3; i++) {
+				picker.list_views[i] = UIBuild.Rect("ListView" + i, panel, -130 + i * 130, 100, 120, 200).gameObject.AddComponent<UIWidgets.ListViewIcons>();
+				picker.stage_indicators[i] = UIBuild.Img("stage" + i, panel, -130 + i * 130, -50, 40, 40);
+			}
+			picker.label = UIBuild.Label("txt_cost", panel, "", 0, -120, 380, 40);
+			picker.ok_button = UIBuild.Btn<AnimatedButton>("btn_ok", panel, "OK", events.OnOK, 0, -200);
+			UIBuild.Btn<AnimatedButton>("btn_cancel", panel, "Cancel", events.OnCancel, 0, -240);
+			panel.gameObject.SetActive(false);
+
+			var mode = ui_modes.AddComponent<WaitForOKMode>();
+			mode.mode_name = "pick_firework";
+			mode.objects_shown = new GameObject[] { panel.gameObject };
+			mode.on_ok_mode = "default";
+			mode.on_cancel_mode = "default";
+			mode.enabled = false;
 		}
 
 		static void BuildingPane(Transform sidebar) {
