@@ -341,7 +341,7 @@ public class LandarelUITests : System.IDisposable
     public void FireworkStagePickerCostsThePickedStages()
     {
         var player = NewGame();
-        Click(new Vector2(660, 40));
+        Click(new Vector2(310, 100));
         Assert.Equal("pick_firework", Modes.GetCurrentState().mode_name);
         var picker = Object.FindObjectOfType<FireworkStagePicker>();
         Assert.Equal(new[] { 1, 2, 2 }, picker.list_views.Select(l => l.DataSource.Count));

@@ -45,10 +45,10 @@ namespace LANDAREL.UI {
 			}
 		}
 
-		// The toolbar's Firework button (660, 40) opens the firework stage picker: three lists, one a stage, the
+		// The toolbar's Firework button (310, 100) opens the firework stage picker: three lists, one a stage, the
 		// cost, and OK (1000, 150; only when the stores can pay) or Cancel (1000, 110).
 		static void FireworkPicker(Transform canvas, GameObject ui_modes, UIEventManager events) {
-			var button = UIBuild.Btn<Button>("toolbar_firework", canvas.Find("pnl_toolbar"), "Firework", null, 460, 0, 90, 60);
+			var button = UIBuild.Btn<Button>("toolbar_firework", canvas.Find("pnl_toolbar"), "Firework", null, 110, 60, 100, 40);
 			var tool = button.gameObject.AddComponent<ToolbarButton>();
 			tool.mode_name = "pick_firework";
 			tool.hover_title = "Firework";
