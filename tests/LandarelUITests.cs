@@ -362,4 +362,20 @@ public class LandarelUITests : System.IDisposable
         Assert.Equal("default", Modes.GetCurrentState().mode_name);
         NoErrors();
     }
+
+    // A notification from the game itself: a village of six faeries with only the wagon to sleep in is told it
+    // needs more houses when the migration clock passes its 20th second.
+    [Fact]
+    public void TooFewHousesIsNotified()
+    {
+        var player = NewGame();
+        player.MakeWorkers(3);
+        InGame.Instance.OnFastForwardClicked();
+        InGame.Instance.OnFastForwardClicked();
+        var group = Object.FindObjectOfType<NotificationGroup>();
+        for (int i = 0; i < 40 && group.GetComponentsInChildren<Notification>().Length == 0; i++)
+            Engine.Frames(50);
+        Assert.Equal("You need more houses.", group.GetComponentsInChildren<Notification>().Single().text);
+        NoErrors();
+    }
 }
