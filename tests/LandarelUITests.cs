@@ -286,4 +286,96 @@ public class LandarelUITests : System.IDisposable
         }
         Assert.Equal(ticks + 18, DarkTonic.MasterAudio.MasterAudio.played.Count(n => n == "ui_ffwd_ending"));
     }
+    // When the last faerie dies (its cause flashed on the HUD) the game is over: the game-over popup offers the most
+    // recent save, and its Load last save button loads it back into the level.
+    [Fact]
+    public void GameOverOffersTheMostRecentSave()
+    {
+        var player = NewGame();
+        SaveManager.Instance.Save(SaveManager.Instance.OpenForSave("ui-test-gameover"));
+        foreach (var worker in player.workers) worker.hp = -1;
+        Engine.Frames(10);
+        Assert.Contains(GameObject.Find("hud_error").GetComponentsInChildren<Text>(), t => t.text == "Injured");
+        var over = GameObject.Find("gameover");
+        Assert.True(over.activeInHierarchy);
+        Assert.Equal(0f, Time.timeScale);
+        Assert.True(over.transform.Find("vertcontainer/LoadLastButton").gameObject.activeSelf);
+        Click(new Vector2(640, 360));   // Load last save
+        Engine.Frames(30);
+        Assert.Equal(SaveManager.LEVEL_SCENE, SceneManager.GetActiveScene().name);
+        Assert.Equal(3, InGame.Instance.human_player.population);
+        Assert.Null(GameObject.Find("gameover"));   // a new level, its popup hidden
+        NoErrors();
+    }
+    // The palace button: its tooltip pane names it with its cost; with no palace it enters the palace build mode,
+    // once one stands it reads "Go to Palace" and selects and tracks it.
+    [Fact]
+    public void PalaceButtonBuildsOrGoesToThePalace()
+    {
+        var player = NewGame();
+        Input.mousePosition = new Vector3(560, 40, 0);     // hover
+        Engine.Frames(30);
+        Assert.Equal("Build Palace", Text("txt_toolbar_name"));
+        Assert.Equal("A lavish palace lets you attract more faeries.", Text("txt_toolbar_desc"));
+        Assert.Contains("10 ", Text("txt_toolbar_cost"));
+        Click(new Vector2(560, 40));
+        Assert.Equal("toolbar_palace", Modes.GetCurrentState().mode_name);
+        Press(KeyCode.Escape);
+        Assert.Equal("default", Modes.GetCurrentState().mode_name);
+
+        var prefab = PrefabRegistry.Instance.Get<GameObject>("palace.prefab");
+        var palace = (GameObject)Object.Instantiate(prefab, player.Wagon.transform.position + new Vector3(4, 0, 0), Quaternion.identity);
+        palace.GetComponent<Building>().OnFinishBuilding(prefab.GetComponent<Building>(), false);    // as its build order finishes it
+        Engine.Frames(2);
+        Assert.Equal("Go to Palace", GameObject.Find("toolbar_palace/txt").GetComponent<Text>().text);
+        Click(new Vector2(560, 40));
+        Engine.Frames(30);
+        Assert.Same(palace, Sidebar.selected);
+        Assert.IsType<TrackingCamera>(Camera.main.GetComponent<StateMachine>().GetCurrentState());
+        NoErrors();
+    }
+
+    // The firework stage picker: a stage from each of three lists, the cost of the three shown, OK only when the stores
+    // can pay; the picked stages go to the firework prototype.
+    [Fact]
+    public void FireworkStagePickerCostsThePickedStages()
+    {
+        var player = NewGame();
+        Click(new Vector2(310, 100));
+        Assert.Equal("pick_firework", Modes.GetCurrentState().mode_name);
+        var picker = Object.FindObjectOfType<FireworkStagePicker>();
+        Assert.Equal(new[] { 1, 2, 2 }, picker.list_views.Select(l => l.DataSource.Count));
+        Assert.StartsWith("Cost: ", Text("txt_cost"));
+        Assert.Contains("3 ", Text("txt_cost"));
+        picker.list_views[2].Select(1);     // no third stage
+        Engine.Frames(2);
+        Assert.Contains("2 ", Text("txt_cost"));
+        var proto = PrefabRegistry.Instance.Get<GameObject>("firework.prefab").GetComponent<Firework>();
+        Assert.Equal(new[] { "circle", "circle", "nop" }, proto.stage_defs.Take(3).Select(d => d.name));
+        Assert.Null(GameObject.Find("stage2"));    // its indicator hidden
+        bool can_pay = player.CanAfford(Firework.GetCost(proto.stage_defs)) == null;
+        Assert.Equal(can_pay, GameObject.Find("pnl_firework_picker/btn_ok").GetComponent<Button>().interactable);
+        player.AddWagonResource(Stockpile.Resource.MAGIC, 10);
+        Engine.Frames(2);
+        Assert.True(GameObject.Find("pnl_firework_picker/btn_ok").GetComponent<Button>().interactable);
+        Click(new Vector2(1000, 110));      // Cancel
+        Assert.Equal("default", Modes.GetCurrentState().mode_name);
+        NoErrors();
+    }
+
+    // A notification from the game itself: a village of six faeries with only the wagon to sleep in is told it
+    // needs more houses when the migration clock passes its 20th second.
+    [Fact]
+    public void TooFewHousesIsNotified()
+    {
+        var player = NewGame();
+        player.MakeWorkers(3);
+        InGame.Instance.OnFastForwardClicked();
+        InGame.Instance.OnFastForwardClicked();
+        var group = Object.FindObjectOfType<NotificationGroup>();
+        for (int i = 0; i < 40 && group.GetComponentsInChildren<Notification>().Length == 0; i++)
+            Engine.Frames(50);
+        Assert.Equal("You need more houses.", group.GetComponentsInChildren<Notification>().Single().text);
+        NoErrors();
+    }
 }
