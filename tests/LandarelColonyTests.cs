@@ -274,6 +274,76 @@ public class LandarelColonyTests
         Assert.Equal(0f, Time.timeScale);
     }
 
+    // A house standing right of the wagon, as a finished build order leaves it.
+    static Building StandHouse(Player player)
+    {
+        var prefab = Prefab("house.prefab");
+        var house = Object.Instantiate(prefab, SurfaceCell(3).world_pos, Quaternion.identity);
+        house.transform.parent = SoilGrid.Instance.transform;
+        house.SendMessage("SetPlayer", player, SendMessageOptions.DontRequireReceiver);
+        house.GetComponent<Building>().OnFinishBuilding(prefab.GetComponent<Building>(), true);
+        return house.GetComponent<Building>();
+    }
+
+    // A house demolished: a faerie flies to it and knocks it down; it no longer counts, so the next house costs
+    // the first price again (the house has no wreckage: no wood comes back).
+    [Fact]
+    public void DemolishOrderTakesAHouseDown()
+    {
+        var player = NewGame(5);
+        var house = StandHouse(player);
+        Assert.Equal(2, player.houses.Count);
+        Assert.Equal(5, Prefab("house.prefab").GetComponent<Building>().GetCost(player).count);
+        Assert.Null(InGame.Instance.StartCommand(Prefab("demolish_command.prefab"), house.LocRef, house.gameObject));
+        Engine.Frames(1);
+        Assert.NotNull(house.GetDemolishCommand());
+        Assert.True(RunUntil(() => !house, 1500));
+        Assert.Single(player.houses);
+        Assert.Equal(0, player.GetInstanceCountFor("house.prefab"));
+        Assert.Equal(2, Prefab("house.prefab").GetComponent<Building>().GetCost(player).count);
+        Engine.Frames(10);
+        Assert.Null(Object.FindObjectOfType<DemolishCommand>());
+        AssertNoErrors();
+    }
+
+    // A house upgraded: its wood (1) is carried from the wagon to the order, the faeries work it, the house gets a bed.
+    [Fact]
+    public void UpgradeOrderAddsABed()
+    {
+        var player = NewGame(5);
+        var house = StandHouse(player);
+        Assert.Null(InGame.Instance.StartCommand(Prefab("upgrade_command.prefab"), house.LocRef, house.gameObject));
+        Engine.Frames(1);
+        Assert.NotNull(house.GetUpgradeCommand());
+        Assert.True(RunUntil(() => house.upgrades.Count == 1, 2400));
+        Assert.Equal(3, house.pop_cap_bonus);
+        Assert.Equal(3, player.wood);
+        Assert.Null(house.NextUpgrade);
+        Engine.Frames(10);
+        Assert.Null(Object.FindObjectOfType<UpgradeCommand>());
+        AssertNoErrors();
+    }
+
+    // A stem pruned: a faerie works at it, the stem falls off and a stump grows in its place.
+    [Fact]
+    public void PruneOrderLeavesAStump()
+    {
+        var player = NewGame(5);
+        SeedPicker.current = PrefabRegistry.Instance.Get<PlantSpecies>("shrub.asset");
+        Assert.Null(InGame.Instance.StartCommand(Prefab("plant_command.prefab"), SurfaceCell(-4), null));
+        Assert.True(RunUntil(() => Object.FindObjectOfType<Plant>() != null, 1200));
+        var trunk = Object.FindObjectOfType<Plant>().trunk.GetComponent<PlantPart>();
+        Assert.True(RunUntil(() => trunk.children.Count > 0, 2400));
+        var part = trunk.children[0];
+        Assert.Null(InGame.Instance.StartCommand(Prefab("prune_command.prefab"), new PlantLocationRef(part, Vector2.zero), null));
+        Assert.True(RunUntil(() => part.parent == null, 1500));
+        Assert.DoesNotContain(part, trunk.children);
+        Assert.Contains(trunk.children, c => c.definition_name == "stump");
+        Engine.Frames(10);
+        Assert.Null(Object.FindObjectOfType<PruneCommand>());
+        AssertNoErrors();
+    }
+
     // The closest free house within the distance asked for, and none beyond it.
     [Fact]
     public void ClosestHouseWithinDistance()

@@ -181,11 +181,9 @@ namespace UnityEngine
         {
             if (destroyed) return;
             foreach (var child in transform.children.ToArray()) child.gameObject.Teardown();
-            foreach (var c in components.ToArray())
-            {
+            foreach (var c in components.ToArray())   // every OnDestroy first: one may still read its siblings
                 if (c is MonoBehaviour mb2 && mb2.awoken) Messages.Send(mb2, "OnDestroy", null, false);
-                c.destroyed = true;
-            }
+            foreach (var c in components.ToArray()) c.destroyed = true;
             destroyed = true;
             if (transform.parent != null) transform.parent.children.Remove(transform);
             Engine.Unregister(this);

@@ -46,6 +46,7 @@ namespace LANDAREL.Core {
 			building.cost_track.costs.Add(new ResourceCost(Stockpile.Resource.WOOD, 5));
 			building.upgrade_track.Add(new BuildingUpgrade { upgrade_id = 1, cost = new ResourceCost(Stockpile.Resource.WOOD, 1), pop_cap_bonus = 1 });
 			obj.AddComponent<WorldSelectable>();
+			obj.AddComponent<Stockpile>().enabled = false;	// Building.LocRef: the house as a place orders are worked at
 			return obj;
 		}
 

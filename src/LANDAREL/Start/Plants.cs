@@ -24,6 +24,7 @@ namespace LANDAREL.Core {
 				Node("leaf", Part("leaf", "landarel_leaf", PhysicsConstants.CollisionMask.FOLIAGE, 0.5f, 0.25f, new PlantGrowCost { light_cost = 3, light_upkeep = 1, light_capacity_increase = 3 })),
 				Node("flower", Flower()),
 				Node("log", Log()),
+				Node("stump", Part("stump", "landarel_stem", PhysicsConstants.CollisionMask.STEM, 0.2f, 0.08f, new PlantGrowCost())),	// what a pruned part leaves (PlantPart.ReplaceWithStump)
 			};
 			foreach (var node in species.nodes) {
 				node.prefab.AddComponent<SavePrefab>().prefab_key = species.name + "_" + node.name + ".prefab";	// the registry's key, to remake a part on load

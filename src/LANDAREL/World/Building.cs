@@ -31,7 +31,7 @@ namespace LANDAREL {
 				if (part != null) {
 					return new PlantLocationRef(part, Vector2.zero);
 				}
-				return new GridLocationRef(SoilGrid.Instance, SoilGrid.Instance.WorldToGrid(transform.position), SoilGrid.CollisionTypeMask.ANY);
+				return new StockpileRef(GetComponent<Stockpile>());	// the building itself: its commands read their Building off location.transform
 			}
 		}
 

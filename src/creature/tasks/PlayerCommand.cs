@@ -13,6 +13,7 @@ namespace LANDAREL {
 		// Save this becuase it's used in IsComplete which checks whether it was completed previously and deleted
 		[HideInInspector, ProtoMember(11)]
 		public bool cancelled = false;
+		bool unhooked = false;	// no longer listening to its location (destroyed, or the order was destroyed with it: a demolished building)
 
 		[ProtoMember (9)]
 		public float duration_seconds = 1; // how much sim seconds to spend at full rate to complete this
@@ -112,8 +113,9 @@ namespace LANDAREL {
 		}
 		
 		protected virtual void OnDestroy() {
-			if (location != null && location.transform) 
+			if (location != null && !unhooked && location.transform) 
 				location.OnLocationDestroy -= OnLocationDestroy;
+			unhooked = true;
 
 		}
 
@@ -200,7 +202,8 @@ namespace LANDAREL {
 			}
 
 			transform.DetachChildren();
-			location.OnLocationDestroy -= OnLocationDestroy;
+			if (!unhooked)
+				location.OnLocationDestroy -= OnLocationDestroy;
 			Destroy(gameObject);
 		}
 		
@@ -208,6 +211,7 @@ namespace LANDAREL {
 
 			cancelled = true;
 			location.OnLocationDestroy -= OnLocationDestroy;
+			unhooked = true;
 		}
 		
 		protected Stockpile AddResourcePrerequisite(ResourceCost cost) {
