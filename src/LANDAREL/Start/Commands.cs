@@ -59,6 +59,8 @@ namespace LANDAREL.Core {
 			house.col_above_required = SoilGrid.CollisionTypeMask.EMPTY;
 			ui_modes.SetActive(true);
 			Button(canvas.Find("pnl_toolbar"), "toolbar_house", "House", "Build a house: two faeries sleep in it.", 260, house.selected_prefab);
+			popups.details_sidebar.demolish_prefab = reg.Get<GameObject>("demolish_command.prefab");	// the building pane's Demolish and Upgrade
+			popups.details_sidebar.upgrade_prefab = reg.Get<GameObject>("upgrade_command.prefab");
 		}
 
 		static PickGridCellMode PickCell(GameObject ui_modes, string mode_name, GameObject worksite, GameObject selected) {

@@ -49,6 +49,9 @@ namespace LANDAREL.UI {
 			pane.gameObject.AddComponent<CanvasGroup>();
 			UIBuild.Label("txt_building_name", pane, "", 0, 160, 280, 40);
 			UIBuild.Label("txt_building_details", pane, "", 0, 120, 280, 40);
+			var bar = sidebar.GetComponent<DetailsSidebar>();	// the selected building's orders (Commands.Toolbar sets their prefabs)
+			UIBuild.Btn<AnimatedButton>("btn_demolish", pane, "Demolish", bar.ToggleDemolish, -70, 60, 120, 40);
+			UIBuild.Btn<AnimatedButton>("btn_upgrade", pane, "Upgrade", bar.OnNextUpgradeClicked, 70, 60, 120, 40);
 		}
 
 		// The options popup (volumes and full screen), opened from the pause menu.
