@@ -50,6 +50,7 @@ namespace LANDAREL.Core {
 			building.cost_track.costs.Add(new ResourceCost(Stockpile.Resource.WOOD, 5));
 			building.upgrade_track.Add(new BuildingUpgrade { upgrade_id = 1, cost = new ResourceCost(Stockpile.Resource.WOOD, 1), pop_cap_bonus = 1 });
 			obj.AddComponent<WorldSelectable>();
+			obj.AddComponent<Stockpile>().enabled = false;	// Building.LocRef: the house as a place orders are worked at
 			return obj;
 		}
 
@@ -104,6 +105,8 @@ namespace LANDAREL.Core {
 			var palace_button = UIBuild.Btn<Button>("toolbar_palace", canvas.Find("pnl_toolbar"), null, null, 360, 0, 90, 60);
 			UIBuild.Label("txt", palace_button.transform, "", 0, 0, 90, 60);
 			palace_button.gameObject.AddComponent<PalaceButton>();
+			popups.details_sidebar.demolish_prefab = reg.Get<GameObject>("demolish_command.prefab");	// the building pane's Demolish and Upgrade
+			popups.details_sidebar.upgrade_prefab = reg.Get<GameObject>("upgrade_command.prefab");
 		}
 
 		static PickGridCellMode PickCell(GameObject ui_modes, string mode_name, GameObject worksite, GameObject selected) {
