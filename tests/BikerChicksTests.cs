@@ -31,7 +31,7 @@ public class BikerChicksTests
         return (Game)conductor.top();
     }
 
-    static void press(KeyCode k) { Input.SetKey(k, true); Engine.Frames(2); Input.SetKey(k, false); Engine.Frames(2); }
+    static void press(KeyCode k) { Host.Command("press " + k); }   // the runner's press: 2 frames down, 2 up
     static void dpad(Vect2i dir)
     {
         Input.SetAxis("Joy1 DPad X", dir.x); Input.SetAxis("Joy1 DPad Y", dir.y);

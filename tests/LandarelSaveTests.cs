@@ -24,22 +24,9 @@ public class LandarelSaveTests
         if (Directory.Exists(Application.persistentDataPath)) Directory.Delete(Application.persistentDataPath, true);
     }
 
-    static void Click(float x, float y)
-    {
-        Input.mousePosition = new Vector3(x, y, 0);
-        Input.SetMouseButton(0, true);
-        Engine.Frames(2);
-        Input.SetMouseButton(0, false);
-        Engine.Frames(2);
-    }
+    static void Click(float x, float y) { Host.Command("click " + x + " " + y); }   // the runner's click: 2 frames down, 2 up
 
-    static void Press(KeyCode key)
-    {
-        Input.SetKey(key, true);
-        Engine.Frames(2);
-        Input.SetKey(key, false);
-        Engine.Frames(2);
-    }
+    static void Press(KeyCode key) { Host.Command("press " + key); }   // the runner's press: 2 frames down, 2 up
 
     static string[] Texts()
     {

@@ -8,14 +8,7 @@ using Xunit;
 [Collection("engine")]
 public class LandarelTests
 {
-    static void Click(float x, float y)
-    {
-        Input.mousePosition = new Vector3(x, y, 0);
-        Input.SetMouseButton(0, true);
-        Engine.Frames(2);
-        Input.SetMouseButton(0, false);
-        Engine.Frames(2);
-    }
+    static void Click(float x, float y) { Host.Command("click " + x + " " + y); }   // the runner's click: 2 frames down, 2 up
 
     static void StartFresh()
     {

@@ -27,22 +27,9 @@ public class LandarelUITests : System.IDisposable
         Engine.Frames(1);
     }
 
-    static void Click(Vector2 screen)
-    {
-        Input.mousePosition = new Vector3(screen.x, screen.y, 0);
-        Input.SetMouseButton(0, true);
-        Engine.Frames(2);
-        Input.SetMouseButton(0, false);
-        Engine.Frames(2);
-    }
+    static void Click(Vector2 screen) { Host.Command("click " + screen.x + " " + screen.y); }   // the runner's click
 
-    static void Press(KeyCode key)
-    {
-        Input.SetKey(key, true);
-        Engine.Frames(2);
-        Input.SetKey(key, false);
-        Engine.Frames(2);
-    }
+    static void Press(KeyCode key) { Host.Command("press " + key); }   // the runner's press: 2 frames down, 2 up
 
     static void Drag(Vector2 from, Vector2 to)
     {

@@ -20,7 +20,7 @@ public class SPAXRISTests
         return conductor;
     }
 
-    static void press(KeyCode key) { Input.SetKey(key, true); Engine.Frames(2); Input.SetKey(key, false); Engine.Frames(2); }
+    static void press(KeyCode key) { Host.Command("press " + key); }   // the runner's press: 2 frames down, 2 up
     static void padA() { press(KeyCode.Joystick1Button0); }
     // the dialog takes no answer for its first 0.3 s
     static void ok() { Engine.Frames(20); press(KeyCode.Return); }

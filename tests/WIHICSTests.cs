@@ -22,11 +22,7 @@ public class WIHICSTests
         return conductor;
     }
 
-    static void Press(KeyCode key)
-    {
-        Input.SetKey(key, true); Engine.Frames(2);
-        Input.SetKey(key, false); Engine.Frames(2);
-    }
+    static void Press(KeyCode key) { Host.Command("press " + key); }   // the runner's press: 2 frames down, 2 up
 
     // lets the typewriter finish what it was given
     static void WaitForText(Terminal t)
