@@ -203,7 +203,7 @@ public class LandarelColonyTests
         player.AddWagonResource(Stockpile.Resource.MAGIC, 10);
         plant.light_units = 1;
         Assert.Null(InGame.Instance.StartCommand(Prefab("fertilise_command.prefab"), trunk, null));
-        Assert.Equal(0, player.magic);
+        Assert.Equal(5, player.magic);   // the wagon's 5 and the 10 given, less the 10 spent
         Assert.Equal(plant.light_capacity, plant.light_units);
         Assert.True(GameObject.Find("fertilise_particles").GetComponent<ParticleSystem>().particleCount > 0);
         Engine.Frames(10);

@@ -345,9 +345,47 @@ public class LandarelUITests : System.IDisposable
         player.AddWagonResource(Stockpile.Resource.MAGIC, 10);
         Engine.Frames(2);
         Assert.True(GameObject.Find("pnl_firework_picker/btn_ok").GetComponent<Button>().interactable);
-        Click(new Vector2(1000, 110));      // Cancel
-        Assert.Equal("default", Modes.GetCurrentState().mode_name);
+        Click(new Vector2(1000, 150));      // OK: then a soil cell in sight, where the firework goes off
+        Assert.Equal("place_firework", Modes.GetCurrentState().mode_name);
+        var soil = SoilGrid.Instance;
+        var cell = soil.WorldToGrid(GameObject.Find("Wagon").transform.position) + new GridCoord(-5, -3);
+        int before = soil.grid[cell];
+        Assert.InRange(before, 1, 4);       // soil, hard or soft
+        Click(OnScreen(soil.GridCenterToWorld(cell)));
+        Assert.Equal(5 + 10 - 2, player.magic);
+        Engine.Frames(200);                 // two stages, a second each: the blast damages the soil twice
+        Assert.Equal(System.Math.Max(0, before - 2), (int)soil.grid[cell]);
+        Assert.Equal(1, player.num_fireworks_fired);
+        Assert.Null(Object.FindObjectOfType<Firework>());
         NoErrors();
+    }
+
+    // The toolbar's Tea party (10 food) brings three faeries or more; its Light casts a light spell (5 food) on a
+    // cell in sight, which the player sees around; only one at a time.
+    [Fact]
+    public void TeaPartyAndLightSpell()
+    {
+        var player = NewGame();
+        player.SpendGlobal(new ResourceCost(Stockpile.Resource.FOOD, player.food));
+        Click(new Vector2(90, 100));        // Tea party
+        Assert.Equal("Not enough Food", Text("hud_error"));
+        player.AddWagonResource(Stockpile.Resource.FOOD, 10);
+        Click(new Vector2(90, 100));
+        Assert.InRange(player.population, 6, 8);
+        Assert.Equal(0, player.food);
+        player.AddWagonResource(Stockpile.Resource.FOOD, 5);
+        Vector2 spot = OnScreen(GameObject.Find("Wagon").transform.position + new Vector3(4, 2, 0));
+        Click(new Vector2(420, 100));       // Light
+        Assert.Equal("cast_light", Modes.GetCurrentState().mode_name);
+        Click(spot);
+        var spell = Object.FindObjectOfType<LightSpell>();
+        Assert.Contains(spell.GetComponent<SightOrb>(), player.orbs);
+        Assert.Equal(0, player.food);
+        player.AddWagonResource(Stockpile.Resource.FOOD, 5);
+        Click(new Vector2(420, 100));
+        Click(spot);                        // "Can't cast more than one light spell at a time"
+        Assert.Single(Object.FindObjectsOfType<LightSpell>());
+        Assert.Equal(5, player.food);
     }
 
     // A notification from the game itself: a village of six faeries with only the wagon to sleep in is told it

@@ -13,6 +13,7 @@ namespace LANDAREL.Core {
 			reg.basename_to_asset["firework.prefab"] = FireworkProto();
 			reg.basename_to_asset["circle.asset"] = Stage("circle", "Circle", 0);
 			reg.basename_to_asset["nop.asset"] = Stage("nop", "Nothing", 1);
+			reg.basename_to_asset["light_spell.prefab"] = LightSpellProto();
 			reg.basename_to_asset["build_command.prefab"] = Order<BuildCommand>("build_command", "BuildTask", 1, 3);
 			reg.basename_to_asset["demolish_command.prefab"] = Order<DemolishCommand>("demolish_command", "DemolishTask", 4, 1);
 			reg.basename_to_asset["upgrade_command.prefab"] = Order<UpgradeCommand>("upgrade_command", "UpgradeTask", 1, 2);
@@ -74,6 +75,15 @@ namespace LANDAREL.Core {
 			var obj = Prefabs.Sprite("firework", null, "firework");
 			obj.AddComponent<SavePrefab>().prefab_key = "firework.prefab";
 			obj.AddComponent<Firework>();
+			return obj;
+		}
+
+		// A cast light: for its half minute the player sees (and picks things) around it.
+		static GameObject LightSpellProto() {
+			var obj = Prefabs.Sprite("light_spell", null, "light_spell");
+			obj.AddComponent<SavePrefab>().prefab_key = "light_spell.prefab";
+			obj.AddComponent<SightOrb>().radius = 6;
+			obj.AddComponent<LightSpell>();
 			return obj;
 		}
 

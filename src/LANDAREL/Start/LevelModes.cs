@@ -29,6 +29,7 @@ namespace LANDAREL.UI {
 
 			BuildingPane(canvas.Find("pnl_detail"));
 			FireworkPicker(canvas, ui_modes, events);
+			TeaPartyAndLight(canvas.Find("pnl_toolbar"), ui_modes);
 			Options(canvas.Find("ModalPopupStack"));
 		}
 
@@ -71,9 +72,35 @@ namespace LANDAREL.UI {
 			var mode = ui_modes.AddComponent<WaitForOKMode>();
 			mode.mode_name = "pick_firework";
 			mode.objects_shown = new GameObject[] { panel.gameObject };
-			mode.on_ok_mode = "default";
+			mode.on_ok_mode = "place_firework";
 			mode.on_cancel_mode = "default";
 			mode.enabled = false;
+
+			// OK goes on to picking a soil cell in sight, where a click sets the firework off.
+			var place = ui_modes.AddComponent<PickGridCellMode>();
+			place.mode_name = "place_firework";
+			place.col_required = SoilGrid.CollisionTypeMask.FG;
+			place.selected_prefab = picker.firework_proto.gameObject;
+			place.on_ok_func.AddListener(() => Firework.Place(place.selected_prefab, place.cell_picked_pos));
+			place.enabled = false;
+		}
+
+		// The toolbar's Tea party (90, 100; 10 food brings three faeries or more) and Light (420, 100), which
+		// picks a cell in sight to cast a light spell on (5 food).
+		static void TeaPartyAndLight(Transform toolbar, GameObject ui_modes) {
+			var default_mode = ui_modes.GetComponent<DefaultUIMode>();
+			UIBuild.Btn<Button>("toolbar_tea_party", toolbar, "Tea party", default_mode.OnStartTeaParty, -110, 60, 100, 40);
+			var button = UIBuild.Btn<Button>("toolbar_light", toolbar, "Light", null, 220, 60, 100, 40);
+			var tool = button.gameObject.AddComponent<ToolbarButton>();
+			tool.mode_name = "cast_light";
+			tool.hover_title = "Light";
+			tool.hover_text = "Cast a light spell: see around it for half a minute.";
+			var cast = ui_modes.AddComponent<PickGridCellMode>();
+			cast.mode_name = "cast_light";
+			cast.blocked_by_buildings = false;
+			cast.selected_prefab = PrefabRegistry.Instance.Get<GameObject>("light_spell.prefab");
+			cast.on_ok_func.AddListener(default_mode.OnCastLight);
+			cast.enabled = false;
 		}
 
 		static void BuildingPane(Transform sidebar) {

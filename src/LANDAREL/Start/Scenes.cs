@@ -145,7 +145,7 @@ namespace LANDAREL.Core {
 			fall.self_mask = PhysicsConstants.CollisionMask.BUILDING;
 			fall.listen_mask = PhysicsConstants.CollisionMask.GROUND;
 			var capacities = new int[] { 10, 10, 10, 5 };
-			var counts = new int[] { 4, 10, 0, 0 };
+			var counts = new int[] { 4, 10, 5, 0 };	// sparkles enough for the 80th second's Sight Orb hint (Player: magic >= 5)
 			for (int i = 0; i < (int)Stockpile.Resource.NUM_RESOURCES; i++) {
 				var pile = wagon.AddComponent<Stockpile>();
 				pile.stockpile_no = i;

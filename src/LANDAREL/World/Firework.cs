@@ -15,6 +15,7 @@ namespace LANDAREL {
 	public class Firework : MonoBehaviour {
 		public FireworkStageDef[] stage_defs = new FireworkStageDef[4];
 		public float stage_seconds = 1f;
+		public int blast_radius = 2;	// cells
 
 		public static ResourceCost GetCost(FireworkStageDef[] stages) {
 			int magic = 0;
@@ -24,6 +25,21 @@ namespace LANDAREL {
 				}
 			}
 			return new ResourceCost(Stockpile.Resource.MAGIC, magic);
+		}
+
+		// Paid for as it is made (the cheat that lets one off at every faerie gives the cost back after).
+		void Awake() {
+			InGame.Instance.human_player.SpendGlobal(GetCost(stage_defs));
+		}
+
+		// The firework mode's click: one is set at the picked cell, if the stores can pay for its stages, and goes off.
+		public static void Place(GameObject proto, Vector3 pos) {
+			string err = InGame.Instance.human_player.CanAfford(GetCost(proto.GetComponent<Firework>().stage_defs));
+			if (err != null) {
+				InGame.Instance.FlashError(err);
+				return;
+			}
+			(Instantiate(proto, pos, Quaternion.identity) as GameObject).GetComponent<Firework>().MoveFinished();
 		}
 
 		// Carried into place: launch, one stage after another, then it is spent.
@@ -38,9 +54,24 @@ namespace LANDAREL {
 					continue;
 				}
 				DarkTonic.MasterAudio.MasterAudio.PlaySound3DAtTransformAndForget("firework_" + stage.name, transform);
+				Blast();
 				yield return new WaitForSeconds(stage_seconds);
 			}
 			Destroy(gameObject);
+		}
+
+		// A stage goes off: each soil cell within the blast radius is damaged a step (crystal drops out of it).
+		void Blast() {
+			SoilGrid soil = SoilGrid.Instance;
+			GridCoord center = soil.WorldToGrid(transform.position);
+			for (int y = -blast_radius; y <= blast_radius; y++) {
+				for (int x = -blast_radius; x <= blast_radius; x++) {
+					GridCoord cell = center + new GridCoord(x, y);
+					if (x * x + y * y <= blast_radius * blast_radius && soil.grid.Contains(cell)) {
+						soil.Damage(cell);
+					}
+				}
+			}
 		}
 	}
 }
