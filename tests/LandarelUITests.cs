@@ -403,4 +403,21 @@ public class LandarelUITests : System.IDisposable
         Assert.Equal("You need more houses.", group.GetComponentsInChildren<Notification>().Single().text);
         NoErrors();
     }
+
+    // Typed cheat words: InGame matches the last letters typed by their hash. "turbo" runs the calendar 30 times
+    // faster, typed again back; "decay" gives the wagon 10000 sparkles.
+    [Fact]
+    public void TypedCheatWords()
+    {
+        var player = NewGame();
+        Host.Command("type hello turb");
+        Assert.Equal(1, WeatherManager.Instance.turbo_multiplier);
+        Host.Command("type o");
+        Assert.Equal(30, WeatherManager.Instance.turbo_multiplier);
+        Host.Command("type turbo");
+        Assert.Equal(1, WeatherManager.Instance.turbo_multiplier);
+        Host.Command("type decay");
+        Engine.Frames(5);
+        Assert.Equal(5 + 10000, player.magic);
+    }
 }
