@@ -187,6 +187,20 @@ public class LandarelColonyTests
         AssertNoErrors();
     }
 
+    // The order's meter: from a tenth when nothing is carried to the site, full only when all is there.
+    [Fact]
+    public void OrderMeterFillsWithTheCarriedWood()
+    {
+        var player = NewGame(5);
+        player.AddWagonResource(Stockpile.Resource.WOOD, 6);
+        Assert.Null(InGame.Instance.StartCommand(Prefab("build_command.prefab"), SurfaceCell(3), Prefab("palace.prefab")));
+        var cmd = Object.FindObjectOfType<BuildCommand>();
+        var site = cmd.GetComponent<Stockpile>();
+        Assert.Equal(0.1f, cmd.ui_fill, 3);
+        site.count = 9;
+        Assert.Equal(0.91f, cmd.ui_fill, 3);
+    }
+
     // Fertilising a planted shrub: refused without 10 sparkles; with them it is done at once, fills the plant's
     // light and sprays sparkles over its stems.
     [Fact]

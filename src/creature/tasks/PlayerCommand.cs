@@ -67,7 +67,7 @@ namespace LANDAREL {
 		public virtual float ui_fill {
 			get {
 				if (stockpile != null && stockpile.Space > 0) {
-					return (float)stockpile.count / (stockpile.capacity - ui_meter_min) + ui_meter_min;
+					return (float)stockpile.count / stockpile.capacity * (1 - ui_meter_min) + ui_meter_min;
 				} else {
 					return completion;
 				}
