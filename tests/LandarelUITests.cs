@@ -322,6 +322,21 @@ public class LandarelUITests : System.IDisposable
         NoErrors();
     }
 
+    // The mouse wheel zooms the camera out and back in.
+    [Fact]
+    public void ScrollZoomsTheCamera()
+    {
+        NewGame();
+        float size = Camera.main.orthographicSize;
+        Host.Command("mouse 640 360");
+        Host.Command("scroll -3");
+        Engine.Frames(60);
+        Assert.True(Camera.main.orthographicSize > size * 1.5f);
+        Host.Command("scroll 5");
+        Engine.Frames(60);
+        Assert.True(Camera.main.orthographicSize < size);
+    }
+
     // The firework stage picker: a stage from each of three lists, the cost of the three shown, OK only when the stores
     // can pay; the picked stages go to the firework prototype.
     [Fact]
