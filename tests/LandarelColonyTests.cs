@@ -344,6 +344,28 @@ public class LandarelColonyTests
         AssertNoErrors();
     }
 
+    // The toolbar's Prune (660, 40), then a click by a stem's junction (the runner's clicks): a prune order is placed on that stem.
+    [Fact]
+    public void ToolbarPruneThenClickedStemPlacesTheOrder()
+    {
+        NewGame(5);
+        SeedPicker.current = PrefabRegistry.Instance.Get<PlantSpecies>("shrub.asset");
+        Assert.Null(InGame.Instance.StartCommand(Prefab("plant_command.prefab"), SurfaceCell(-4), null));
+        Assert.True(RunUntil(() => Object.FindObjectOfType<Plant>() != null, 1200));
+        var trunk = Object.FindObjectOfType<Plant>().trunk.GetComponent<PlantPart>();
+        Assert.True(RunUntil(() => trunk.children.Any(c => c.tag == "landarel_stem"), 2400));
+        var stem = trunk.children.First(c => c.tag == "landarel_stem");
+        Host.Command("click 660 40");
+        Assert.Equal("toolbar_prune", GameObject.Find("ui_modes").GetComponent<UIStateMachine>().GetCurrentState().mode_name);
+        Vector2 at = Camera.main.WorldToScreenPoint(stem.GetMountPoint());
+        Host.Command("click " + at.x + " " + at.y);
+        var order = Object.FindObjectOfType<PruneCommand>();
+        Assert.NotNull(order);
+        Assert.Same(stem.transform, order.location.transform);
+        Assert.Equal(1, stem.CountCommands());
+        AssertNoErrors();
+    }
+
     // The closest free house within the distance asked for, and none beyond it.
     [Fact]
     public void ClosestHouseWithinDistance()

@@ -17,6 +17,7 @@ namespace LANDAREL.Core {
 			reg.basename_to_asset["demolish_command.prefab"] = Order<DemolishCommand>("demolish_command", "DemolishTask", 4, 1);
 			reg.basename_to_asset["upgrade_command.prefab"] = Order<UpgradeCommand>("upgrade_command", "UpgradeTask", 1, 2);
 			reg.basename_to_asset["prune_command.prefab"] = Order<PruneCommand>("prune_command", "PruneTask", 1, 2);
+			reg.basename_to_asset["prune_cursor.prefab"] = PruneCursor();
 			reg.basename_to_asset["fertilise_command.prefab"] = Order<FertiliseCommand>("fertilise_command", "FertiliseTask", 0.5f, 1);
 		}
 
@@ -34,6 +35,13 @@ namespace LANDAREL.Core {
 			cmd.max_workers = max_workers;
 			cmd.command_icon = Prefabs.Blank(name + "_icon");
 			cmd.work_anim = Prefabs.Flipbook("faerie_" + task_class.ToLower(), 2);
+			return obj;
+		}
+
+		// What the Prune mode shows at the stem picked: a part whose parent is a stem.
+		static GameObject PruneCursor() {
+			var obj = Prefabs.Sprite("prune_cursor", null, "prune_cursor");
+			obj.AddComponent<PlantPart>().parent_tag = "landarel_stem";
 			return obj;
 		}
 
@@ -107,6 +115,15 @@ namespace LANDAREL.Core {
 			palace_button.gameObject.AddComponent<PalaceButton>();
 			popups.details_sidebar.demolish_prefab = reg.Get<GameObject>("demolish_command.prefab");	// the building pane's Demolish and Upgrade
 			popups.details_sidebar.upgrade_prefab = reg.Get<GameObject>("upgrade_command.prefab");
+			// The Prune button (660, 40) picks a stem (the junction nearest the mouse) for a prune order.
+			ui_modes.SetActive(false);
+			var prune = ui_modes.AddComponent<PickParentMode>();
+			prune.mode_name = "toolbar_prune";
+			prune.worksite_prefab = reg.Get<GameObject>("prune_command.prefab");
+			prune.selected_prefab = reg.Get<GameObject>("prune_cursor.prefab");
+			prune.enabled = false;
+			ui_modes.SetActive(true);
+			Button(canvas.Find("pnl_toolbar"), "toolbar_prune", "Prune", "Cut a stem off for its wood.", 460, null);
 		}
 
 		static PickGridCellMode PickCell(GameObject ui_modes, string mode_name, GameObject worksite, GameObject selected) {
