@@ -344,7 +344,7 @@ public class LandarelColonyTests
         AssertNoErrors();
     }
 
-    // The toolbar's Prune (660, 40), then a click by a stem's junction (the runner's clicks): a prune order is placed on that stem.
+    // The toolbar's Prune (420, 100), then a click by a stem's junction (the runner's clicks): a prune order is placed on that stem.
     [Fact]
     public void ToolbarPruneThenClickedStemPlacesTheOrder()
     {
@@ -355,7 +355,7 @@ public class LandarelColonyTests
         var trunk = Object.FindObjectOfType<Plant>().trunk.GetComponent<PlantPart>();
         Assert.True(RunUntil(() => trunk.children.Any(c => c.tag == "landarel_stem"), 2400));
         var stem = trunk.children.First(c => c.tag == "landarel_stem");
-        Host.Command("click 660 40");
+        Host.Command("click 420 100");
         Assert.Equal("toolbar_prune", GameObject.Find("ui_modes").GetComponent<UIStateMachine>().GetCurrentState().mode_name);
         Vector2 at = Camera.main.WorldToScreenPoint(stem.GetMountPoint());
         Host.Command("click " + at.x + " " + at.y);

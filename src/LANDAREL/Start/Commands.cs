@@ -115,7 +115,7 @@ namespace LANDAREL.Core {
 			palace_button.gameObject.AddComponent<PalaceButton>();
 			popups.details_sidebar.demolish_prefab = reg.Get<GameObject>("demolish_command.prefab");	// the building pane's Demolish and Upgrade
 			popups.details_sidebar.upgrade_prefab = reg.Get<GameObject>("upgrade_command.prefab");
-			// The Prune button (660, 40) picks a stem (the junction nearest the mouse) for a prune order.
+			// The Prune button (420, 100), beside the Firework one, picks a stem (the junction nearest the mouse) for a prune order.
 			ui_modes.SetActive(false);
 			var prune = ui_modes.AddComponent<PickParentMode>();
 			prune.mode_name = "toolbar_prune";
@@ -123,7 +123,10 @@ namespace LANDAREL.Core {
 			prune.selected_prefab = reg.Get<GameObject>("prune_cursor.prefab");
 			prune.enabled = false;
 			ui_modes.SetActive(true);
-			Button(canvas.Find("pnl_toolbar"), "toolbar_prune", "Prune", "Cut a stem off for its wood.", 460, null);
+			var prune_tool = UIBuild.Btn<Button>("toolbar_prune", canvas.Find("pnl_toolbar"), "Prune", null, 220, 60, 100, 40).gameObject.AddComponent<ToolbarButton>();
+			prune_tool.mode_name = "toolbar_prune";
+			prune_tool.hover_title = "Prune";
+			prune_tool.hover_text = "Cut a stem off for its wood.";
 		}
 
 		static PickGridCellMode PickCell(GameObject ui_modes, string mode_name, GameObject worksite, GameObject selected) {
