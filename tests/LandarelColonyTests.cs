@@ -203,7 +203,7 @@ public class LandarelColonyTests
         player.AddWagonResource(Stockpile.Resource.MAGIC, 10);
         plant.light_units = 1;
         Assert.Null(InGame.Instance.StartCommand(Prefab("fertilise_command.prefab"), trunk, null));
-        Assert.Equal(0, player.magic);
+        Assert.Equal(5, player.magic);   // the wagon's 5 and the 10 given, less the 10 spent
         Assert.Equal(plant.light_capacity, plant.light_units);
         Assert.True(GameObject.Find("fertilise_particles").GetComponent<ParticleSystem>().particleCount > 0);
         Engine.Frames(10);
@@ -344,7 +344,7 @@ public class LandarelColonyTests
         AssertNoErrors();
     }
 
-    // The toolbar's Prune (420, 100), then a click by a stem's junction (the runner's clicks): a prune order is placed on that stem.
+    // The toolbar's Prune (530, 100), then a click by a stem's junction (the runner's clicks): a prune order is placed on that stem.
     [Fact]
     public void ToolbarPruneThenClickedStemPlacesTheOrder()
     {
@@ -355,7 +355,7 @@ public class LandarelColonyTests
         var trunk = Object.FindObjectOfType<Plant>().trunk.GetComponent<PlantPart>();
         Assert.True(RunUntil(() => trunk.children.Any(c => c.tag == "landarel_stem"), 2400));
         var stem = trunk.children.First(c => c.tag == "landarel_stem");
-        Host.Command("click 420 100");
+        Host.Command("click 530 100");
         Assert.Equal("toolbar_prune", GameObject.Find("ui_modes").GetComponent<UIStateMachine>().GetCurrentState().mode_name);
         Vector2 at = Camera.main.WorldToScreenPoint(stem.GetMountPoint());
         Host.Command("click " + at.x + " " + at.y);

@@ -13,6 +13,7 @@ namespace LANDAREL.Core {
 			reg.basename_to_asset["firework.prefab"] = FireworkProto();
 			reg.basename_to_asset["circle.asset"] = Stage("circle", "Circle", 0);
 			reg.basename_to_asset["nop.asset"] = Stage("nop", "Nothing", 1);
+			reg.basename_to_asset["light_spell.prefab"] = LightSpellProto();
 			reg.basename_to_asset["build_command.prefab"] = Order<BuildCommand>("build_command", "BuildTask", 1, 3);
 			reg.basename_to_asset["demolish_command.prefab"] = Order<DemolishCommand>("demolish_command", "DemolishTask", 4, 1);
 			reg.basename_to_asset["upgrade_command.prefab"] = Order<UpgradeCommand>("upgrade_command", "UpgradeTask", 1, 2);
@@ -85,6 +86,15 @@ namespace LANDAREL.Core {
 			return obj;
 		}
 
+		// A cast light: for its half minute the player sees (and picks things) around it.
+		static GameObject LightSpellProto() {
+			var obj = Prefabs.Sprite("light_spell", null, "light_spell");
+			obj.AddComponent<SavePrefab>().prefab_key = "light_spell.prefab";
+			obj.AddComponent<SightOrb>().radius = 6;
+			obj.AddComponent<LightSpell>();
+			return obj;
+		}
+
 		static FireworkStageDef Stage(string name, string ui_name, int stage_available) {
 			var stage = ScriptableObject.CreateInstance<FireworkStageDef>();
 			stage.name = name;
@@ -115,7 +125,7 @@ namespace LANDAREL.Core {
 			palace_button.gameObject.AddComponent<PalaceButton>();
 			popups.details_sidebar.demolish_prefab = reg.Get<GameObject>("demolish_command.prefab");	// the building pane's Demolish and Upgrade
 			popups.details_sidebar.upgrade_prefab = reg.Get<GameObject>("upgrade_command.prefab");
-			// The Prune button (420, 100), beside the Firework one, picks a stem (the junction nearest the mouse) for a prune order.
+			// The Prune button (530, 100), right of the Light one, picks a stem (the junction nearest the mouse) for a prune order.
 			ui_modes.SetActive(false);
 			var prune = ui_modes.AddComponent<PickParentMode>();
 			prune.mode_name = "toolbar_prune";
@@ -123,7 +133,7 @@ namespace LANDAREL.Core {
 			prune.selected_prefab = reg.Get<GameObject>("prune_cursor.prefab");
 			prune.enabled = false;
 			ui_modes.SetActive(true);
-			var prune_tool = UIBuild.Btn<Button>("toolbar_prune", canvas.Find("pnl_toolbar"), "Prune", null, 220, 60, 100, 40).gameObject.AddComponent<ToolbarButton>();
+			var prune_tool = UIBuild.Btn<Button>("toolbar_prune", canvas.Find("pnl_toolbar"), "Prune", null, 330, 60, 100, 40).gameObject.AddComponent<ToolbarButton>();
 			prune_tool.mode_name = "toolbar_prune";
 			prune_tool.hover_title = "Prune";
 			prune_tool.hover_text = "Cut a stem off for its wood.";
