@@ -89,7 +89,8 @@ namespace UnityEngine.UI
     {
         public bool ignoreReversedGraphics { get; set; } = true;
         internal override bool is_ui { get { return true; } }
-        public override Camera eventCamera { get { var c = GetComponent<Canvas>(); return c != null && c.renderMode != RenderMode.ScreenSpaceOverlay ? c.worldCamera : null; } }
+        // A canvas with no camera of its own is seen through the main camera.
+        public override Camera eventCamera { get { var c = GetComponent<Canvas>(); return c == null || c.renderMode == RenderMode.ScreenSpaceOverlay ? null : c.worldCamera != null ? c.worldCamera : Camera.main; } }
 
         public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
         {
