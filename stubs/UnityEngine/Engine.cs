@@ -231,7 +231,9 @@ namespace UnityEngine
                 if (!inner.MoveNext()) { c.nested.Pop(); if (c.nested.Count > 0) { Set(c, c.nested.Peek().Current); return; } }
                 else { Set(c, inner.Current); return; }
             }
-            if (!c.routine.MoveNext()) { c.done = true; coroutines.Remove(c); return; }
+            bool more;
+            try { more = c.routine.MoveNext(); } catch (Exception e) { Debug.LogException(e); more = false; }
+            if (!more) { c.done = true; coroutines.Remove(c); return; }
             Set(c, c.routine.Current);
         }
         static void Set(Coroutine c, object y)
@@ -293,7 +295,9 @@ namespace UnityEngine
             var ps = m.GetParameters();
             object[] args = ps.Length == 0 ? null : new[] { value };
             if (ps.Length == 1 && value == null && ps[0].ParameterType.IsValueType) args[0] = Activator.CreateInstance(ps[0].ParameterType);
-            var result = m.Invoke(mb, args);
+            object result;
+            try { result = m.Invoke(mb, args); }
+            catch (TargetInvocationException thrown) { Debug.LogException(thrown.InnerException); return true; }   // logged, and the frame goes on
             if (result is IEnumerator e && (name == "Start" || with_value || name.StartsWith("On"))) mb.StartCoroutine(e);
             return true;
         }

@@ -76,7 +76,7 @@ namespace LANDAREL {
 		}
 
 		public void OnFinishUpgrade(int upgrade_id) {
-			var upgrade = upgrade_track[upgrades.Count];
+			var upgrade = upgrade_track.Find(u => u.upgrade_id == upgrade_id);
 			upgrades.Add(upgrade_id);
 			if (upgrade.pop_cap_bonus > 0) {
 				player.DeregisterBuilding(this);

@@ -90,7 +90,7 @@ namespace UnityEngine.EventSystems
         {
             if (go == null || !go.activeInHierarchy) return false;
             var handlers = go.GetComponents<T>().Where(h => !(h is Behaviour b) || b.isActiveAndEnabled).ToList();
-            foreach (var h in handlers) call(h);
+            foreach (var h in handlers) try { call(h); } catch (Exception e) { Debug.LogException(e); }   // logged, and the frame goes on
             return handlers.Count > 0;
         }
         public static GameObject ExecuteHierarchy<T>(GameObject go, Action<T> call) where T : IEventSystemHandler
