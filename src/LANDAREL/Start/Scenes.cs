@@ -135,10 +135,11 @@ namespace LANDAREL.Core {
 		}
 
 		// The wagon: the colony's stores (a PLAYER_STORE pile per resource), a building with room for two,
-		// and its sight orb. It stands above the middle of the level and falls onto the ground made there.
+		// and its sight orb. It stands above the middle of the level and falls onto the ground made there: the
+		// grid's top is at y 24 and the sky at least 6 cells deep, so ground ends at y 18 at the highest.
 		static void Wagon(Transform root) {
 			var wagon = Prefabs.Sprite("Wagon", root, "wagon");
-			wagon.transform.localPosition = new Vector3(0, 16, 0);
+			wagon.transform.localPosition = new Vector3(0, 19, 0);
 			wagon.AddComponent<Rigidbody2D>().mass = 5;
 			var fall = wagon.AddComponent<FallingBody>();
 			fall.dims = new Vector2(3, 2);
