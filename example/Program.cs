@@ -77,7 +77,7 @@ public static class Host
     {
         AppDomain.CurrentDomain.Load(typeof(Conductor).Assembly.GetName()); // the game's assembly, whose start methods Init runs
         Engine.Init();
-        scene = scene ?? first_scene;
+        if (state == null) scene = scene ?? first_scene;   // a state named alone runs on an empty scene with just its Conductor
         if (scene == null && state == null) { Console.WriteLine("no scene is registered"); return; }
         if (scene != null)
         {
