@@ -18,8 +18,9 @@ namespace LANDAREL.Core {
 			reg.basename_to_asset["demolish_command.prefab"] = Order<DemolishCommand>("demolish_command", "DemolishTask", 4, 1);
 			reg.basename_to_asset["upgrade_command.prefab"] = Order<UpgradeCommand>("upgrade_command", "UpgradeTask", 1, 2);
 			reg.basename_to_asset["prune_command.prefab"] = Order<PruneCommand>("prune_command", "PruneTask", 1, 2);
-			reg.basename_to_asset["prune_cursor.prefab"] = PruneCursor();
+			reg.basename_to_asset["prune_cursor.prefab"] = StemCursor("prune_cursor");
 			reg.basename_to_asset["fertilise_command.prefab"] = Order<FertiliseCommand>("fertilise_command", "FertiliseTask", 0.5f, 1);
+			reg.basename_to_asset["fertilise_cursor.prefab"] = StemCursor("fertilise_cursor");
 		}
 
 		// A work order: its task class (which faeries' CommandTask takes it), its time and seats, and a
@@ -39,9 +40,9 @@ namespace LANDAREL.Core {
 			return obj;
 		}
 
-		// What the Prune mode shows at the stem picked: a part whose parent is a stem.
-		static GameObject PruneCursor() {
-			var obj = Prefabs.Sprite("prune_cursor", null, "prune_cursor");
+		// What the Prune and Fertilise modes show at the stem picked: a part whose parent is a stem.
+		static GameObject StemCursor(string name) {
+			var obj = Prefabs.Sprite(name, null, name);
 			obj.AddComponent<PlantPart>().parent_tag = "landarel_stem";
 			return obj;
 		}
@@ -125,18 +126,25 @@ namespace LANDAREL.Core {
 			palace_button.gameObject.AddComponent<PalaceButton>();
 			popups.details_sidebar.demolish_prefab = reg.Get<GameObject>("demolish_command.prefab");	// the building pane's Demolish and Upgrade
 			popups.details_sidebar.upgrade_prefab = reg.Get<GameObject>("upgrade_command.prefab");
-			// The Prune button (530, 100), right of the Light one, picks a stem (the junction nearest the mouse) for a prune order.
+			// The Prune button (530, 100), right of the Light one, picks a stem (the junction nearest the mouse) for a prune order;
+			// the Fertilise one (640, 100) a stem to spend sparkles on (a stump on it grows again).
+			PickStem(ui_modes, canvas, "toolbar_prune", "Prune", "Cut a stem off for its wood.", 330, "prune_command.prefab", "prune_cursor.prefab");
+			PickStem(ui_modes, canvas, "toolbar_fertilise", "Fertilise", "Spend 10 sparkles on a plant: it grows, and a stump grows again.", 440, "fertilise_command.prefab", "fertilise_cursor.prefab").check_can_fertilise = true;
+		}
+
+		static PickParentMode PickStem(GameObject ui_modes, Transform canvas, string mode_name, string title, string text, float x, string command, string cursor) {
 			ui_modes.SetActive(false);
-			var prune = ui_modes.AddComponent<PickParentMode>();
-			prune.mode_name = "toolbar_prune";
-			prune.worksite_prefab = reg.Get<GameObject>("prune_command.prefab");
-			prune.selected_prefab = reg.Get<GameObject>("prune_cursor.prefab");
-			prune.enabled = false;
+			var mode = ui_modes.AddComponent<PickParentMode>();
+			mode.mode_name = mode_name;
+			mode.worksite_prefab = PrefabRegistry.Instance.Get<GameObject>(command);
+			mode.selected_prefab = PrefabRegistry.Instance.Get<GameObject>(cursor);
+			mode.enabled = false;
 			ui_modes.SetActive(true);
-			var prune_tool = UIBuild.Btn<Button>("toolbar_prune", canvas.Find("pnl_toolbar"), "Prune", null, 330, 60, 100, 40).gameObject.AddComponent<ToolbarButton>();
-			prune_tool.mode_name = "toolbar_prune";
-			prune_tool.hover_title = "Prune";
-			prune_tool.hover_text = "Cut a stem off for its wood.";
+			var tool = UIBuild.Btn<Button>(mode_name, canvas.Find("pnl_toolbar"), title, null, x, 60, 100, 40).gameObject.AddComponent<ToolbarButton>();
+			tool.mode_name = mode_name;
+			tool.hover_title = title;
+			tool.hover_text = text;
+			return mode;
 		}
 
 		static PickGridCellMode PickCell(GameObject ui_modes, string mode_name, GameObject worksite, GameObject selected) {
