@@ -89,11 +89,11 @@ public class LandarelColonyTests
         Assert.InRange(player.physics_frame_count - frame, 66, 70);
     }
 
-    // A hungry faerie flies to the wagon and eats a unit of its food.
+    // A hungry faerie flies to the wagon and eats a unit of its food; on a level whose ground is high where the wagon falls, too.
     [Fact]
     public void HungryFaerieEats()
     {
-        var player = NewGame(5);
+        var player = NewGame(1419354884);
         var faerie = player.workers[0];
         faerie.hunger_seconds = 80;
         int food = player.food;
@@ -179,7 +179,7 @@ public class LandarelColonyTests
         var cmd = Object.FindObjectOfType<BuildCommand>();
         Assert.True(RunUntil(() => cmd.GetComponent<Stockpile>().count == 2, 1500));
         Assert.Equal(2, player.wood);
-        Object.FindObjectOfType<CommandWidget>().button.onClick.Invoke();   // the widget's cancel button
+        Host.Command("clickon cancel");   // the widget's cancel button, clicked where the main camera shows it
         Engine.Frames(10);
         Assert.False(cmd);
         Assert.Single(player.houses);
@@ -201,8 +201,9 @@ public class LandarelColonyTests
         Assert.Equal(0.91f, cmd.ui_fill, 3);
     }
 
-    // Fertilising a planted shrub: refused without 10 sparkles; with them it is done at once, fills the plant's
-    // light and sprays sparkles over its stems.
+    // Fertilising a planted shrub through the toolbar's Fertilise (640, 100) and a click by the junction a stump grows from:
+    // refused without 10 sparkles; with them it is done at once, fills the plant's light, sprays sparkles over its
+    // stems, and the stump falls off and a stem grows again in its place.
     [Fact]
     public void PlantThenFertilise()
     {
@@ -212,15 +213,24 @@ public class LandarelColonyTests
         Assert.True(RunUntil(() => Object.FindObjectOfType<Plant>() != null, 1200));
         var plant = Object.FindObjectOfType<Plant>();
         Assert.Equal(1, player.inventory_entries.Single().count);
-        var trunk = new PlantLocationRef(plant.trunk.GetComponent<PlantPart>(), Vector2.zero);
-        Assert.Equal("Not enough Sparkles", InGame.Instance.StartCommand(Prefab("fertilise_command.prefab"), trunk, null));
+        var trunk = plant.trunk.GetComponent<PlantPart>();
+        Assert.True(RunUntil(() => trunk.children.Any(c => c.definition_name == "stem"), 2400));
+        trunk.children.First(c => c.definition_name == "stem").ReplaceWithStump();   // as a pruned stem is
+        void FertiliseTrunk() {
+            Host.Command("click 640 100");
+            Vector2 at = Camera.main.WorldToScreenPoint(trunk.GetMountPoint());
+            Host.Command("click " + at.x + " " + at.y);
+        }
+        FertiliseTrunk();
+        Assert.Contains("Not enough Sparkles", GameObject.Find("hud_error").GetComponent<UnityEngine.UI.Text>().text);
         player.AddWagonResource(Stockpile.Resource.MAGIC, 10);
         plant.light_units = 1;
-        Assert.Null(InGame.Instance.StartCommand(Prefab("fertilise_command.prefab"), trunk, null));
+        FertiliseTrunk();
         Assert.Equal(5, player.magic);   // the wagon's 5 and the 10 given, less the 10 spent
         Assert.Equal(plant.light_capacity, plant.light_units);
         Assert.True(GameObject.Find("fertilise_particles").GetComponent<ParticleSystem>().particleCount > 0);
-        Engine.Frames(10);
+        Assert.DoesNotContain(trunk.children, c => c.definition_name == "stump");
+        Assert.True(RunUntil(() => trunk.children.Any(c => c.definition_name == "stem"), 600));
         Assert.Null(Object.FindObjectOfType<FertiliseCommand>());
         AssertNoErrors();
     }
@@ -336,6 +346,15 @@ public class LandarelColonyTests
         Engine.Frames(10);
         Assert.Null(Object.FindObjectOfType<UpgradeCommand>());
         AssertNoErrors();
+        // Upgrade clicked again in the house's pane: the order throws (it has no next upgrade); the exception is logged and the game goes on.
+        Object.FindObjectOfType<DetailsSidebar>().SelectAndTrack(house.gameObject);
+        Engine.Frames(60);   // the pane fades in
+        Host.Command("click 230 420");
+        Assert.Single(Debug.lines, l => l.StartsWith("exception: System.InvalidOperationException"));
+        Debug.lines.Clear();
+        Engine.Frames(1200);
+        AssertNoErrors();
+        Assert.Equal(3, house.pop_cap_bonus);
     }
 
     // A stem pruned: a faerie works at it, the stem falls off and a stump grows in its place.
