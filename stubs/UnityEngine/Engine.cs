@@ -223,7 +223,12 @@ namespace UnityEngine
                 if (c.Ready()) Step(c);
             }
         }
+        // A coroutine that throws is logged and ends; the frame goes on.
         static void Step(Coroutine c)
+        {
+            try { Advance(c); } catch (Exception e) { Debug.LogException(e); c.done = true; coroutines.Remove(c); }
+        }
+        static void Advance(Coroutine c)
         {
             if (c.nested != null && c.nested.Count > 0)
             {
@@ -231,9 +236,7 @@ namespace UnityEngine
                 if (!inner.MoveNext()) { c.nested.Pop(); if (c.nested.Count > 0) { Set(c, c.nested.Peek().Current); return; } }
                 else { Set(c, inner.Current); return; }
             }
-            bool more;
-            try { more = c.routine.MoveNext(); } catch (Exception e) { Debug.LogException(e); more = false; }
-            if (!more) { c.done = true; coroutines.Remove(c); return; }
+            if (!c.routine.MoveNext()) { c.done = true; coroutines.Remove(c); return; }
             Set(c, c.routine.Current);
         }
         static void Set(Coroutine c, object y)
