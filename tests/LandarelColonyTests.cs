@@ -31,6 +31,15 @@ public class LandarelColonyTests
 
     static GameObject Prefab(string key) { return PrefabRegistry.Instance.Get<GameObject>(key); }
 
+    // A shrub seed planted left of the wagon, and the plant once a faerie has planted it.
+    static Plant PlantShrub()
+    {
+        SeedPicker.current = PrefabRegistry.Instance.Get<PlantSpecies>("shrub.asset");
+        Assert.Null(InGame.Instance.StartCommand(Prefab("plant_command.prefab"), SurfaceCell(-4), null));
+        Assert.True(RunUntil(() => Object.FindObjectOfType<Plant>() != null, 1200));
+        return Object.FindObjectOfType<Plant>();
+    }
+
     static bool RunUntil(System.Func<bool> done, int max_frames)
     {
         for (int i = 0; i < max_frames; i += 10) {
@@ -208,10 +217,7 @@ public class LandarelColonyTests
     public void PlantThenFertilise()
     {
         var player = NewGame(5);
-        SeedPicker.current = PrefabRegistry.Instance.Get<PlantSpecies>("shrub.asset");
-        Assert.Null(InGame.Instance.StartCommand(Prefab("plant_command.prefab"), SurfaceCell(-4), null));
-        Assert.True(RunUntil(() => Object.FindObjectOfType<Plant>() != null, 1200));
-        var plant = Object.FindObjectOfType<Plant>();
+        var plant = PlantShrub();
         Assert.Equal(1, player.inventory_entries.Single().count);
         var trunk = plant.trunk.GetComponent<PlantPart>();
         Assert.True(RunUntil(() => trunk.children.Any(c => c.definition_name == "stem"), 2400));
@@ -362,10 +368,7 @@ public class LandarelColonyTests
     public void PruneOrderLeavesAStump()
     {
         var player = NewGame(5);
-        SeedPicker.current = PrefabRegistry.Instance.Get<PlantSpecies>("shrub.asset");
-        Assert.Null(InGame.Instance.StartCommand(Prefab("plant_command.prefab"), SurfaceCell(-4), null));
-        Assert.True(RunUntil(() => Object.FindObjectOfType<Plant>() != null, 1200));
-        var trunk = Object.FindObjectOfType<Plant>().trunk.GetComponent<PlantPart>();
+        var trunk = PlantShrub().trunk.GetComponent<PlantPart>();
         Assert.True(RunUntil(() => trunk.children.Count > 0, 2400));
         var part = trunk.children[0];
         Assert.Null(InGame.Instance.StartCommand(Prefab("prune_command.prefab"), new PlantLocationRef(part, Vector2.zero), null));
@@ -382,10 +385,7 @@ public class LandarelColonyTests
     public void ToolbarPruneThenClickedStemPlacesTheOrder()
     {
         NewGame(5);
-        SeedPicker.current = PrefabRegistry.Instance.Get<PlantSpecies>("shrub.asset");
-        Assert.Null(InGame.Instance.StartCommand(Prefab("plant_command.prefab"), SurfaceCell(-4), null));
-        Assert.True(RunUntil(() => Object.FindObjectOfType<Plant>() != null, 1200));
-        var trunk = Object.FindObjectOfType<Plant>().trunk.GetComponent<PlantPart>();
+        var trunk = PlantShrub().trunk.GetComponent<PlantPart>();
         Assert.True(RunUntil(() => trunk.children.Any(c => c.tag == "landarel_stem"), 2400));
         var stem = trunk.children.First(c => c.tag == "landarel_stem");
         Host.Command("click 530 100");
