@@ -107,7 +107,7 @@ public static class Host
             case "down": Input.SetKey(Key(w[1]), true); break;
             case "up": Input.SetKey(Key(w[1]), false); break;
             case "press": Input.SetKey(Key(w[1]), true); Engine.Frames(2); Input.SetKey(Key(w[1]), false); Engine.Frames(2); break;
-            case "type": Input.Type(line.Substring(line.IndexOf("type") + 5)); Engine.Frame(); break;
+            case "type": Input.Type(line.Substring(Math.Min(line.Length, line.IndexOf("type") + 5))); Engine.Frame(); break;
             case "mouse": Input.mousePosition = new Vector3(float.Parse(w[1]), float.Parse(w[2]), 0); break;
             case "click": Input.mousePosition = new Vector3(float.Parse(w[1]), float.Parse(w[2]), 0); Input.SetMouseButton(0, true); Engine.Frames(2); Input.SetMouseButton(0, false); Engine.Frames(2); break;
             case "button": Input.SetMouseButton(int.Parse(w[1]), w[2] == "down"); break;
@@ -117,7 +117,7 @@ public static class Host
             case "dpad": Input.SetAxis("Joy" + w[1] + " DPad X", float.Parse(w[2])); Input.SetAxis("Joy" + w[1] + " DPad Y", float.Parse(w[3])); break;
             case "screen": Show(); break;
             case "where": var found = GameObject.Find(w[1]); Console.WriteLine(w[1] + (found == null ? " is not there" : " at " + found.transform.position)); break;
-            case "say": Console.WriteLine(line.Substring(line.IndexOf("say") + 4)); break;
+            case "say": Console.WriteLine(line.Substring(Math.Min(line.Length, line.IndexOf("say") + 4))); break;
             case "push": Conductor.instance.pushTransition(w[1]); break; // a state no code in the game pushes (the Sigil Maze), over the running one
             case "clickon": ClickOn(w[1]); break;
             case "mode": SetMode(w[1]); break;
