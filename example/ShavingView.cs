@@ -31,7 +31,7 @@ static class ShavingView
             if (game.stubble_pixels[i].a < 0.02f) clean++;
         }
         yield return "shaving: scene " + game.scene + ", stubble texels " + stubble + ", shaved clean " + clean + ", nicks " + nicks + ", wet " + gloss;
-        for (int y = top - top % 8; y >= bottom; y -= 8)
+        for (int y = top - top % 8; y >= bottom - bottom % 8; y -= 8)
         {
             var line = new StringBuilder("stubble |");
             for (int x = left - left % 8; x <= right; x += 8)
