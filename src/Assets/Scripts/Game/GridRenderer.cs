@@ -126,6 +126,7 @@ public class GridRenderer : MonoBehaviour {
 		gr.tile_height = th;
 		gr.clut = (Color[])clut.Clone();
 		gr.texture = Resources.Load<Texture2D>("Common/Fonts/" + name);
+		gr.Awake();
 		return go;
 	}
 }
