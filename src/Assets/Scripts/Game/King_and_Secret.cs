@@ -54,6 +54,7 @@ namespace ChessInvaders {
 			if (!moved) {
 				if (dest == new Vect2i(1, 7) && 
 					ChessInvaders.pieceAt(new Vect2i(1, 7)) == null &&
+					ChessInvaders.pieceAt(new Vect2i(2, 7)) == null &&
 					ChessInvaders.pieceAt(new Vect2i(0, 7)) != null && 
 					!ChessInvaders.pieceAt(new Vect2i(0, 7)).moved) {
 					if (ChessInvaders.danger_spaces.Contains(new Vect2i(3, 7))) return false;
@@ -62,6 +63,7 @@ namespace ChessInvaders {
 				}
 				
 				if (dest == new Vect2i(5, 7) && 
+					ChessInvaders.pieceAt(new Vect2i(4, 7)) == null && 
 					ChessInvaders.pieceAt(new Vect2i(5, 7)) == null && 
 					ChessInvaders.pieceAt(new Vect2i(6, 7)) == null && 
 					ChessInvaders.pieceAt(new Vect2i(7, 7)) != null && 
