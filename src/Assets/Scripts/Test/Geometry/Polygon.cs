@@ -38,6 +38,7 @@ namespace Geometry
 					vertices[i].x*Mathf.Sin(by) + vertices[i].y*Mathf.Cos(by)
 				);
 			}
+			setVertices(vertices);
 		}
 
 		public static void test() {
