@@ -121,7 +121,7 @@ namespace LANDAREL {
 		}
 		
 		public override int GetHashCode() {
-			return this.soil_grid.GetHashCode () ^ this.coord.GetHashCode() ^ this.col_required.GetHashCode();
+			return this.soil_grid.GetHashCode () ^ this.coord.GetHashCode();
 		}
 		
 		public override bool Equals (LocationRef base_other) {
