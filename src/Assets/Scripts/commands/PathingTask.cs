@@ -235,7 +235,8 @@ namespace LANDAREL {
 		}
 		
 		public static bool IsAccessible(GameObject obj) {			
-			return IsAccessible(GetPathAccessible(obj));
+			PathAccessible pathable = GetPathAccessible(obj);
+			return pathable == null || IsAccessible(pathable);
 		}
 	}
 }
