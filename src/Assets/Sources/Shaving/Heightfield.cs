@@ -41,7 +41,7 @@ namespace Shaving {
 
         // Return texel of surface point closest to fieldpos
         public Vector2 fieldposToTexel(Vector2 pos) {
-            return surface_texel[(int)(pos.y*width + pos.x)];
+            return surface_texel[(int)((height-1 - pos.y)*width + pos.x)];
         }
 
         // Return fieldpos of surface point closest to the given texel coord
@@ -78,8 +78,8 @@ namespace Shaving {
             // Rendering (Including deadspace)
             if(right==0) right = width;
             if(bottom==0) bottom = height;
-            if(right >= width) right = width-1;
-            if(bottom >= height) bottom = height-1;
+            if(right > width) right = width;
+            if(bottom > height) bottom = height;
             if(left < 0) left = 0;
             if(top < 0) top = 0;
 
