@@ -467,7 +467,11 @@ namespace LANDAREL
 					GridCoord coord = new GridCoord( xx + anchor_at.x, yy + anchor_at.y );
 					if ( grid.Contains( coord ) )
 					{
-						grid[coord] = (byte)CellFromColor( pixels[ yy * tex.width + xx ] );
+						GridCell cell = CellFromColor( pixels[ yy * tex.width + xx ] );
+						if ( cell != GridCell.NUM_TYPES )
+						{
+							grid[coord] = (byte)cell;
+						}
 					}
 				}
 			}
