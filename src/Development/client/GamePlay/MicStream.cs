@@ -90,6 +90,7 @@ namespace BarberPolePosition {
                 note_history[HISTORY_LENGTH - 1, note] += real;
                 matches++;
             }
+            if(prev_i != -1) note_history[HISTORY_LENGTH - 1, prev_i] /= matches;
             best_note = findBestNote();
         }
 
