@@ -27,6 +27,7 @@ namespace LANDAREL
 
         public void Set(T target)
         {
+            cached = null;
             if ((Object)target == null)
                 path.Set(null);
             else
