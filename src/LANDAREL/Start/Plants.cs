@@ -27,7 +27,7 @@ namespace LANDAREL.Core {
 				Node("stump", Part("stump", "landarel_stem", PhysicsConstants.CollisionMask.STEM, 0.2f, 0.08f, new PlantGrowCost())),	// what a pruned part leaves (PlantPart.ReplaceWithStump)
 			};
 			foreach (var node in species.nodes) {
-				node.prefab.AddComponent<SavePrefab>().prefab_key = species.name + "_" + node.name + ".prefab";	// the registry's key, to remake a part on load
+				if (node.prefab.GetComponent<SavePrefab>() == null) node.prefab.AddComponent<SavePrefab>().prefab_key = species.name + "_" + node.name + ".prefab";	// the registry's key, to remake a part on load
 			}
 			species.OnValidate();
 			return species;
