@@ -46,7 +46,9 @@ public class LandarelTests
         Click(640, 400);            // New Game
         var name_box = Object.FindObjectOfType<MainMenu>().village_name_box;
         Assert.False(string.IsNullOrEmpty(name_box.text));
-        name_box.text = "Testholm";
+        Click(640, 420);            // the name box: what is typed replaces the name offered
+        Host.Command("type Testholm");
+        Assert.Equal("Testholm", name_box.textComponent.text);
         Click(640, 300);            // Start
         Engine.Frames(60);
 

@@ -45,6 +45,8 @@ namespace LANDAREL.Core {
 			var name_box = UIBuild.Rect("village_name", new_game, 0, 60, 400, 40).gameObject;
 			name_box.AddComponent<Image>();
 			menu.village_name_box = name_box.AddComponent<InputField>();
+			UIBuild.Label("txt", name_box.transform, "", 0, 0, 400, 40);
+			menu.village_name_box.textComponent = name_box.GetComponentInChildren<Text>();
 			UIBuild.Btn<AnimatedButton>("StartButton", new_game, "Start", menu.StartClicked, 0, -60);
 			UIBuild.Btn<AnimatedButton>("BackButton", new_game, "Back", stack.Pop, 0, -120);
 			new_game.gameObject.SetActive(false);

@@ -70,12 +70,29 @@ namespace UnityEngine.UI
         public virtual void OnPointerClick(PointerEventData eventData) { if (IsActive() && IsInteractable()) isOn = !isOn; }
     }
 
-    public class InputField : Selectable
+    public class InputField : Selectable, IPointerClickHandler
     {
         public class SubmitEvent : UnityEvent<string> { }
-        public string text { get; set; } = "";
+        string shown = "";
+        bool replace;
+        public string text { get { return shown; } set { shown = value ?? ""; if (textComponent != null) textComponent.text = shown; } }
+        public Text textComponent { get; set; }
         public int characterLimit { get; set; }
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
+        // A field that shows its text is selected by a click; what is typed then replaces the text, then adds to it
+        // (a backspace takes a letter away), and Return ends the edit.
+        public virtual void OnPointerClick(PointerEventData eventData) { if (IsActive() && IsInteractable() && textComponent != null) { Select(); replace = true; } }
+        protected virtual void Update()
+        {
+            if (EventSystem.current == null || EventSystem.current.currentSelectedGameObject != gameObject) return;
+            foreach (char c in Input.inputString)
+            {
+                if (replace) { text = ""; replace = false; }
+                if (c == '\b') text = text.Substring(0, System.Math.Max(0, text.Length - 1));
+                else if (c == '\n' || c == '\r') { EventSystem.current.SetSelectedGameObject(null); onEndEdit.Invoke(text); return; }
+                else if (characterLimit == 0 || text.Length < characterLimit) text += c;
+            }
+        }
     }
 
     public class ContentSizeFitter : MonoBehaviour
