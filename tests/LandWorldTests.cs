@@ -90,7 +90,8 @@ public class LandWorldTests : System.IDisposable
         Assert.DoesNotContain(Debug.lines, l => l.StartsWith("error") || l.StartsWith("exception"));
     }
 
-    // Digging a surface cell frees it: the collision world, the path graph and the grass follow the new surface.
+    // Digging a surface cell frees it: the collision world and the path graph follow the new surface; the grass
+    // there goes, and grows back only after its growing time.
     [Fact]
     public void DiggingFreesACell()
     {
@@ -116,7 +117,7 @@ public class LandWorldTests : System.IDisposable
         Assert.Equal(g.GridToWorld(cell).y, ground());
         Assert.True(walkable(cell));
         Engine.Frames(6);
-        Assert.Equal(new[] { g.GridToWorld(cell).y }, grass_at());
+        Assert.Empty(grass_at());
         NoErrors();
     }
 

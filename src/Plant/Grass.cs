@@ -72,7 +72,7 @@ namespace LANDAREL
 
             growth_states[xx].Update(grass_coord.y);
             var grass = grass_pool.objs[xx];
-            grass.SetActive(grass_coord.y != -1 && growth_states[xx].frames_old > 0);
+            grass.SetActive(grass_coord.y != -1 && growth_states[xx].frames_old >= grow_time_fixed_frames);
             if(grass.activeSelf)
             {
                 grass.transform.position = grid.GridToWorld(grass_coord) + task_adjust;
