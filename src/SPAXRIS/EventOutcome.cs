@@ -36,7 +36,7 @@ namespace SPAXRIS
 			{
 				
 			}
-			else if((opi = s.IndexOf(op = "-")) >= 0)
+			else if((opi = s.IndexOf(op = "-")) >= 0 && s.IndexOf("=") < 0)
 			{}
 			else if((opi = s.IndexOf(op = "=")) >= 0)
 			{}
