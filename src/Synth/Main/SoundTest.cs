@@ -162,6 +162,7 @@ namespace SoundTest {
 			initSynth(song.sections[0].patch);
 			song.preload();
 			current_section = song.currentSection();
+			if (current_section == null) current_section = song.sections[0];
 			current_section.apply();
 		}
 		
