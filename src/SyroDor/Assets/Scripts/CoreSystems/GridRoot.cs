@@ -164,7 +164,7 @@ public class GridRoot : PeriodicSimulation, SaveableMonoBehaviour {
 			cells_required = Mathf.Min( max_root_units, GetComponent<Plant>().num_stems + 1 );
 			while ( cells_grown < cells_required ) {
 				int applied = 0;
-				if ( cells_grown % split_every_n == 0 ) {
+				if ( cells_grown % split_every_n == 0 || growth_queue.Count == 0 ) {
 					applied += SplitRoot();
 				}
 				applied += Grow();
