@@ -697,7 +697,7 @@ namespace LANDAREL {
         var child = children[i];
         bool child_awake = ancestor_awake || !child.is_sleeping;
         if (child_awake && child.deforms_under_weight) {  // Hibernate children if all sleeping
-          bool child_sleep = child.PhysicsUpdateRecursive(delta_t, false);
+          bool child_sleep = child.PhysicsUpdateRecursive(delta_t, ancestor_awake);
           is_sleeping &= child_sleep;
         }
       }
