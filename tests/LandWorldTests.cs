@@ -121,6 +121,23 @@ public class LandWorldTests : System.IDisposable
         NoErrors();
     }
 
+    // A falling body goes at its velocity: a seed flung sideways with no gravity is 5 units on after a second.
+    [Fact]
+    public void FallingBodyMovesAtItsVelocity()
+    {
+        NewGame(5);
+        var seed = Object.Instantiate(PrefabRegistry.Instance.Get<GameObject>("shrub_seed.prefab"));
+        seed.GetComponent<Seed>().Launch();
+        Engine.Frames(1);
+        var body = seed.GetComponent<FallingBody>();
+        body.rbody.gravityScale = 0;
+        body.velocity = new Vector2(5, 0);
+        float x = seed.transform.position.x;
+        int frame = InGame.Instance.PhysicsFrameCount;
+        while (InGame.Instance.PhysicsFrameCount < frame + InGame.FIXED_FRAME_RATE) Engine.Frame();
+        Assert.Equal(x + 5, seed.transform.position.x, 1);
+    }
+
     // A seed falls, lands and sprouts; the plant grows parts in daylight (its lit leaves pay for them), none at
     // night, and its roots spread into the soil under it.
     [Fact]

@@ -168,7 +168,7 @@ namespace LANDAREL {
 			//apply gravity, do physics
 
 			var v1 = velocity + 0.5f * NetAcceleration * delta_t;
-			var desired_move = v1 * 0.5f * delta_t;
+			var desired_move = v1 * delta_t;
 
 			Vector2 moved;
 			Line2D.Collider? col_x, col_y;
