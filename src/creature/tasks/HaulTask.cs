@@ -205,7 +205,7 @@ namespace LANDAREL {
 					origin.ClearReserve(-removals_reserved, this);
 					removals_reserved = 0;
 
-					int request_count = Mathf.Max(destination.Space, destination.UnreservedSpace);
+					int request_count = Mathf.Min(destination.Space, destination.UnreservedSpace + adds_reserved);
 					int got = worker.PickUp(origin, request_count);	// Worker picks up the resource into its inventory
 
 					origin = null;
