@@ -56,6 +56,9 @@ namespace LANDAREL {
 		
 		// Returns how much digging required to make a spot a room interior or wall
 		public static int GetDigCountToWall(SoilGrid grid, GridCoord coord) {
+			if (!grid.grid.Contains(coord))
+				return -1;
+
 			byte celltype = grid.grid[coord];
 			if (celltype == (byte)SoilGrid.GridCell.WALL) {
 				return 0;
