@@ -38,7 +38,7 @@ namespace LANDAREL {
 
 			if (worker.wake_seconds < worker.wake_max / 2) {
 				state = TaskState.UNSET;
-				return -1;
+				return float.MaxValue;
 			}
 
 
