@@ -352,12 +352,11 @@ public class LandarelColonyTests
         Engine.Frames(10);
         Assert.Null(Object.FindObjectOfType<UpgradeCommand>());
         AssertNoErrors();
-        // Upgrade clicked again in the house's pane: the order throws (it has no next upgrade); the exception is logged and the game goes on.
+        // Upgrade clicked again in the house's pane: the order is refused, as the house has no next upgrade.
         Object.FindObjectOfType<DetailsSidebar>().SelectAndTrack(house.gameObject);
         Engine.Frames(60);   // the pane fades in
         Host.Command("click 230 420");
-        Assert.Single(Debug.lines, l => l.StartsWith("exception: System.InvalidOperationException"));
-        Debug.lines.Clear();
+        Assert.Contains("No more upgrades", GameObject.Find("hud_error").GetComponent<UnityEngine.UI.Text>().text);
         Engine.Frames(1200);
         AssertNoErrors();
         Assert.Equal(3, house.pop_cap_bonus);

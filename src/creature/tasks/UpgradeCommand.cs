@@ -14,7 +14,8 @@ namespace LANDAREL {
 		[ProtoAfterDeserialization]
 		void Init() {
 			target_building = location.transform.GetComponent <Building>(); 
-			upgrade = target_building.NextUpgrade.Value;
+			if (target_building != null && target_building.NextUpgrade.HasValue)
+				upgrade = target_building.NextUpgrade.Value;
 		}
 		
 		public override string StartCommand (Player owner, LocationRef location, GameObject arg1 = null)
@@ -22,14 +23,14 @@ namespace LANDAREL {
 			base.StartCommand (owner, location, arg1);
 
 			Init();
-			duration_seconds = target_building.build_seconds; // same as anything else
-		 
-			ResourceCost cost = upgrade.cost;
-			string status = owner.CanAfford (cost);
+			string status = GetError();
 			if (status != null)
 				return status;
 
-			status = GetError();
+			duration_seconds = target_building.build_seconds; // same as anything else
+		 
+			ResourceCost cost = upgrade.cost;
+			status = owner.CanAfford (cost);
 			if (status != null)
 				return status;
 
