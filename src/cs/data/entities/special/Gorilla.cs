@@ -99,6 +99,7 @@ public class Gorilla : Enemy {
 		if (location.x == 0) {
 			remove = true;
 			room.findEntity<Player>().arrested = false;
+			return;
 		}
 		for (int i = 0; i < 4; i++) {
 			Vect2i p = location + NSEW[i];
