@@ -229,6 +229,7 @@ namespace LANDAREL {
 			var weather = WeatherManager.Instance;
 			
 			float initial_sfx_vol = PersistentAudioSettings.GetBusVolume("sfx") ?? 0.7f;
+			int initial_target_frame_rate = Application.targetFrameRate;
 			float tick_vol = Mathf.Max(initial_sfx_vol, PersistentAudioSettings.MusicVolume ?? 0);
 			
 			//block the ffwd button from doing anything
@@ -352,6 +353,7 @@ namespace LANDAREL {
 			GetComponent<UIPopups>().StopTitlecardParticles();
 			
 			Time.captureFramerate = 0;
+			Application.targetFrameRate = initial_target_frame_rate;
 			UnsetTempSFXVol();
 			Time.timeScale = 1;
 			WeatherManager.Instance.turbo_multiplier = 0;
