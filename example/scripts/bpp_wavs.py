@@ -1,6 +1,6 @@
 #!/usr/bin/env python3
 """Makes the two singers for example/scripts/bpp.txt: on.wav sings the Lead part of
-src/Metronome/Assets/Resources/BarberPolePosition/song.txt in time with the script's race, off.wav sings
+src/BarberPolePosition/Resources/BarberPolePosition/song.txt in time with the script's race, off.wav sings
 A#3 throughout (far from the Tenor part it picks). Both are quiet for the script's silence calibration and
 sing for its singing calibration. Usage: python3 example/scripts/bpp_wavs.py DIR"""
 import math, os, struct, sys
@@ -38,7 +38,7 @@ def write(path, pitch):
         f.write(b'fmt ' + struct.pack('<IHHIIHH', 16, 1, 1, RATE, RATE, 1, 8))
         f.write(b'data' + struct.pack('<I', len(data)) + bytes(data))
 
-song = os.path.join(os.path.dirname(__file__), '../../src/Metronome/Assets/Resources/BarberPolePosition/song.txt')
+song = os.path.join(os.path.dirname(__file__), '../../src/BarberPolePosition/Resources/BarberPolePosition/song.txt')
 LEAD = [l.split('#')[0].strip() for l in open(song) if l.split('#')[0].strip()][0]
 out = sys.argv[1] if len(sys.argv) > 1 else '.'
 write(os.path.join(out, 'on.wav'), lead)
