@@ -140,7 +140,7 @@ namespace SoundTest {
 							scale = i;
 						}
 					}
-					s.addSection(new Section((float)section["start_time"], (float)section["end_time"], (string)section["patch"], (int)System.Array.IndexOf(Notes.keys, (string)section["key"]), scale, Mathf.FloorToInt((float)section["octave"]), Mathf.FloorToInt((float)section["octave_range"])));
+					s.addSection(new Section((float)section["start_time"], (float)section["end_time"], (string)section["patch"], System.Array.IndexOf(Notes.keys, (string)section["key"]), scale, Mathf.FloorToInt((float)section["octave"]), Mathf.FloorToInt((float)section["octave_range"])));
 				}
 				songs.Add(s);
 				GameObject.Find("Music").transform.SetParent(state_object.transform);
