@@ -72,26 +72,17 @@ namespace UnityEngine.UI
 
     public class InputField : Selectable, IPointerClickHandler
     {
-        public class SubmitEvent : UnityEvent<string> { }
         string shown = "";
         bool replace;
         public string text { get { return shown; } set { shown = value ?? ""; if (textComponent != null) textComponent.text = shown; } }
         public Text textComponent { get; set; }
-        public int characterLimit { get; set; }
-        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
-        // A field that shows its text is selected by a click; what is typed then replaces the text, then adds to it
-        // (a backspace takes a letter away), and Return ends the edit.
+        // A field that shows its text is selected by a click; what is typed then replaces the text, then adds to it.
         public virtual void OnPointerClick(PointerEventData eventData) { if (IsActive() && IsInteractable() && textComponent != null) { Select(); replace = true; } }
         protected virtual void Update()
         {
-            if (EventSystem.current == null || EventSystem.current.currentSelectedGameObject != gameObject) return;
-            foreach (char c in Input.inputString)
-            {
-                if (replace) { text = ""; replace = false; }
-                if (c == '\b') text = text.Substring(0, System.Math.Max(0, text.Length - 1));
-                else if (c == '\n' || c == '\r') { EventSystem.current.SetSelectedGameObject(null); onEndEdit.Invoke(text); return; }
-                else if (characterLimit == 0 || text.Length < characterLimit) text += c;
-            }
+            if (EventSystem.current == null || EventSystem.current.currentSelectedGameObject != gameObject || Input.inputString == "") return;
+            text = (replace ? "" : text) + Input.inputString;
+            replace = false;
         }
     }
 
