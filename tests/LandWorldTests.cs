@@ -172,7 +172,8 @@ public class LandWorldTests : System.IDisposable
         NoErrors();
     }
 
-    // Winter strips the leaves and flowers (they fall away) and the plant rests; spring wakes it.
+    // Winter, named on the titlecard, strips the leaves and flowers (they fall away) and the plant rests; spring
+    // wakes it.
     [Fact]
     public void WinterStripsLeaves()
     {
@@ -182,6 +183,9 @@ public class LandWorldTests : System.IDisposable
         Assert.NotEmpty(PartsOf(plant, "landarel_leaf"));
         TimeUntil(now => now.IsWinter);
         Engine.Frames(30);
+        var titlecard = GameObject.Find("hud_titlecard").transform;     // the season's name, butterflies flying round it
+        Assert.Equal("Early Winter, Year 1", titlecard.FindChild("Text").GetComponent<UnityEngine.UI.Text>().text);
+        Assert.All(titlecard.GetComponentsInChildren<ParticleSystem>(), p => Assert.True(p.isPlaying));
         Assert.Empty(PartsOf(plant, "landarel_leaf"));
         Assert.Empty(PartsOf(plant, "landarel_flower"));
         Assert.False(plant.GetComponent<AutoGrowController>().enabled);

@@ -146,6 +146,7 @@ namespace LANDAREL
 				child_sys.Stop();
 				child_sys.Play();
 				child_sys.Simulate(0.05f, true, false);
+				child_sys.Play();	// Simulate leaves it paused
 			}
         }
         

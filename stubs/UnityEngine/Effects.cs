@@ -38,7 +38,7 @@ namespace UnityEngine
         public void Clear() { particleCount = 0; }
         public void Emit(int count) { particleCount += count; }
         public void Emit(Vector3 position, Vector3 velocity, float size, float lifetime, Color32 color) { particleCount++; }
-        public void Simulate(float t, bool withChildren, bool restart) { time = restart ? t : time + t; }
+        public void Simulate(float t, bool withChildren, bool restart) { time = restart ? t : time + t; isPlaying = false; }   // it is left paused
     }
 
     public class LineRenderer : Renderer
