@@ -211,8 +211,19 @@ public class LandarelSaveTests
         Assert.Equal("", GameObjectPath.Parse("").ToString());
     }
 
-    // A plant's parts come back as its tree; a planting order (a command subtype) with its species, progress,
-    // owner and place.
+    // The soil's root cells: how many, and the lowest row they reach.
+    static (int cells, int lowest) Roots()
+    {
+        var grid = SoilGrid.Instance.grid;
+        (int cells, int lowest) roots = (0, grid.height);
+        for (int y = 0; y < grid.height; y++)
+            for (int x = 0; x < grid.width; x++)
+                if (grid[x, y] == (byte)SoilGrid.GridCell.ROOT) roots = (roots.cells + 1, Mathf.Min(roots.lowest, y));
+        return roots;
+    }
+
+    // A plant's parts come back as its tree, its root growing on from its tips; a planting order (a command
+    // subtype) with its species, progress, owner and place.
     [Fact]
     public void PlantsAndCommandsComeBack()
     {
@@ -229,6 +240,11 @@ public class LandarelSaveTests
         var plant = plant_obj.GetComponent<Plant>();
         var stem = plant.Grow(plant.trunk, shrub.node_by_name["stem"], shrub.node_by_name["trunk"].children[2]);
         plant.Grow(stem, shrub.node_by_name["leaf"], shrub.node_by_name["stem"].children[0]);
+        plant_obj.BroadcastMessage("SetGround", SoilGrid.Instance);     // as a landed seed roots it
+        plant.GetComponent<AutoGrowController>().enabled = false;
+        plant.num_stems = 6;            // the root grows a cell a stem
+        Engine.Frames(60);              // a root update
+        var roots = Roots();
         // a planting order, placed as InGame.StartCommand places one
         SeedPicker.current = shrub;
         var coord = SoilGrid.Instance.WorldToGrid(new Vector2(-6, SoilGrid.Instance.SurfaceAt(-6f) - 0.5f));
@@ -248,6 +264,9 @@ public class LandarelSaveTests
         Assert.Equal(parts[0], parts[1].parent);
         Assert.Equal(new[] { parts[1] }, parts[0].children);
         Assert.All(parts, p => Assert.Same(loaded, p.owner));
+        loaded.num_stems = 12;          // its root tips grow on where they stood
+        Engine.Frames(60);
+        Assert.Equal((roots.cells + 6, roots.lowest - 6), Roots());
         Object.DestroyImmediate(loaded.gameObject);     // each part leaves the collision world it was put back in
         var loaded_command = Object.FindObjectOfType<PlantCommand>();
         Assert.Same(shrub, loaded_command.species);

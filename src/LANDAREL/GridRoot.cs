@@ -4,7 +4,9 @@ using ProtoBuf;
 using System.Collections.Generic;
 
 namespace LANDAREL {
+[ProtoContract]
 internal struct GridNode {
+	[ProtoMember(1)]
 	public GridCoord coord;
 
 	public GridNode( GridCoord coord ) {
@@ -65,6 +67,7 @@ public class GridRoot : PeriodicSimulation, SaveableMonoBehaviour {
 	public SoilGrid grid;
 	[ProtoMember(1)]
 	private int num_splits = 1;// Serialise
+	[ProtoMember(7)]
 	public int split_every_n = 5;
 	public int split_threshold_inc = 20;
 	public int max_root_units = 300;
@@ -78,6 +81,7 @@ public class GridRoot : PeriodicSimulation, SaveableMonoBehaviour {
 	[ProtoMember(5)]
 	private byte root_cell_type;
 	
+	[ProtoMember(6)]
 	private Queue<GridNode> growth_queue = new Queue<GridNode>(512);
 
 	public int component_key {
