@@ -164,10 +164,7 @@ public class LandWorldTests : System.IDisposable
         TimeUntil(now => now.IsDaylight);
         Engine.Frames(300);
         Assert.True(plant.GetComponentsInChildren<PlantPart>().Length > parts);
-        int roots = 0;
-        for (int y = 0; y < g.grid.height; y++)
-            for (int x = 0; x < g.grid.width; x++)
-                if (g.grid[x, y] == (byte)SoilGrid.GridCell.ROOT) roots++;
+        int roots = LandarelSaveTests.Roots().cells;
         Assert.True(roots > 3, roots + " root cells, " + plant.num_stems + " stems");
         NoErrors();
     }

@@ -212,7 +212,7 @@ public class LandarelSaveTests
     }
 
     // The soil's root cells: how many, and the lowest row they reach.
-    static (int cells, int lowest) Roots()
+    internal static (int cells, int lowest) Roots()
     {
         var grid = SoilGrid.Instance.grid;
         (int cells, int lowest) roots = (0, grid.height);
